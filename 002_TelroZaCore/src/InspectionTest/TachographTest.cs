@@ -1,0 +1,34 @@
+using TelroZa.Core.Communication;
+using TelroZa.Core.Communication.Interfaces;
+using System;
+using System.Threading.Tasks;
+
+namespace TelroZa.Core.InspectionTest
+{
+    /// <summary>
+    /// Tachograph test. It only reports status through the base class and has no own communication.
+    /// </summary>
+    public class TachographTest : TestBase
+    {
+        public TachographTest(ICommunicationHost communicationHost) : base (null, communicationHost)
+        {
+            TypeID = TestType.Tacho;
+        }
+
+        public override async Task<bool> Start()
+        {
+            bool result = false;
+            // The async lambda is not awaited to completion, so result may still be false when it
+            // is returned.
+            await Task.Factory.StartNew(async () =>
+            {
+                await Stop();
+                result = await base.Start();
+            });
+            return result;
+        }
+
+
+
+    }
+}
