@@ -50,6 +50,35 @@ namespace TelroZa.Core
         CMD_HOLD = 44,
         CMD_CLEAR = 45,
         /// <summary>
+        /// The lettered keys of the guide palette (X010GuideKeyPad). Each sends the code of the
+        /// remote key with the same image in X010RemoteCtrlKeyPad, so most of them share a value
+        /// with a command above (CMD_G is CMD_LR, CMD_SLET is CMD_CLEAR). F and H would share 6 and
+        /// 8 with CMD_L and CMD_R, which the palette keys in the same dictionary, so they have
+        /// codes of their own.
+        /// </summary>
+        CMD_LPRINT = 0,
+        CMD_B = 1,
+        CMD_C = 3,
+        CMD_GRAPH = 4,
+        CMD_E = 5,
+        CMD_F = 46,
+        CMD_G = 7,
+        CMD_H = 47,
+        CMD_I = 9,
+        CMD_J = 10,
+        CMD_K = 11,
+        CMD_P = 19,
+        CMD_U = 24,
+        CMD_AFFJ = 25,
+        CMD_TERMIN = 29,
+        CMD_PEDAL = 30,
+        CMD_MOP50 = 32,
+        CMD_POP50 = 33,
+        CMD_HIVIS = 34,
+        CMD_Z = 41,
+        CMD_H1 = 44,
+        CMD_SLET = 45,
+        /// <summary>
         /// Present in X010_IR but not in X010_IR_Feedback.
         /// </summary>
         CMD_KEEPALIVE = 74
@@ -156,6 +185,37 @@ namespace TelroZa.Core
         CMD_X4 = 44,
         CMD_X5 = 45,
         CMD_KEEPALIVE = 74,
+        /// <summary>
+        /// The lettered keys of the guide palette (X200GuideKeyPad). Each sends the code of the
+        /// remote key with the same image in X200RemoteCtrlKeyPad (CMD_G is CMD_LR, CMD_D is
+        /// CMD_PRINTTOT). F, H and Y would share 38, 1 and 5 with CMD_L, CMD_R and CMD_MM, which the
+        /// palette keys in the same dictionary, so they have codes of their own. CMD_PRINTTP has
+        /// no key on the remote and a free code as well.
+        /// </summary>
+        CMD_A = 11,
+        CMD_B = 13,
+        CMD_C = 12,
+        CMD_D = 10,
+        CMD_E = 15,
+        CMD_F = 49,
+        CMD_G = 0,
+        CMD_H = 50,
+        CMD_I = 14,
+        CMD_J = 33,
+        CMD_K = 32,
+        CMD_N = 9,
+        CMD_O = 28,
+        CMD_P = 26,
+        CMD_S = 3,
+        CMD_T = 27,
+        CMD_U = 4,
+        CMD_V = 29,
+        CMD_W = 30,
+        CMD_X = 31,
+        CMD_Y = 51,
+        CMD_Z = 41,
+        CMD_ABC123 = 45,
+        CMD_PRINTTP = 48,
         CMD_WEIGHTREG = 47
     }
 }

@@ -129,8 +129,8 @@ namespace TelroZa.Core
         Address2 = 2075,
 
         /// <summary>
-        /// Test fields use fixed values from 3065; TestMap jumps to 3084, leaving 3081 to 3083
-        /// unused.
+        /// Test fields use fixed values from 3065; PRE_Mainteinance takes 3081 and TestMap jumps
+        /// to 3084, leaving 3082 and 3083 unused.
         /// </summary>
         Mileage = 3065,
         FuelLevel = 3066,
@@ -148,8 +148,18 @@ namespace TelroZa.Core
         TestSubType = 3078,
         TestResult = 3079,
         Conditions = 3080,
+        /// <summary>
+        /// The maintenance field, whose value is an extra value of the test item.
+        /// </summary>
+        PRE_Mainteinance = 3081,
 
-        TestMap = 3084
+        TestMap = 3084,
+
+        /// <summary>
+        /// The fuel type and lane fields by the names the visual inspection uses for them.
+        /// </summary>
+        PRE_FUELTYPE = FuelType,
+        PRE_LANE = GuidLane
     }
 
     /// <summary>
@@ -193,7 +203,13 @@ namespace TelroZa.Core
         CostumerInfo = 102,
         TestInfo = 103,
         VehicleAccessories = 104,
-        FaultItem = 105
+        FaultItem = 105,
+        /// <summary>
+        /// Text items, plain and checked by a regular expression, follow the fault item, so the
+        /// range TextItem to RegextTextItem holds no fault item.
+        /// </summary>
+        TextItem = 106,
+        RegextTextItem = 107
     }
 
     /// <summary>

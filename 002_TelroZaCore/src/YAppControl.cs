@@ -122,6 +122,8 @@ namespace TelroZa.Core
         NorwayPrivateWorkshops = 35,
         PeruInspection = 36,
         PolishInspection = 37,
+        GalbeRio = 38,
+        LanviLin = 39,
         DubaiInspectionTordazo = 40,
         DubaiInspectionLanvoza = 43,
         DubaiInspectionZENNOZA = 44,
@@ -180,7 +182,11 @@ namespace TelroZa.Core
 		StandardFault = 6,
 		DropDown = 7,
         DropDownEdit = 8,
-        MemoText = 9
+        MemoText = 9,
+        // The names the field page uses for the check box, the date picker and the drop-down list.
+        Checkbox = CheckBoxField,
+        DateTime = DateField,
+        DropDownItem = DropDown
 	}
 
 	public struct IR_Command

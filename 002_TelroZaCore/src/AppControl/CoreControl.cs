@@ -8,11 +8,9 @@ using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.Events;
 using TelroZa.Core.Helpers;
 using TelroZa.Core.Interfaces;
-using TelroZa.Core.Interfaces.Reportings;
 using TelroZa.Core.InspectionTest;
 using TelroZa.Core.InspectionTest.Braketest;
 using TelroZa.Core.Models;
-using TelroZa.Core.Service;
 using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.Settings;
 using TelroZa.Core.VisualInspection;
@@ -606,17 +604,22 @@ public class CoreControl : INotifyPropertyChanged
 
     public virtual BrakeTest PrepareX010Test(CommunicationBrakeTester comm)
     {
-        return null;
+        return X010 = new X010Braketest(comm, CommHost, CoreDispatcher, null);
     }
 
     public virtual BrakeTest PrepareX200Test(CommunicationBrakeTester comm)
     {
-        return null;
+        return X200 = new X200Braketest(comm, CommHost, CoreDispatcher, null);
     }
 
+    /// <summary>
+    /// The X210 page shows the X200 test and sends through the X010 test, so both are created on
+    /// the same link.
+    /// </summary>
     public virtual BrakeTest PrepareX210Test(CommunicationBrakeTester comm)
     {
-        return null;
+        X010 = new X010Braketest(comm, CommHost, CoreDispatcher, null);
+        return X200 = new X200Braketest(comm, CommHost, CoreDispatcher, null);
     }
 
     private bool userLoggedIn;

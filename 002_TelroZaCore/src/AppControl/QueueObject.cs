@@ -1,7 +1,6 @@
 using CommonServiceLocator;
 using TelroZa.Core.Models;
 using TelroZa.Core.Services.Interfaces;
-using TelroZa.Core.Style;
 using SQLiteNetExtensions.Attributes;
 using System;
 using System.Collections.Generic;

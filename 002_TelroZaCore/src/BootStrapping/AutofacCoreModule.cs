@@ -144,7 +144,7 @@ namespace TelroZa.Core.BootStrapping
 
 			Register<LanguageManager>(Lifetime.SingleInstance);
 
-			Register<X010RealtimeBase>(Lifetime.SingleInstance);
+			Register<X010RealtimeBase, X010Realtime>(Lifetime.SingleInstance);
 			Register<BrakeTestHelper>();
 			Register<ShareOptionsViewModel>();
 			Register<ShareOptions>();

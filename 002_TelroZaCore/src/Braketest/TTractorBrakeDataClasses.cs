@@ -252,7 +252,7 @@ namespace TelroZa.Core.Braketest
 
         public override string ToString()
         {
-            return Unit == TOvalityUnit.Pct ? "%" : "?";
+            return Unit == TOvalityUnit.pct ? "%" : "?";
         }
     }
     #endregion Pdalib Units classes

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 
 using TelroZa.Core.Communication.Interfaces;
-using TelroZa.Core.Extensions;
 using TelroZa.Core.Services;
 
 using TelroZa.Core.Services.Interfaces;

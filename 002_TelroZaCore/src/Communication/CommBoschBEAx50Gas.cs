@@ -1,6 +1,5 @@
 using TelroZa.Core.Communication.Interfaces;
 
-using TelroZa.Core.Extensions;
 
 using TelroZa.Core.Services;
 

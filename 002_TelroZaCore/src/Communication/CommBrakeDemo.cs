@@ -1,6 +1,5 @@
 using TelroZa.Core.InspectionTest.Braketest;
 using TelroZa.Core.ViewModels;
-using static TelroZa.Core.Communication.InitTesterFromSetting;
 
 namespace TelroZa.Core.Communication
 {

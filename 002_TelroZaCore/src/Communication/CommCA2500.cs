@@ -1,5 +1,4 @@
 using TelroZa.Core.Communication.Interfaces;
-using TelroZa.Core.LibStrings;
 using TelroZa.Core.Models;
 using TelroZa.Core.ViewModels.Interfaces;
 using System;

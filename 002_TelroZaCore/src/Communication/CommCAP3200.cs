@@ -1,9 +1,6 @@
 using TelroZa.Core.AppControl;
 using TelroZa.Core.AppControl.Interfaces;
 using TelroZa.Core.Communication.Interfaces;
-using TelroZa.Core.Localisation;
-using TelroZa.Core.Static;
-using TelroZa.Core.ViewModels.Abstract;
 using TelroZa.Core.ViewModels.Interfaces;
 using System;
 using System.Collections.Generic;

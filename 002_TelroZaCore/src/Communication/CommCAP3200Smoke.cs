@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using static TelroZa.Core.AppControl.CoreControl;
-using Customers = TelroZa.Core.Settings.Customers;
 
 namespace TelroZa.Core.Communication
 {

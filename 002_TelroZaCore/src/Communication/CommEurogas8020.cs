@@ -1,6 +1,5 @@
 using System;
 using TelroZa.Core.Communication.Interfaces;
-using TelroZa.Core.Helper;
 using TelroZa.Core.ViewModels.Interfaces;
 
 namespace TelroZa.Core.Communication

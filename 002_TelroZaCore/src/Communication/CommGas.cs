@@ -1,5 +1,4 @@
 using TelroZa.Core.Communication.Interfaces;
-using TelroZa.Core.Helper;
 using TelroZa.Core.ViewModels.Interfaces;
 
 namespace TelroZa.Core.Communication

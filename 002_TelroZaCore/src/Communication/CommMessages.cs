@@ -46,7 +46,12 @@ namespace TelroZa.Core.Communication
         LicenseValidation = 239,
         TyreScan = 240,
         FinalizeStatus = 241,
-        PassFailStatus = 242
+        PassFailStatus = 242,
+        /// <summary>
+        /// Reply to Request_HeadlightTester (243), under the same number.
+        /// </summary>
+        HeadlightTester_Request = 243,
+        Req_GlobalComparisonPersonally = 245
     }
 
     /// <summary>
@@ -77,7 +82,27 @@ namespace TelroZa.Core.Communication
         Request_LicenseValidation = 238,
         Request_AndroidLicenseValidation = 239,
         Request_HandheldSigmaVision = 240,
-        Request_HeadlightTester = 243
+        Request_HeadlightTester = 243,
+        /// <summary>
+        /// Frame types of the link itself: ACK (6), NACK (15) and Done (7, echoing the confirmed
+        /// run number) are never acknowledged; the same numbers are in CommSend.
+        /// </summary>
+        Ack = 6,
+        Done = 7,
+        Nack = 15,
+        ElectricalLockDetected = 12,
+        /// <summary>
+        /// Frame type of a command to the brake tester's box (SendCommand); logged under this.
+        /// </summary>
+        CommandToFlexBox = 1,
+        /// <summary>
+        /// Command byte of SendCommand that is not logged.
+        /// </summary>
+        Music = 64,
+        /// <summary>
+        /// The test status slots sent by SetStatus; the same number as CommSend.Set_Status.
+        /// </summary>
+        Status = 106
     }
 
     /// <summary>
@@ -108,6 +133,14 @@ namespace TelroZa.Core.Communication
         Change_Extra = 195,
         VehicleLogOnTime = 223,
         VehicleSelected = 237,
-        TintTestResult = 244
+        TintTestResult = 244,
+        Acknowledge = 6,
+        Done = 7,
+        NotAcknowledge = 15,
+        /// <summary>
+        /// The gas result for the TB3002 layout: the gas log messages 144 and 145 (LPG).
+        /// </summary>
+        Cfg_Gas_TB3002 = 144,
+        Cfg_Gas_TB3002_LPG = 145
     }
 }

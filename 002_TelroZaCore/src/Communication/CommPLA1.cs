@@ -278,16 +278,16 @@ namespace TelroZa.Core.Communication
                         base.Connection.Send(new byte[]
                         {
                             6
-                        }, 0, wait4replay: false);
+                        }, 0, descrite: false);
                         break;
                     case 1:
-                        base.Connection.Send(RSPA_Response_ACK, 0, wait4replay: false);
+                        base.Connection.Send(RSPA_Response_ACK, 0, descrite: false);
                         break;
                     case 2:
-                        base.Connection.Send(RIPA_Response_ACK, 0, wait4replay: false);
+                        base.Connection.Send(RIPA_Response_ACK, 0, descrite: false);
                         break;
                     case 3:
-                        base.Connection.Send(RHPA_Response_ACK, 0, wait4replay: false);
+                        base.Connection.Send(RHPA_Response_ACK, 0, descrite: false);
                         break;
                 }
             }
@@ -306,16 +306,16 @@ namespace TelroZa.Core.Communication
                         base.Connection.Send(new byte[]
                         {
                             6
-                        }, 0, wait4replay: false);
+                        }, 0, descrite: false);
                         break;
                     case 1:
-                        base.Connection.Send(RSPA_Response_NACK, 0, wait4replay: false);
+                        base.Connection.Send(RSPA_Response_NACK, 0, descrite: false);
                         break;
                     case 2:
-                        base.Connection.Send(RIPA_Response_NACK, 0, wait4replay: false);
+                        base.Connection.Send(RIPA_Response_NACK, 0, descrite: false);
                         break;
                     case 3:
-                        base.Connection.Send(RHPA_Response_NACK, 0, wait4replay: false);
+                        base.Connection.Send(RHPA_Response_NACK, 0, descrite: false);
                         break;
                 }
             }

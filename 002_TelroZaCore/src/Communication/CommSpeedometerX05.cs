@@ -60,7 +60,7 @@ namespace TelroZa.Core.Communication
             PutByte(3);
             byte[] array2 = new byte[sendDatalist.Count()];
             sendDatalist.CopyTo(array2);
-            base.Connection.Send(array2, 0, wait4replay: false);
+            base.Connection.Send(array2, 0, descrite: false);
         }
 
         private void PutByte(byte b)

@@ -95,7 +95,7 @@ namespace TelroZa.Core.Communication
             {
                 if (BrakeSystem == BrakeSystemIdentifier.X200)
                 {
-                    SendCommand((byte)X200_IR.KEEPALIVE, (byte)100);
+                    SendCommand((byte)X200_IR.CMD_KEEPALIVE, (byte)100);
                 }
                 else
                 {

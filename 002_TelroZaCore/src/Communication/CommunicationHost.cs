@@ -25,6 +25,10 @@ namespace TelroZa.Core.Communication
 
 		const byte X010BrakeSystem = 10;
 		const byte X200BrakeSystem = 200;
+		// System number of the station PC, as the results sent with the literal 1 use.
+		protected const byte HostAddress = 1;
+		// The default system of the station link (ConnectionUDPBase.BrakeSystem's start value).
+		protected const byte DefaultAddress = 200;
 		protected IThreadPoolTimerWrapper ConnectCheckTimer = null;
 		protected IThreadPoolTimerWrapper ReconnectTimer = null;
 		int ConnectionCheckCount = 0;
@@ -154,6 +158,32 @@ namespace TelroZa.Core.Communication
 				}
 				return false;
         }
+
+		/// <summary>
+		/// Replies from the station; byte 1 is the message type and the data starts at byte 6.
+		/// </summary>
+		protected override void OnReceive(object sender, CommEventArg e, byte[] data)
+		{
+			try
+			{
+				bool messageUnderstood = true;
+				switch ((CommReceive)data[1])
+				{
+					case CommReceive.LicenseValidation:
+						// A first data byte of 1 grants the licence; anything else, or no data, refuses it.
+						Settings.ValidLicense = data.Length > 6 && data[6] == 1;
+						CoreControl.appControl.PerformLicenseValidation();
+						break;
+					default:
+						messageUnderstood = false;
+						break;
+				}
+				e.MessageUnderstood = messageUnderstood;
+			}
+			catch
+			{
+			}
+		}
 		#endregion
 
 		public void ChangePredefined(string GuidTest, byte TableType, byte PredefinedID, byte fieldtype, int data1)

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using CommonServiceLocator;
 
 using TelroZa.Core.Communication.Interfaces;
-using TelroZa.Core.Extensions;
 using TelroZa.Core.Services;
 
 using TelroZa.Core.Services.Interfaces;

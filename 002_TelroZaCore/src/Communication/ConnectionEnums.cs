@@ -44,7 +44,12 @@ namespace TelroZa.Core.Communication
         Bluetooth = 2,
         MoxaTCP = 3,
         LAN = 4,
-        TCP = 5
+        TCP = 5,
+        /// <summary>
+        /// Cable link whose frames are little-endian, as UDP.
+        /// </summary>
+        Tango = 6,
+        TCA, CAP, X200, X010
     }
 
     public enum ConnectionState

@@ -36,6 +36,17 @@ namespace TelroZa.Core.Enums
     {
         masterdetail = 0,
         master = 1,
-        detail = 2
+        detail = 2,
+        /// <summary>
+        /// No window type given: master and detail are both shown, as in masterdetail.
+        /// </summary>
+        undefined = masterdetail,
+        /// <summary>
+        /// How the rename page is opened: as a modal window on a tablet, where master and detail
+        /// fit side by side, and as a dialog on a phone, which starts on the master list and
+        /// moves to the detail.
+        /// </summary>
+        ModalWindow = masterdetail,
+        Dialog = master
     }
 }

@@ -29,6 +29,8 @@ namespace TelroZa.Core.Enums
         ReplyPollForTyreMaskInGround = 22,
         TyreScanDataRequestInGround = 23,
         TyreScanDataInGround = 24,
-        TireScanCmdResetServer = 25
+        TireScanCmdResetServer = 25,
+        CompletedInGroundMeasurment = 26,
+        CancelInGroundScan = 27
     }
 }

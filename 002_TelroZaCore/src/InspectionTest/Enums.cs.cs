@@ -35,6 +35,10 @@ namespace TelroZa.Core.InspectionTest
         NA = 0,
         possible = 1,
         required = 2,
+        /// <summary>
+        /// Waiting to be done; the same value as required.
+        /// </summary>
+        Pending = required,
         running = 3,
         done = 4
     }

@@ -14,7 +14,7 @@ namespace TelroZa.Core.InspectionTest
 
         public OBDTest(ICommunicationHost communicationHost, CommCAP4350OBD communication) : base(null, communicationHost)
         {
-            this.TypeID = TelroZa.Core.Enums.TestType.OBD;
+            this.TypeID = TelroZa.Core.InspectionTest.TestType.OBD;
 
             SetCommunication(communication);
             obdCommunication = communication;

@@ -3,7 +3,6 @@ using TelroZa.Core.AppControl;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.Services;
-using TelroZa.Core.Tinter;
 using TelroZa.Core.ViewModels.Interfaces;
 
 namespace TelroZa.Core.InspectionTest

@@ -16,7 +16,7 @@ namespace TelroZa.Core.InspectionTest
 
         public InspectionTester SelectedTester
         {
-            get { return AppControl.CoreControl.appControl.CurrentTestSlot?.Tester; }
+            get { return AppControl.CurrentTestSlot?.Tester; }
         }
 
         public SpeedTestHelper (IComponentContext componentContext) : base(null, null)
@@ -32,7 +32,7 @@ namespace TelroZa.Core.InspectionTest
         private void setCommunication()
         {            
             ConnectionProtocol protocol;
-            AppControl.CoreControl coreControl = AppControl.CoreControl.appControl;
+            AppControl.CoreControl coreControl = AppControl;
 
             // With no tester, it falls back to X010 over Bluetooth.
             if (SelectedTester != null)

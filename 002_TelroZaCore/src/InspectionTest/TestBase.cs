@@ -2,7 +2,6 @@ using TelroZa.Core.AppControl;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.Services;
-using TelroZa.Core.Tinter;
 using TelroZa.Core.ViewModels;
 using System;
 using System.Threading.Tasks;

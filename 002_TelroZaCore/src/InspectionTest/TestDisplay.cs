@@ -1,5 +1,4 @@
 using TelroZa.Core.AppControl;
-using TelroZa.Core.Tinter;
 using TelroZa.Core.ViewModels;
 using System;
 

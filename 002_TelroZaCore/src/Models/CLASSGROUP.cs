@@ -1,6 +1,5 @@
 using SQLite;
 using TelroZa.Core.VisualInspection;
-using TelroZa.Core.Methods;
 
 namespace TelroZa.Core.Models
 {

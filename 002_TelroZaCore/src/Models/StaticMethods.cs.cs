@@ -1,7 +1,6 @@
 using System;
 using TelroZa.Core;
 using SQLite;
-using SQLiteNetExtensions.Extensions;
 using Xamarin.Essentials;
 
 namespace TelroZa.Core.Models

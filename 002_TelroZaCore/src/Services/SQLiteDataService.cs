@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using SQLite;
-using SQLiteNetExtensions.Extensions;
 using SQLiteNetExtensionsAsync.Extensions;
 
 using TelroZa.Core.VisualInspection;

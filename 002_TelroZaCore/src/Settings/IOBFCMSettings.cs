@@ -18,6 +18,8 @@ namespace TelroZa.Core.Settings
         bool DebugModeActive { get; }
         bool UseTestEndpoint { get; }
         bool DisplaySaveWarning { get; }
+        string SynsdataTestEndpoint { get; }
+        string SynsdataEndpoint { get; }
 
         /// <summary>
         /// Observable so bound views update when pairs are added or removed.

@@ -4,7 +4,6 @@ using TelroZa.Core.Communication;
 using TelroZa.Core.Helpers;
 using TelroZa.Core.InspectionTest.Braketest;
 using TelroZa.Core.Models;
-using TelroZa.Core.PropertyInspectionParams.ABS;
 using TelroZa.Core.Services;
 using TelroZa.Core.Settings;
 using System;

@@ -1,10 +1,8 @@
 using TelroZa.Core.AppControl;
 using TelroZa.Core.Communication;
-using TelroZa.Core.Globals;
 using TelroZa.Core.Helpers;
 using TelroZa.Core.Interfaces;
 using TelroZa.Core.Models;
-using TelroZa.Core.Resources;
 using TelroZa.Core.Services;
 using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.ViewModels.Interfaces;

@@ -257,7 +257,7 @@ namespace TelroZa.Core.ViewModels
                 });
                 buttons.Add("_No", () => { });
 
-                var result = await LocatorService.DialogMessage.ShowAsync("_Finalize", "_AreYouSureYouWantToFinalize", buttons);
+                await LocatorService.DialogMessage.ShowAsync("_Finalize", "_AreYouSureYouWantToFinalize", buttons);
             }
         }
 

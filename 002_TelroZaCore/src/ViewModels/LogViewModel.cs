@@ -1,6 +1,5 @@
 using TelroZa.Core.AppControl;
 using TelroZa.Core.Helpers;
-using TelroZa.Core.Message;
 using TelroZa.Core.Models;
 using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.Settings;
@@ -250,7 +249,7 @@ namespace TelroZa.Core.ViewModels
 
 		public void DisplayDetailPage()
 		{
-			if((CoreControl.appControl.Device == TDevice.phone))
+			if((CoreControl.appControl.Device == Core.AppControl.DeviceType.Phone))
 			{ 
 				navigationService.Navigate<ILogDetailViewModel>();
 			}

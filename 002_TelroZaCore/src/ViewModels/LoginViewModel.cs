@@ -159,8 +159,8 @@ namespace TelroZa.Core.ViewModels
                     }
                 }
 
-                AppControl.CommHost.UpdateConnectionStatus(sendOnlyIfChanged: true);
-                AppControl.CommHost.RequestQueue(255);
+                AppControl.CommHost.UpdateConnectionStatus(true);
+                AppControl.CommHost.RequestQueue(255, string.Empty);
             }
         }
 

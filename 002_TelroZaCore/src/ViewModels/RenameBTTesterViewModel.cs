@@ -8,7 +8,6 @@ using TelroZa.Core.Interfaces;
 using TelroZa.Core.Models;
 using TelroZa.Core.Services;
 using TelroZa.Core.Services.Interfaces;
-using TelroZa.Core.UserSettings;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using TelroZa.Core.AppControl;
 using TelroZa.Core.Communication;
-using TelroZa.Core.Customer;
 using TelroZa.Core.Helpers;
 using TelroZa.Core.InspectionTest;
 using TelroZa.Core.Interfaces;

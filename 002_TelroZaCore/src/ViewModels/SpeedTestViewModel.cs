@@ -277,7 +277,7 @@ private CommunicationBase getCommunication()
             // then still sent to the tester.
             int buttonValue = Convert.ToInt32(value);
 
-            if (buttonValue == (int)X010_IR.Hold)
+            if (buttonValue == (int)X010_IR.CMD_HOLD)
             {
                 HandleHoldPress();
             }

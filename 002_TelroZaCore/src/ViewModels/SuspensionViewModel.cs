@@ -8,11 +8,9 @@ using Xamarin.Forms;
 using TelroZa.Core.InspectionTest.Braketest;
 using TelroZa.Core.AppControl;
 using TelroZa.Core.Models;
-using TelroZa.Core.DataTypes;
 using TelroZa.Core.Helpers;
 using TelroZa.Core.Interfaces;
 using TelroZa.Core.Services.Interfaces;
-using TelroZa.Core.Clusters;
 using TelroZa.Core.Enums;
 
 namespace TelroZa.Core.ViewModels

@@ -2,13 +2,11 @@ using TelroZa.Core.AppControl;
 using TelroZa.Core.AppControl.Interfaces;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Communication.Interfaces;
-using TelroZa.Core.Extentions;
 using TelroZa.Core.Enums;
 using TelroZa.Core.Helpers;
 using TelroZa.Core.Interfaces;
 using TelroZa.Core.InspectionTest;
 using TelroZa.Core.Models;
-using TelroZa.Core.Models.Instruments;
 using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.Settings;
 using System;
@@ -267,7 +265,7 @@ namespace TelroZa.Core.ViewModels
         private async void ExecuteSaveAndExitCommand()
         {
             String outgoing = PrepareForSending();
-            CoreControl.appControl.UDP.Send(1, Communication.CommSend.TintTestResult, outgoing, true);
+            CoreControl.appControl.UDP.Send(1, CommSend.TintTestResult, outgoing, true);
             CloseAction?.Invoke();
         }
 

@@ -463,7 +463,7 @@ namespace TelroZa.Core.ViewModels
                 this.ExistingFault = this.fault.Persistent;
             }
 
-            SetPageCaption("_VisualInspection _Fault", AppControl.Device != FCDevice.FieldT3000);
+            SetPageCaption("_VisualInspection _Fault", AppControl.Device != Core.AppControl.DeviceType.Phone);
         }
 
         public bool ExistingFault

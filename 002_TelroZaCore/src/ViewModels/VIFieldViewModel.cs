@@ -7,6 +7,7 @@ namespace TelroZa.Core.ViewModels
     using TelroZa.Core.Services.Interfaces;
     using TelroZa.Core.VisualInspection;
     using TelroZa.Core.ViewModels.Interfaces;
+    using FieldType = TelroZa.Core.FieldType;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -468,7 +469,7 @@ namespace TelroZa.Core.ViewModels
             backupField();
             this.SetFieldsVisibility();
             this.AcceptChanges();
-            SetPageCaption("_VisualInspection Field", AppControl.Device != FCDevice.FieldT3000);
+            SetPageCaption("_VisualInspection Field", AppControl.Device != Core.AppControl.DeviceType.Phone);
         }
 
         private bool OrgValueIsZero

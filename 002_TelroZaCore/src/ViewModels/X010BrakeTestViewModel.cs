@@ -74,14 +74,14 @@ namespace TelroZa.Core.ViewModels
         public override bool Start()
         {
             // brakeTest must be set before base.Start(), which runs against it.
-            brakeTest = AppControl.CoreControl.appControl.X010;
+            brakeTest = AppControl.X010;
             if (base.Start())
             {
-                AppControl.CoreControl.appControl.X010.Start();
+                AppControl.X010.Start();
                 // The realtime object is fetched only after the tester has started, then the
                 // sideslip properties are refreshed once so the page shows current values before
                 // the first change event.
-                X010RTBase = AppControl.CoreControl.appControl.X010.GetRTX010();
+                X010RTBase = AppControl.X010.GetRTX010();
                 SideSlipchanged();
                 // A new handler is added on every Start and none is removed in Stop, so repeated
                 // starts on the same instance raise SideSlipchanged several times per change.
@@ -94,7 +94,7 @@ namespace TelroZa.Core.ViewModels
         public override void Stop()
         {
             base.Stop();
-            AppControl.CoreControl.appControl.X010.Stop();
+            AppControl.X010.Stop();
         }
 
         protected override void ExecuteBraketestCommand(object command)
@@ -113,7 +113,7 @@ namespace TelroZa.Core.ViewModels
         protected override void ResendCommand(object command)
         {
             X010_IR com = (X010_IR)command;
-            AppControl.CoreControl.appControl.X010.Communication.SendCommand(com);
+            AppControl.X010.Communication.SendCommand(com);
         }
 
         public override async Task UpLoadConfig()

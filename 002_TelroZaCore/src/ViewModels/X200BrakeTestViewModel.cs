@@ -4,6 +4,7 @@ using TelroZa.Core.InspectionTest.Braketest;
 using TelroZa.Core.Models;
 using TelroZa.Core.Services;
 using TelroZa.Core.Helpers;
+using TelroZa.Core.Interfaces;
 using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.Settings;
 using TelroZa.Core.ViewModels.Interfaces;
@@ -24,8 +25,8 @@ namespace TelroZa.Core.ViewModels
         private IDialogMessageService dialogMessageService;
 
         private bool testInProgress;
-        public bool VisibleDisplay1 => VisibleDisplay ? AppControl.CoreControl.appControl.Settings.X200displayKind == X200displayKind.display1 : false;
-        public bool VisibleDisplay2 => VisibleDisplay ? AppControl.CoreControl.appControl.Settings.X200displayKind == X200displayKind.display2 : false;
+        public bool VisibleDisplay1 => VisibleDisplay ? AppControl.Settings.X200displayKind == X200displayKind.display1 : false;
+        public bool VisibleDisplay2 => VisibleDisplay ? AppControl.Settings.X200displayKind == X200displayKind.display2 : false;
 
         private X200RealtimeBase x200RTBase;
         public X200RealtimeBase X200RTBase
@@ -57,17 +58,17 @@ namespace TelroZa.Core.ViewModels
             double baseSize = 0;
             if (largeSize)
             {
-                baseSize = AppControl.CoreControl.appControl.Device switch
+                baseSize = AppControl.Platform switch
                 {
-                    CoreSetting.Android => 12,
+                    PlatformType.Android => 12,
                     _ => 19,
                 };
             }
             else
             {
-                baseSize = AppControl.CoreControl.appControl.Device switch
+                baseSize = AppControl.Platform switch
                 {
-                    CoreSetting.Android => 10,
+                    PlatformType.Android => 10,
                     _ => 12,
                 };
             }
@@ -79,7 +80,7 @@ namespace TelroZa.Core.ViewModels
                 return baseSize;
             }
 
-            if (AppControl.CoreControl.appControl.Device == CoreSetting.Android)
+            if (AppControl.Platform == PlatformType.Android)
             {
                 return baseSize * (largeSize ? 1.75 : 1.4);
             }
@@ -181,13 +182,13 @@ namespace TelroZa.Core.ViewModels
             var log = new CommandLog();
             var regno = "";
             var user = "";
-            if (AppControl.CoreControl.appControl.CurrentTest.REGNO != null)
+            if (AppControl.CurrentTest.REGNO != null)
             {
-                regno = AppControl.CoreControl.appControl.CurrentTest.REGNO;
+                regno = AppControl.CurrentTest.REGNO;
             }
-            if (AppControl.CoreControl.appControl.CurrentOperator != null)
+            if (AppControl.CurrentOperator != null)
             {
-                user = AppControl.CoreControl.appControl.CurrentOperator.Initials;
+                user = AppControl.CurrentOperator.Initials;
             }
             
             log.REQNO = regno;
@@ -214,7 +215,7 @@ namespace TelroZa.Core.ViewModels
                     break;
             }
 
-            AppControl.CoreControl.appControl.X200.Communication.SendCommand(command);
+            AppControl.X200.Communication.SendCommand(command);
 
             // F1 then 20/200 bar then PRINTAX disables the automatic roller stop; that entry gets
             // a note in the log and the operator sees the warning.
@@ -292,11 +293,11 @@ namespace TelroZa.Core.ViewModels
 
         public override bool Start()
         {
-            brakeTest = AppControl.CoreControl.appControl.X200;
+            brakeTest = AppControl.X200;
             if (base.Start())
             {
-                AppControl.CoreControl.appControl.X200.Start();
-                X200RTBase = AppControl.CoreControl.appControl.X200.GetRTX200();
+                AppControl.X200.Start();
+                X200RTBase = AppControl.X200.GetRTX200();
 
                 // Subscribed here and removed in Stop so A/B label sizes refresh only while the
                 // tester runs.
@@ -321,7 +322,7 @@ namespace TelroZa.Core.ViewModels
         public override void Stop()
         {
             base.Stop();
-            AppControl.CoreControl.appControl.X200.Stop();
+            AppControl.X200.Stop();
             X200RTBase.OnABChange -= X200RTBase_OnABChange;
         }
 

@@ -82,7 +82,7 @@ namespace TelroZa.Core.ViewModels
         protected override void ExecuteBraketestCommand(object _command)
         {
             // Commands bypass keypad echo and logging and go straight out as X010 codes.
-            AppControl.CoreControl.appControl.X010.Communication.SendCommand((X010_IR)_command);
+            AppControl.X010.Communication.SendCommand((X010_IR)_command);
         }
 
         protected override void ExecuteQuickButtonSetupCommand()
@@ -98,16 +98,16 @@ namespace TelroZa.Core.ViewModels
         protected override BraketestRealtime getRealTimeData() => x200RTBase;
         public override bool Start()
         {
-            brakeTest = AppControl.CoreControl.appControl.X200;
+            brakeTest = AppControl.X200;
 
             if (base.Start())
             {
-                AppControl.CoreControl.appControl.X200.Start();
-                X010RTBase = AppControl.CoreControl.appControl.X010.GetRTX010();
-                X200RTBase = AppControl.CoreControl.appControl.X200.GetRTX200();
+                AppControl.X200.Start();
+                X010RTBase = AppControl.X010.GetRTX010();
+                X200RTBase = AppControl.X200.GetRTX200();
                 // X010 guide commands are handled through the X200 brake test, so quick buttons
                 // use the X010 set.
-                brakeTest.GuideCommandHandler = AppControl.CoreControl.appControl.X010.GuideCommandHandler;
+                brakeTest.GuideCommandHandler = AppControl.X010.GuideCommandHandler;
                 //We want to change scales based on brake force values for X200, if its an X210
                 X200RTBase.SubscribeOnBrakeForceChange(lowerThreshold: 400, upperThreshold: 760, ChangeScale);
                 //Set initial values
@@ -120,9 +120,9 @@ namespace TelroZa.Core.ViewModels
         public override void Stop()
         {
             base.Stop();
-            AppControl.CoreControl.appControl.X010.Stop();
+            AppControl.X010.Stop();
             // Both testers are stopped, though Start only starts the X200.
-            AppControl.CoreControl.appControl.X200.Stop();
+            AppControl.X200.Stop();
         }
 
     }

@@ -542,14 +542,14 @@ namespace TelroZa.Core.VisualInspection
                 tot = OutData.Count;
                 OutData.Add(StringLib.ReturnTwoByte(visualField.TestItemId));
                 // Field type 8 is sent as type 2.
-                var fieldType = (FieldType)(visualField.FieldType == 8 ? 2 : visualField.FieldType);
+                var fieldType = (Core.FieldType)(visualField.FieldType == 8 ? 2 : visualField.FieldType);
                 OutData.Add(StringLib.ReturnTwoByte((byte)fieldType));
                 long milliTicks;
                 DateTime localTime;
 
                 switch (fieldType)
                 {
-                    case FieldType.NumText:
+                    case Core.FieldType.NumText:
                         int inumData;
                         try
                         {
@@ -568,13 +568,13 @@ namespace TelroZa.Core.VisualInspection
                         // 4 integer bytes.
                         OutData[tot - 1] = StringLib.ReturnTwoByte(6 + visualField.CommentsLength + 4); // calc length
                         break;
-                    case FieldType.AlfaText:
-                    case FieldType.DropDownEdit:
+                    case Core.FieldType.AlfaText:
+                    case Core.FieldType.DropDownEdit:
                         OutData.Add(StringLib.ReturnTwoByte(visualField.Data.Length));
                         OutData.Add(UnicodeHelper.UnicodeToAscii(visualField.Data));
                         OutData[tot - 1] = StringLib.ReturnTwoByte(6 + visualField.CommentsLength + visualField.Data.Length + 2); // calc length
                         break;
-                    case FieldType.DateField:
+                    case Core.FieldType.DateField:
                         // The stored value is read as DateTime ticks; a non-numeric value throws
                         // here and stops the whole send.
                         milliTicks = Convert.ToInt64(visualField.Data);
@@ -582,21 +582,21 @@ namespace TelroZa.Core.VisualInspection
                         OutData.Add(StringLib.ConvertToDelphiTime(localTime));
                         OutData[tot - 1] = StringLib.ReturnTwoByte(6 + visualField.CommentsLength + 8); // calc length
                         break;
-                    case FieldType.DecimalText:
+                    case Core.FieldType.DecimalText:
                         tmpArr = BitConverter.GetBytes(Convert.ToDouble(visualField.Data));
                         OutData.Add(StringLib.ByteArrayToString(tmpArr, 0, tmpArr.Length));
                         OutData[tot - 1] = StringLib.ReturnTwoByte(6 + visualField.CommentsLength + 8); // calc length
                         break;
-                    case FieldType.CheckBoxField:
+                    case Core.FieldType.CheckBoxField:
                         OutData.Add(visualField.Data);
                         OutData[tot - 1] = StringLib.ReturnTwoByte(6 + visualField.CommentsLength + 1); // calc length
                         break;
-                    case FieldType.StandardFault:
-                    case FieldType.DropDown:
+                    case Core.FieldType.StandardFault:
+                    case Core.FieldType.DropDown:
                         OutData.Add(StringLib.ReturnTwoByte(visualField.DropDownId));
                         OutData[tot - 1] = StringLib.ReturnTwoByte(6 + visualField.CommentsLength + 2); // calc length
                         break;
-                    case FieldType.MemoText:
+                    case Core.FieldType.MemoText:
                         // A null memo adds no data and leaves the placeholder length of comments
                         // plus 12.
                         if (visualField.Data != null)
@@ -1049,13 +1049,13 @@ namespace TelroZa.Core.VisualInspection
 
                     // field is lane
                     if (viField.PredefinedFieldId == (int)PreID.PRE_LANE && appControl.LaneList.Any())
-                        viField.FieldType = (int)FieldType.StandardFault;
+                        viField.FieldType = (int)Core.FieldType.StandardFault;
                     // field is fuel type
                     else if (viField.PredefinedFieldId == (int)PreID.PRE_FUELTYPE)
-                        viField.FieldType = (int)FieldType.DropDown;
+                        viField.FieldType = (int)Core.FieldType.DropDown;
 
                     // This check uses the type read before the lane and fuel overrides above.
-                    if (fieldType == (int)FieldType.NumText)
+                    if (fieldType == (int)Core.FieldType.NumText)
                     {
                         int number;
                         var success = Int32.TryParse(value, out number);
@@ -1064,7 +1064,7 @@ namespace TelroZa.Core.VisualInspection
                         if (!success || number == -1 || number == 0)
                             value = string.Empty;
                     }
-                    else if (fieldType == (int)FieldType.DecimalText)
+                    else if (fieldType == (int)Core.FieldType.DecimalText)
                     {
                         double number;
                         var success = Double.TryParse(value, out number);
@@ -1075,7 +1075,7 @@ namespace TelroZa.Core.VisualInspection
                     }
                     viField.Data = value;
 
-                    if (((FieldType)viField.FieldType).IsDropDown())
+                    if (((Core.FieldType)viField.FieldType).IsDropDown())
                     {
                         IEnumerable<FieldTypeItems> dropDownList = null;
                         if (viField.PredefinedFieldId == (int)PreID.PRE_LANE)
@@ -1104,7 +1104,7 @@ namespace TelroZa.Core.VisualInspection
                         }
                         
                         // DropDown
-                        if (viField.FieldType == (int) FieldType.StandardFault &&
+                        if (viField.FieldType == (int) Core.FieldType.StandardFault &&
                             appControl.Platform == PlatformType.WinPhone)
                         {
                             var newList = new List<FieldTypeItems>();
@@ -1161,12 +1161,12 @@ namespace TelroZa.Core.VisualInspection
                 //handle only fieldtypes valid for test results
                 switch (field.FieldType)
                 {
-                    case (byte)FieldType.NumText:
+                    case (byte)Core.FieldType.NumText:
                         field.Data = value.ToString();
                         break;
-                    case (byte)FieldType.DropDownEdit:
-                    case (byte)FieldType.DropDown:
-                    case (byte)FieldType.StandardFault:
+                    case (byte)Core.FieldType.DropDownEdit:
+                    case (byte)Core.FieldType.DropDown:
+                    case (byte)Core.FieldType.StandardFault:
                         field.DropDownId = value;
                         break;
                     default:

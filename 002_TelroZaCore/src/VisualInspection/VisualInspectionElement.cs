@@ -36,7 +36,7 @@ namespace TelroZa.Core.VisualInspection
             Name = "Root";
 
             // Commands
-            ToggleCheckCommand = new RelayCommand(ExecuteToggleCheckCommand, null);
+            ToggleCheckCommand = new RelayCommand(ExecuteToggleCheckCommand);
             // Check and uncheck can always execute, so bound buttons are never disabled by these
             // commands.
             CheckCommand = new RelayCommand(ExecuteCheckCommand, CanExecuteCheckCommand);

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using CommonServiceLocator;
 using TelroZa.Core.AppControl.Interfaces;
 using TelroZa.Core.Models;
-using TelroZa.Core.Models.Dtos;
 using TelroZa.Core.Services.Interfaces;
 using SQLite;
 using System.Linq;

@@ -24,7 +24,11 @@ namespace TelroZa.Core.VisualInspection
         public enum TestTemplateView
         {
             Overview = 0,
-            Guide = 1
+            Guide = 1,
+            /// <summary>
+            /// The view that is not the guide, which is the overview.
+            /// </summary>
+            Normal = Overview
         }
         /// <summary>
         /// Guide for gathering info

@@ -4,7 +4,6 @@ using TelroZa.Core.AppControl.Interfaces;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Enums;
 using TelroZa.Core.Helpers;
-using TelroZa.Core.Ledger.Enums;
 using System;
 using Xamarin.Forms;
 
@@ -56,10 +55,10 @@ namespace TelroZa.AppControl
                 wiFiConnectionLevel = value;
                 switch (value)
                 {
-                    case (ConnectionStatusLevel.Closed): WiFiIcon = "WifiClosed.png"; break;
-                    case (ConnectionStatusLevel.Failed): WiFiIcon = "WiFiFailed.png"; break;
-                    case (ConnectionStatusLevel.Open): WiFiIcon = "WiFiOpen.png"; break;
-                    case (ConnectionStatusLevel.Receiving): WiFiIcon = "WiFiReceiving.png"; break;
+                    case (ConnectionStatusLevel.closed): WiFiIcon = "WifiClosed.png"; break;
+                    case (ConnectionStatusLevel.failed): WiFiIcon = "WiFiFailed.png"; break;
+                    case (ConnectionStatusLevel.open): WiFiIcon = "WiFiOpen.png"; break;
+                    case (ConnectionStatusLevel.receiving): WiFiIcon = "WiFiReceiving.png"; break;
                 }
             }
         }
@@ -83,7 +82,7 @@ namespace TelroZa.AppControl
         public void SetBluetoothConnectionLevel(ConnectionProtocol protocol, ConnectionStatusLevel level)
         {
             // Prevent a Closed to Failed change 
-            if ((protocol == ConnectionProtocol.Bluetooth) && (level == ConnectionStatusLevel.Failed) && (bluetoothConnectionLevel == ConnectionStatusLevel.Closed))
+            if ((protocol == ConnectionProtocol.Bluetooth) && (level == ConnectionStatusLevel.failed) && (bluetoothConnectionLevel == ConnectionStatusLevel.closed))
                 return;
 
             bluetoothConnectionLevel = level;
@@ -91,7 +90,7 @@ namespace TelroZa.AppControl
         }
 
         /// <summary>
-        /// Protocols other than Bluetooth and MoxaBluetooth leave the icon unchanged although the
+        /// Protocols other than Bluetooth and MoxaTCP leave the icon unchanged although the
         /// level was already stored.
         /// </summary>
         private void SetBluetoothIcon(ConnectionProtocol protocol)
@@ -100,21 +99,21 @@ namespace TelroZa.AppControl
             {
                 switch (bluetoothConnectionLevel)
                 {
-                    case (ConnectionStatusLevel.Closed): BluetoothIcon = "BluetoothClosed.png"; break;
-                    case (ConnectionStatusLevel.Failed): BluetoothIcon = "BluetoothFailed.png"; break;
-                    case (ConnectionStatusLevel.Open): BluetoothIcon = "BluetoothOpen.png"; break;
-                    case (ConnectionStatusLevel.Receiving): BluetoothIcon = "BluetoothReceiving.png"; break;
+                    case (ConnectionStatusLevel.closed): BluetoothIcon = "BluetoothClosed.png"; break;
+                    case (ConnectionStatusLevel.failed): BluetoothIcon = "BluetoothFailed.png"; break;
+                    case (ConnectionStatusLevel.open): BluetoothIcon = "BluetoothOpen.png"; break;
+                    case (ConnectionStatusLevel.receiving): BluetoothIcon = "BluetoothReceiving.png"; break;
                 }
                 return;
             }
-            if (protocol == ConnectionProtocol.MoxaBluetooth) 
+            if (protocol == ConnectionProtocol.MoxaTCP) 
             {
                 switch (bluetoothConnectionLevel)
                 {
-                    case (ConnectionStatusLevel.Closed): BluetoothIcon = "MoxaGray.png"; break;
-                    case (ConnectionStatusLevel.Failed): BluetoothIcon = "MoxaRed.png"; break;
-                    case (ConnectionStatusLevel.Open): BluetoothIcon = "MoxaYellow.png"; break;
-                    case (ConnectionStatusLevel.Receiving): BluetoothIcon = "MoxaBlue.png"; break;
+                    case (ConnectionStatusLevel.closed): BluetoothIcon = "MoxaGray.png"; break;
+                    case (ConnectionStatusLevel.failed): BluetoothIcon = "MoxaRed.png"; break;
+                    case (ConnectionStatusLevel.open): BluetoothIcon = "MoxaYellow.png"; break;
+                    case (ConnectionStatusLevel.receiving): BluetoothIcon = "MoxaBlue.png"; break;
                 }
                 return;
             }

@@ -1,4 +1,6 @@
 using Autofac;
+using TelroZa.AppControl;
+using TelroZa.Core.AppControl.Interfaces;
 using TelroZa.Core.BootStrapping;
 using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.ViewModels.Interfaces;
@@ -23,6 +25,8 @@ namespace TelroZa.BootStrapping
             builder.RegisterType<OBDBrowsePage                      >();
             builder.RegisterType<OBFCMPagePhone                     >();
             builder.RegisterType<OBFCMPageTablet                    >();            
+            // One shared status object, the one the bootstrapper gives CoreControl.
+            builder.RegisterType<TAppStatus>().AsSelf().As<IAppStatus>().As<ITAppStatus>().SingleInstance();
         }
     }
 }

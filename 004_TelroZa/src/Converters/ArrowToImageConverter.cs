@@ -18,32 +18,32 @@ namespace TelroZa.Converters
                 string sImageFile;
                 switch ((TArrowImage)value)
                 {
-                    // The green arrows map to the red image files.
-                    case TArrowImage.aiGreenUP:
+                    // The filled arrows use the red image files.
+                    case TArrowImage.ArrowUp:
                         sImageFile = "ArrowUpRed.png";
                         break;
-                    case TArrowImage.aiGreenDOWN:
+                    case TArrowImage.ArrowDn:
                         sImageFile = "ArrowDnRed.png";
                         break;
-                    case TArrowImage.aiBlackUP:
+                    case TArrowImage.Up:
                         sImageFile = "Up.png";
                         break;
-                    case TArrowImage.aiBlackDOWN:
+                    case TArrowImage.Dn:
                         sImageFile = "Dn.png";
                         break;
-                    case TArrowImage.aiBlackLEFT:
+                    case TArrowImage.Left:
                         sImageFile = "Left.png";
                         break;
-                    case TArrowImage.aiBlackRIGHT:
+                    case TArrowImage.Right:
                         sImageFile = "Right.png";
                         break;
-                    case TArrowImage.aiLine:
+                    case TArrowImage.Line:
                         sImageFile = "Line.png";
                         break;
-                    case TArrowImage.aiBox:
+                    case TArrowImage.Box:
                         sImageFile = "Box.png";
                         break;
-                    case TArrowImage.aiBlank:
+                    case TArrowImage.Blank:
                         sImageFile = "Blank.png";
                         break;
                    // Unlisted enum values show the help icon.

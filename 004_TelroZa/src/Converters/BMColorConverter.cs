@@ -50,32 +50,32 @@ namespace TelroZa.Converters
         }
 
         /// <summary>
-        /// The BMColor names do not match the colours returned; each case's trailing comment gives
-        /// the colour actually shown.
+        /// Each case returns the colour its BMColor name says; Black is a soft black (35,35,35),
+        /// Green a darker green and Lime the bright green.
         /// </summary>
         private Color CreateXFColor(BMColor color)
         {
             switch (color)
             {
-                case BMColor.BLACK:
+                case BMColor.Green:
                     return Color.FromRgba(0, 128, 0, 255);  //DarkerGreen
-                case BMColor.RED:
+                case BMColor.Red:
                     return Color.FromRgba(255, 0, 0, 255); //Red
-                case BMColor.GREEN:
+                case BMColor.Yellow:
                     return Color.FromRgba(255, 255, 0, 255); //Yellow
-                case BMColor.BLUE:
+                case BMColor.Orange:
                     return Color.FromRgba(255, 165, 0, 255); //Orange
-                case BMColor.YELLOW:
+                case BMColor.Blue:
                     return Color.FromRgba(0, 0, 255, 255); //Blue
-                case BMColor.CYAN:
+                case BMColor.Lime:
                     return Color.FromRgba(0, 255, 0, 255);  //Green
-                case BMColor.MAGENTA:
+                case BMColor.Black:
                     return Color.FromRgba(35, 35, 35, 255);
-                case BMColor.WHITE:
+                case BMColor.Cyan:
                     return Color.FromRgba(0, 255, 255, 255); //Cyan
-                case BMColor.GRAY:
+                case BMColor.Magenta:
                     return Color.FromRgba(255, 0, 255, 255); //Magenta
-                case BMColor.BLACKBEAR:
+                case BMColor.Purple:
                     return Color.FromRgba(128, 0, 128, 255); //Purple
                 default:
                     return Color.FromRgba(35, 35, 35, 255);

@@ -1,7 +1,7 @@
 using Autofac;
 using TelroZa.Core;
 using TelroZa.Core.ViewModels;
-using Xamarin.CommunityToolkit.Effects;
+using TelroZa.Core.ViewModels.OBD;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -22,13 +22,18 @@ namespace TelroZa.Views
 
             // Stand-alone mode hides Wi-Fi, otherwise "new vehicle". On a later appearing the item
             // is already gone, and Remove just returns false.
-            if (AppControl.CoreControl.appControl.StandAloneMode)
+            if (TelroZa.Core.AppControl.CoreControl.appControl.StandAloneMode)
             {
                 ToolbarItems.Remove((ToolbarItem)mniWifi);
             }
             else
             {
                 ToolbarItems.Remove((ToolbarItem)mniNew);
+            }
+            // The OBD browser is a debugging aid, offered in debug mode only.
+            if (!((OBFCMViewModel)BindingContext).DebugModeActive)
+            {
+                ToolbarItems.Remove(mniBrowse);
             }
 
             obfcmView.AdjustLayout();
@@ -38,6 +43,11 @@ namespace TelroZa.Views
         {
             base.OnDisappearing();
             ((ViewModelBase)BindingContext).OnDisappearing();
+        }
+
+        private void mniBrowse_Clicked(object sender, System.EventArgs e)
+        {
+            LocatorService.Navigation.Navigate<OBDBrowseViewModel>();
         }
 
         private enum PageOrientation

@@ -1,15 +1,41 @@
 using Autofac;
 using TelroZa.Core;
 using Xamarin.Forms;
-using TelroZa.Config;
 using TelroZa.Converters;
-using TelroZa.ViewModels.Base;
 using Xamarin.Forms.Xaml;
 
 namespace TelroZa.Views
 {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class OBFCMView : ContentView
 	{
+		public OBFCMView()
+		{
+			InitializeComponent();
+			lvOBDValues.ItemTemplate = CreateValueTemplate();
+			lvOBFCMValues.ItemTemplate = CreateValueWithUnitTemplate();
+		}
+
+		/// <summary>
+		/// Puts the input panel above the values when the view is upright, and beside them when it
+		/// is at least as wide as high. The page calls this on appearing and on each turn; before
+		/// the first layout the size is unknown (-1) and the upright form is used.
+		/// </summary>
+		public void AdjustLayout()
+		{
+			bool horizontal = Width > 0 && Width >= Height;
+
+			Grid.SetRow(inputPanel, 0);
+			Grid.SetColumn(inputPanel, 0);
+			Grid.SetRowSpan(inputPanel, horizontal ? 2 : 1);
+			Grid.SetColumnSpan(inputPanel, horizontal ? 1 : 2);
+
+			Grid.SetRow(valuesPanel, horizontal ? 0 : 1);
+			Grid.SetColumn(valuesPanel, horizontal ? 1 : 0);
+			Grid.SetRowSpan(valuesPanel, horizontal ? 2 : 1);
+			Grid.SetColumnSpan(valuesPanel, horizontal ? 1 : 2);
+		}
+
 		#region Item Templates
 
 		/// <summary>

@@ -2,7 +2,6 @@ using TelroZa.Core.Braketest;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.Helpers;
-using TelroZa.Core.Helpers.PageControl;
 using TelroZa.Core.InspectionTest;
 using TelroZa.Core.InspectionTest.Braketest;
 using TelroZa.Core.Models;

@@ -4,7 +4,6 @@ using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.Helpers;
 using TelroZa.Core.InspectionTest;
 using TelroZa.Core.ViewModels.Interfaces;
-using static TelroZa.Core.Constants.Constants;
 
 namespace TelroZa.Core.Communication.OBD
 {

@@ -160,7 +160,7 @@ namespace TelroZa.Core.Communication.OBD
     }
 
     /// <summary>
-    /// The codes 0..3 follow DTCCategory's order (P, C, B, N match Powertrain, Chassis, Body,
+    /// The codes 0..3 follow DTCCategory's order (P, C, B, U match Powertrain, Chassis, Body,
     /// Network), so one can be cast to the other.
     /// </summary>
     public enum DTCCategoryCode
@@ -168,7 +168,7 @@ namespace TelroZa.Core.Communication.OBD
         P = 0,
         C = 1,
         B = 2,
-        N = 3
+        U = 3
     }
 
     public enum DTCCategory

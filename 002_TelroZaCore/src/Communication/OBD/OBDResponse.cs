@@ -1,4 +1,3 @@
-using TelroZa.Core.Communication.Structs;
 using System.Collections.Generic;
 using System.ComponentModel;
 

@@ -6,7 +6,6 @@ using TelroZa.Core.AppControl;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.Helpers;
-using TelroZa.Core.WebAccess.Interfaces;
 
 namespace TelroZa.Core.InspectionTest.Braketest
 {

@@ -1,6 +1,5 @@
 using TelroZa.Core.AppControl.Interfaces;
 using TelroZa.Core.Helpers;
-using TelroZa.Core.WebAccess.Interfaces;
 
 
 namespace TelroZa.Core.InspectionTest.Braketest

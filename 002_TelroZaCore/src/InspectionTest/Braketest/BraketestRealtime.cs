@@ -798,7 +798,7 @@ namespace TelroZa.Core.InspectionTest.Braketest
         {
             // For each unit, Auto takes the device's value; otherwise the setting enum minus 1
             // maps to the unit ID, assuming Auto is the enum's first entry.
-            if (Core.AppControl.CoreControl.appControl.Settings.UnitW == Core.Settings.WeightUnitSettingsType.Auto)
+            if (Core.AppControl.CoreControl.appControl.Settings.UnitW == Core.Settings.WeightUnitSettingsType.auto)
             {
                 units.Weight = ((ushort)this.WeightUnit.UnitID);
             }
@@ -807,7 +807,7 @@ namespace TelroZa.Core.InspectionTest.Braketest
                 units.Weight = ((ushort)(Core.AppControl.CoreControl.appControl.Settings.UnitW - 1));
             }
             this.WeightUnit.UnitID = units.Weight;
-            if (Core.AppControl.CoreControl.appControl.Settings.UnitBF == Core.Settings.BrakeforceUnitSettingsType.Auto)
+            if (Core.AppControl.CoreControl.appControl.Settings.UnitBF == Core.Settings.BrakeforceUnitSettingsType.auto)
             {
                 units.BrakeForce = (ushort)this.BrakeforceUnit.UnitID;
             }
@@ -835,7 +835,7 @@ namespace TelroZa.Core.InspectionTest.Braketest
                 }
                 this.BrakeforceUnit.UnitID = units.BrakeForce;
             }
-            if (Core.AppControl.CoreControl.appControl.Settings.UnitP == Core.Settings.PressureUnitSettingsType.Auto)
+            if (Core.AppControl.CoreControl.appControl.Settings.UnitP == Core.Settings.PressureUnitSettingsType.auto)
             {
                 units.Press = (ushort)this.PressureUnit.UnitID;
             }
@@ -844,7 +844,7 @@ namespace TelroZa.Core.InspectionTest.Braketest
                 units.Press = (ushort)(Core.AppControl.CoreControl.appControl.Settings.UnitP - 1);
             }
             this.PressureUnit.UnitID = units.Press;
-            if (Core.AppControl.CoreControl.appControl.Settings.UnitPF == Core.Settings.PedalforceUnitSettingsType.Auto)
+            if (Core.AppControl.CoreControl.appControl.Settings.UnitPF == Core.Settings.PedalforceUnitSettingsType.auto)
             {
                 units.PedalForce = (ushort)this.PedalForceUnit.UnitID;
             }
@@ -853,7 +853,7 @@ namespace TelroZa.Core.InspectionTest.Braketest
                 units.PedalForce = (ushort)(Core.AppControl.CoreControl.appControl.Settings.UnitPF - 1);
             }
             this.PedalForceUnit.UnitID = units.PedalForce;
-            if (Core.AppControl.CoreControl.appControl.Settings.UnitD == Core.Settings.DecelerationUnitSettingsType.Auto)
+            if (Core.AppControl.CoreControl.appControl.Settings.UnitD == Core.Settings.DecelerationUnitSettingsType.auto)
             {
                 units.Deceleration = (ushort)this.DecelerationUnit.UnitID;
             }

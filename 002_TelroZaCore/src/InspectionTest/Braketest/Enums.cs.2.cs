@@ -5,6 +5,15 @@ namespace TelroZa.Core.InspectionTest.Braketest
     /// </summary>
     public enum DataAccretion { // Depends on multitest state
         Ignore = 0,
+        /// <summary>
+        /// Same value as Ignore: the data belongs to no multitest, so it is not passed on to the
+        /// host.
+        /// </summary>
+        None = Ignore,
+        /// <summary>
+        /// The multitest state is not known; the data is not collected for the host.
+        /// </summary>
+        Undefined = -1,
         First = 1,
         Add = 2,
         Last = 3

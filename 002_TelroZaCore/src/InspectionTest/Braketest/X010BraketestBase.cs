@@ -2,7 +2,7 @@ using TelroZa.Core.AppControl;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.Helpers;
-using TelroZa.Core.Models.TestRecorder;
+using static TelroZa.Core.Models.TestRecorder;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,4 @@
 using TelroZa.Core.AppControl;
-using TelroZa.Core.Connection.UpdateRealtime;
 using TelroZa.Core.Helpers;
 using System;
 using System.Collections.Generic;

@@ -387,10 +387,10 @@ namespace TelroZa.Core.InspectionTest.Braketest
             KEYX200.AvgPx = (short)(data[di++] | data[di++] << 8);
             KEYX200.x1 = (short)(data[di++] | data[di++] << 8);
             KEYX200.x2 = (short)(data[di++] | data[di++] << 8);
-            KEYX200.AsbFlags = (short)(data[di++]);
-            KEYX200.PxNo = (short)(data[di++]);
-            KEYX200.First = (short)(data[di++]);
-            KEYX200.Full_A = (short)(data[di++]);
+            KEYX200.AsbFlags = (byte)(data[di++]);
+            KEYX200.PxNo = (byte)(data[di++]);
+            KEYX200.First = (byte)(data[di++]);
+            KEYX200.Full_A = (byte)(data[di++]);
             KEYX200.Bl_A = (short)(data[di++] | data[di++] << 8);
             KEYX200.Br_A = (short)(data[di++] | data[di++] << 8);
             KEYX200.Wl_A = (short)(data[di++] | data[di++] << 8);
@@ -400,7 +400,7 @@ namespace TelroZa.Core.InspectionTest.Braketest
             KEYX200.P2_A = (short)(data[di++] | data[di++] << 8);
             KEYX200.P3_A = (short)(data[di++] | data[di++] << 8);
             KEYX200.Time_A = (short)(data[di++] | data[di++] << 8);
-            KEYX200.Full_B = (short)(data[di++]);
+            KEYX200.Full_B = (byte)(data[di++]);
             KEYX200.Bl_B = (short)(data[di++] | data[di++] << 8);
             KEYX200.Br_B = (short)(data[di++] | data[di++] << 8);
             KEYX200.Wl_B = (short)(data[di++] | data[di++] << 8);

@@ -3,11 +3,9 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 
 using TelroZa.Core.Communication;
-using TelroZa.Core.Extensions;
 using TelroZa.Core.Models;
 using TelroZa.Core.Services;
 using TelroZa.Core.Services.Interfaces;
-using TelroZa.Core.Utility;
 
 namespace TelroZa.Core.ViewModels.Interfaces
 {

@@ -3,7 +3,6 @@ using TelroZa.Core.Communication;
 using TelroZa.Core.Models;
 using TelroZa.Core.Services;
 using TelroZa.Core.Services.Interfaces;
-using TelroZa.Core.Utility;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Input;

@@ -33,6 +33,8 @@ namespace TelroZa.Core.ViewModels.OBD
         no = 2
     }
 
+    // Built once, in TelroZa.Core.Communication.OBD (OBDEnums.cs.cs).
+#if DTC_ENUMS_IN_VIEWMODELS_OBD
     public enum DTCCategory
     {
         Powertrain = 0,
@@ -52,6 +54,7 @@ namespace TelroZa.Core.ViewModels.OBD
         B = 2,
         N = 3
     }
+#endif
 
     /// <summary>
     /// A single OBD reading that notifies bindings when it changes.

@@ -12,6 +12,9 @@ using TelroZa.Core.Services.Interfaces;
 
 namespace TelroZa.Core.ViewModels.OBD
 {
+    // Built once, in TelroZa.Core.Communication.OBD (OBDEnums.cs.cs), which the decoder and
+    // DTCValue both use.
+#if DTC_ENUMS_IN_VIEWMODELS_OBD
     /// <summary>
     /// The order must match DTCCategory: each letter's position is the numeric value of its
     /// category.
@@ -31,6 +34,7 @@ namespace TelroZa.Core.ViewModels.OBD
         Chassis = 2,
         Network = 3
     }
+#endif
 
     public class DTCValue
     {
@@ -45,7 +49,7 @@ namespace TelroZa.Core.ViewModels.OBD
                 if (!string.IsNullOrEmpty(Value) && Enum.IsDefined(typeof(DTCCategoryCode), Value.Substring(0, 1)))
                 {
                     // The letter's position maps across enums, so a value starting with "C" has
-                    // index 2 and names Chassis.
+                    // index 1 and names Chassis.
                     return ((DTCCategory)((int)Enum.Parse(typeof(DTCCategoryCode), Value.Substring(0, 1)))).ToString();
                 }
                 else

@@ -217,7 +217,7 @@ namespace TelroZa.Core.ViewModels.Settings
 
         private void RenameBluetoothTester()
         {
-            LocatorService.Navigation.Navigate<IRenameBTTesterViewModel>(AppControl.CoreControl.appControl.Device==ApplicationDevice.TabletPC?WindowType.ModalWindow: WindowType.Dialog);
+            LocatorService.Navigation.Navigate<IRenameBTTesterViewModel>(AppControl.Device==Core.AppControl.DeviceType.Tablet?WindowType.ModalWindow: WindowType.Dialog);
         }
         private void SelectLocalAdmin()
         {

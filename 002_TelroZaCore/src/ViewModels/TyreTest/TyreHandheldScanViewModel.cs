@@ -39,7 +39,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 			// Grooves are spaced wider when there are fewer of them. On iOS with 3 grooves the
 			// spacing is 4 + (8 − 3) × 5 = 29. Elsewhere with 3 grooves it is 10 + (10 − 3) × 15 =
 			// 115.
-			get { return CoreControl.appControl.Device == DeviceEnum.iOS ? 4 + (8 - Math.Min(scanResult.Count, 8)) * 5 : 10 + (10 - scanResult.Count) * 15; }
+			get { return CoreControl.appControl.Platform == PlatformType.iOS ? 4 + (8 - Math.Min(scanResult.Count, 8)) * 5 : 10 + (10 - scanResult.Count) * 15; }
 		}
 
 		private bool pollServer;
@@ -144,7 +144,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 
 		public string TreadValueText
 		{
-			get { return FormatMinScanValue(minTreadDepth) + (CoreControl.appControl.Settings.ScannerUnits == ScannerUnits.Metric ? " mm" : " inches"); }
+			get { return FormatMinScanValue(minTreadDepth) + (CoreControl.appControl.Settings.ScannerUnits == TyreScannerUnits.mm ? " mm" : " inches"); }
 		}
 
 		private double minTreadDepth;
@@ -402,7 +402,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 					// than 256 bytes makes CopyTo throw.
 					byte[] scanner_Obj = new byte[256];
 					StringToByteArray(previousScannerConnected).CopyTo(scanner_Obj, 0);
-					var byteD_scannerdisconnect = BitConverter.GetBytes((int)TyreTreadCommands.Disconnect)
+					var byteD_scannerdisconnect = BitConverter.GetBytes((int)TyreTreadCommands.DisconnectRequestHandheld)
 							.Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID)).Concat(scanner_Obj).ToArray();
 					CoreControl.appControl.CommHost.SendVehicleTyreData(byteD_scannerdisconnect);
 				}
@@ -432,7 +432,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 						tyreType = SelectedTyreType == Translate("_Summer") ? 0 : 1;
 					}
 
-					var byteD_scannerconnect = BitConverter.GetBytes((int)TyreTreadCommands.ConnectRequest)
+					var byteD_scannerconnect = BitConverter.GetBytes((int)TyreTreadCommands.ConnectRequestHandheld)
 							.Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID)).Concat(BitConverter.GetBytes(Vehicleclass)).Concat(scanner_Obj).Concat(BitConverter.GetBytes(tyreType)).ToArray();
 					CoreControl.appControl.CommHost.SendVehicleTyreData(byteD_scannerconnect);
 					pollCounter = 0;
@@ -543,7 +543,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 			if (settings.ScannerType == TyreScannerType.Handheld && !AutomaticModeEnabled)
 			{
 				OkButtonEnabled = RetryButtonEnabled = false;
-				var byteD_scanrequest = BitConverter.GetBytes((int)TyreTreadCommands.ScanRequest)
+				var byteD_scanrequest = BitConverter.GetBytes((int)TyreTreadCommands.ScanRequestHandheld)
 						.Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID))
 						.Concat(BitConverter.GetBytes(CurrentAxleNumber))
 						.Concat(BitConverter.GetBytes(SideNumberTelroZa))
@@ -752,7 +752,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 				TyreIndexImage = AxleNr = string.Empty;
 				OkButtonEnabled = RetryButtonEnabled = false;
 				WaitbarActive = true;
-				var byteD_scanrequest = BitConverter.GetBytes((int)TyreTreadCommands.ScanRequest)
+				var byteD_scanrequest = BitConverter.GetBytes((int)TyreTreadCommands.ScanRequestHandheld)
 					.Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID))
 					.Concat(BitConverter.GetBytes(CurrentAxleNumber))
 					.Concat(BitConverter.GetBytes(SideNumberTelroZa))
@@ -826,7 +826,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 						{
 							// PollScanResult layout: command, vehicle class, test GUID, a zero
 							// int, axle, side and outer number.
-							var byteD_pollscanresult = BitConverter.GetBytes((int)TyreTreadCommands.PollScanResult).Concat(BitConverter.GetBytes(Vehicleclass))
+							var byteD_pollscanresult = BitConverter.GetBytes((int)TyreTreadCommands.ScanRequestPollHandheld).Concat(BitConverter.GetBytes(Vehicleclass))
 								.Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID)).Concat(BitConverter.GetBytes(0))
 								.Concat(BitConverter.GetBytes(CurrentAxleNumber))
 								.Concat(BitConverter.GetBytes(SideNumberTelroZa))
@@ -981,7 +981,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 				int colorId = 0;
 				bool scanOK;
 				string scannerString;
-				if (command == (int)TyreTreadCommands.ScanResult)
+				if (command == (int)TyreTreadCommands.ScanRequestPollHandheld)
 				{
 					ReconnectVisible = false;
 					RescanVisible = RetryButtonEnabled = CancelButtonEnabled = true;
@@ -1095,7 +1095,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
                         }
                     });
 				}
-				else if (command == (int)TyreTreadCommands.ConnectionStatus)
+				else if (command == (int)TyreTreadCommands.ConnectRequestPollHandheld)
 				{
 					// ConnectionStatus layout: a bool at byte 10, then a 256-byte scanner text at
 					// bytes 11 to 266.
@@ -1171,7 +1171,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 			// keeps its full scan.
 			if (scanResult.IsAGroveUnselected())
 			{
-				var byteD_pollscanresult = BitConverter.GetBytes((int)TyreTreadCommands.SelectChangedGroove).Concat(BitConverter.GetBytes(Vehicleclass))
+				var byteD_pollscanresult = BitConverter.GetBytes((int)TyreTreadCommands.TireScanCmdChangedDepths).Concat(BitConverter.GetBytes(Vehicleclass))
 				.Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID)).Concat(BitConverter.GetBytes(0)).Concat(BitConverter.GetBytes(CurrentAxleNumber))
 				.Concat(BitConverter.GetBytes(SideNumberTelroZa))
 				.Concat(BitConverter.GetBytes(OuterNumberTelroZa)).Concat(scanResult.DepthsAsByteArray()).ToArray();
@@ -1188,7 +1188,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 			PollServer = WaitbarActive = PollingForData = false;
 			MyDebug.Write("CancelPressed", "pollServer set to false");
 			OkButtonEnabled = RetryButtonEnabled = true;
-			var cancelByteD = BitConverter.GetBytes((int)TyreTreadCommands.CancelScanRequest)
+			var cancelByteD = BitConverter.GetBytes((int)TyreTreadCommands.ScanCancelHandheld)
 				.Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID))
 				.Concat(BitConverter.GetBytes(CurrentAxleNumber))
 				.Concat(BitConverter.GetBytes(SideNumberTelroZa))
@@ -1232,7 +1232,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 					ShowNotConnectedImage = true;
 					byte[] scanner_Obj = new byte[256];
 					StringToByteArray(previousScannerConnected).CopyTo(scanner_Obj, 0);
-					var byteD_scannerdisconnect = BitConverter.GetBytes((int)TyreTreadCommands.Disconnect)
+					var byteD_scannerdisconnect = BitConverter.GetBytes((int)TyreTreadCommands.DisconnectRequestHandheld)
 							.Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID)).Concat(scanner_Obj).ToArray();
 					CoreControl.appControl.CommHost.SendVehicleTyreData(byteD_scannerdisconnect);
 					// The connect request must reach the PC after the disconnect has been handled.
@@ -1247,7 +1247,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
 
 					scanner_Obj = new byte[256];
 					StringToByteArray(previousScannerConnected).CopyTo(scanner_Obj, 0);
-					var byteD_scannerconnect = BitConverter.GetBytes((int)TyreTreadCommands.ConnectRequest)
+					var byteD_scannerconnect = BitConverter.GetBytes((int)TyreTreadCommands.ConnectRequestHandheld)
 							.Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID)).Concat(BitConverter.GetBytes(Vehicleclass)).Concat(scanner_Obj).Concat(BitConverter.GetBytes(tyreType)).ToArray();
 					CoreControl.appControl.CommHost.SendVehicleTyreData(byteD_scannerconnect);
 					pollCounter = 0;

@@ -450,7 +450,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
             {
                 byte[] scannerID = new byte[256];
                 StringToByteArray(SelectedScanner).CopyTo(scannerID, 0);
-                byte[] request = BitConverter.GetBytes((int)TyreTreadCommands.DisconnectHandheld)
+                byte[] request = BitConverter.GetBytes((int)TyreTreadCommands.DisconnectRequestHandheld)
                     .Concat(StringToByteArray(CoreControl.appControl.CurrentTest.GUID))
                     .Concat(scannerID).ToArray();
                 CoreControl.appControl.CommHost.SendVehicleTyreData(request);

@@ -13,7 +13,6 @@ using TelroZa.Core.AppControl;
 using TelroZa.Core.Helpers;
 using TelroZa.Core.Services;
 using TelroZa.Core.Enums;
-using TelroZa.Core.Models.API;
 
 namespace TelroZa.Core.ViewModels.TyreTest
 {

@@ -1,0 +1,10 @@
+namespace TelroZa.Core.ViewModels
+{
+    /// <summary>
+    /// The about page.
+    /// </summary>
+    public class AboutPageViewModel : ViewModelBase
+    {
+        protected override string GetPageTitle() => "_About";
+    }
+}

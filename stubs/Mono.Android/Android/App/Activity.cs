@@ -1,0 +1,36 @@
+// Stands in for Android.App.Activity: the screen the app runs in. Starting another activity
+// prints its intent on the console (no other app is there to answer).
+using Android.Content;
+using Android.OS;
+
+namespace Android.App
+{
+    public class Activity : Context
+    {
+        /// <summary>The style resource id last given to SetTheme.</summary>
+        internal int ThemeResId { get; private set; }
+
+        public Application Application
+        {
+            get { return Application.Instance; }
+        }
+
+        protected internal virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
+        protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+        }
+
+        public virtual void StartActivityForResult(Intent intent, int requestCode)
+        {
+            MainLoop.Print("[start activity for result " + requestCode + "] " + intent);
+        }
+
+        public virtual void SetTheme(int resid)
+        {
+            ThemeResId = resid;
+        }
+    }
+}

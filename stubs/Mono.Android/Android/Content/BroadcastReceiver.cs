@@ -1,0 +1,16 @@
+// Stands in for Android.Content.BroadcastReceiver and its manifest attribute.
+using System;
+
+namespace Android.Content
+{
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
+        public bool Enabled { get; set; }
+    }
+}

@@ -1,0 +1,34 @@
+// Stands in for Android.Content.ContentResolver. No content provider (media store, gallery)
+// exists on this machine, so every query answers with an empty cursor.
+using Android.Database;
+
+namespace Android.Content
+{
+    public class ContentResolver : Java.Lang.Object
+    {
+        internal static readonly ContentResolver Instance = new ContentResolver();
+
+        public ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+        {
+            return new EmptyCursor();
+        }
+
+        sealed class EmptyCursor : Java.Lang.Object, ICursor
+        {
+            public int Count
+            {
+                get { return 0; }
+            }
+
+            public bool MoveToFirst()
+            {
+                return false;
+            }
+
+            public int GetInt(int columnIndex)
+            {
+                throw new System.IndexOutOfRangeException("The cursor has no rows.");
+            }
+        }
+    }
+}

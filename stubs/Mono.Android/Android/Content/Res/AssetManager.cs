@@ -1,0 +1,17 @@
+// Stands in for Android.Content.Res.AssetManager: the app's assets are the files under the
+// folder Assets beside the program.
+using System;
+using System.IO;
+
+namespace Android.Content.Res
+{
+    public class AssetManager : Java.Lang.Object
+    {
+        internal static readonly AssetManager Instance = new AssetManager();
+
+        public Stream Open(string fileName)
+        {
+            return File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
+        }
+    }
+}
