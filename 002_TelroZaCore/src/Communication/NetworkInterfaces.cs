@@ -40,4 +40,12 @@ namespace TelroZa.Core.Communication
         Task Send(byte[] data);
         event OnConnectionStatusChangedEventHandler OnConnectionStatusChanged;
     }
+
+    /// <summary>
+    /// The UDP link to a LAN brake tester; the same contract as the station's INetworkUDP, kept
+    /// apart so the container hands the LAN link its own instance.
+    /// </summary>
+    public interface INetworkUDPLAN : INetworkUDP
+    {
+    }
 }

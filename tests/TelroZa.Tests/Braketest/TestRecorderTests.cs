@@ -8,7 +8,6 @@ using Xunit;
 
 namespace TelroZa.Tests.Braketest
 {
-    [Collection(BraketestGlobalStateCollection.Name)]
     public class TestRecorderTests
     {
         /// <summary>
@@ -39,7 +38,7 @@ namespace TelroZa.Tests.Braketest
         {
             CoreControl appControl = BraketestFakes.NewAppControl();
             var communication = new CommunicationBrakeTester(BrakeSystemIdentifier.X010, new BraketestFakes.UdpConnection());
-            var braketest = new X010Braketest(communication, null, new BraketestFakes.ImmediateDispatcher(), null);
+            var braketest = new X010Braketest(communication, null, new ImmediateDispatcher(), null);
             appControl.X010 = braketest;
             TestRecorder recorder = appControl.Recorder;
             var played = new List<RecordedData>();

@@ -6,7 +6,6 @@ using Xunit;
 
 namespace TelroZa.Tests.Braketest
 {
-    [Collection(BraketestGlobalStateCollection.Name)]
     public class X200RealtimeDecodingTests
     {
         /// <summary>
@@ -61,7 +60,7 @@ namespace TelroZa.Tests.Braketest
         {
             BraketestFakes.NewAppControl();
             var communication = new CommunicationBrakeTester(BrakeSystemIdentifier.X200, new BraketestFakes.UdpConnection());
-            return new X200Braketest(communication, null, new BraketestFakes.ImmediateDispatcher(), null);
+            return new X200Braketest(communication, null, new ImmediateDispatcher(), null);
         }
 
         [Fact]

@@ -15,27 +15,6 @@ namespace TelroZa.Tests.Communication
     /// </summary>
     public class StationFrameTests
     {
-        private class MemorySettings : ISettings
-        {
-            private readonly Dictionary<string, string> values = new Dictionary<string, string>();
-
-            public string GetValueOrDefault(string key, string defaultValue = default)
-            {
-                return values.TryGetValue(key, out string value) ? value : defaultValue;
-            }
-
-            public bool AddOrUpdateValue(string key, string value)
-            {
-                values[key] = value;
-                return true;
-            }
-
-            public void Remove(string key)
-            {
-                values.Remove(key);
-            }
-        }
-
         /// <summary>
         /// Keeps what the link writes instead of sending it.
         /// </summary>

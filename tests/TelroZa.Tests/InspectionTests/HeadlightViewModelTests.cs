@@ -12,7 +12,6 @@ using Xunit;
 
 namespace TelroZa.Tests.InspectionTests
 {
-    [Collection(GlobalStateCollection.Name)]
     public class HeadlightViewModelTests
     {
         private const string TestGuid = "{11111111-2222-3333-4444-555555555555}";
@@ -23,9 +22,9 @@ namespace TelroZa.Tests.InspectionTests
             TestLocator.Set();
             var app = new CoreControl();
             app.CurrentTest = new TCurrentTest { GUID = TestGuid };
-            var (udp, station) = Recorder<IConnectionUDP>.Create();
+            var (udp, station) = RecordingFake<IConnectionUDP>.Create();
             app.UDP = udp;
-            var (dataService, store) = Recorder<IDataService>.Create();
+            var (dataService, store) = RecordingFake<IDataService>.Create();
             var model = new HeadlightViewModel(dataService, null, null);
             Assert.False(model.HasChanges);
 
@@ -64,7 +63,7 @@ namespace TelroZa.Tests.InspectionTests
         public void ClearEmptiesTheRecordsButKeepsTheLampCodesTheDriversLookThemUpBy()
         {
             TestLocator.Set();
-            var (dataService, _) = Recorder<IDataService>.Create();
+            var (dataService, _) = RecordingFake<IDataService>.Create();
             var model = new HeadlightViewModel(dataService, null, null);
             var record = model.FogRight;
             record.Glare = 0.8;

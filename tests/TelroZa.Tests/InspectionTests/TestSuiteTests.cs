@@ -10,7 +10,6 @@ using Xunit;
 
 namespace TelroZa.Tests.InspectionTests
 {
-    [Collection(GlobalStateCollection.Name)]
     public class TestSuiteTests
     {
         [Fact]

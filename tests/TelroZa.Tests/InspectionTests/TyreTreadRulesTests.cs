@@ -7,7 +7,6 @@ using Xunit;
 
 namespace TelroZa.Tests.InspectionTests
 {
-    [Collection(GlobalStateCollection.Name)]
     public class TyreTreadRulesTests
     {
         [Fact]

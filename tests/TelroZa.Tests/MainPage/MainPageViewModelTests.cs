@@ -21,7 +21,6 @@ namespace TelroZa.Tests.MainPage
     /// The main page as the container builds it (AutofacCoreModule), over a CoreControl whose
     /// station host is a recording fake.
     /// </summary>
-    [Collection(GlobalStateCollection.Name)]
     public class MainPageViewModelTests
     {
         private const string FirstGuid = "{11111111-1111-1111-1111-111111111111}";

@@ -18,7 +18,6 @@ namespace TelroZa.Tests.MainPage
     /// <summary>
     /// The base every screen shares, through a view model the container builds.
     /// </summary>
-    [Collection(GlobalStateCollection.Name)]
     public class ViewModelBaseTests
     {
         private readonly RecordingNavigation navigation = new RecordingNavigation();

@@ -124,7 +124,7 @@ namespace DroidLib.Communication
         /// Never returns null; a missing adapter, a missing permission or any exception gives the
         /// list built so far.
         /// </summary>
-        public override async Task<List<InspectionTester>> RetrieveAvailableDevices(InspectionTest.TestType testType)
+        public override async Task<List<InspectionTester>> RetrieveAvailableDevices(TelroZa.Core.InspectionTest.TestType testType)
         {
             List<InspectionTester> list = new List<InspectionTester>();
 

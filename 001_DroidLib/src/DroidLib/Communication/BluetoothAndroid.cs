@@ -139,7 +139,7 @@ namespace DroidLib.Communication
                         {
                             if (appControl.CompleteAppControl)
                             {
-                                appControl.OnConnectionStatusChanged(null);
+                                appControl.OnConnectionStatusChanged(null, null);
                             }
                         }
                     }
@@ -261,7 +261,7 @@ namespace DroidLib.Communication
                 }
                 await Writer.WriteAndFlushAsync(message);
             }
-            await Log(CommunicationDirection.Outgoing, message);
+            await Log(CommunicationDirection.Out, message);
         }
         public override async void Send(int message)
         {
@@ -273,7 +273,7 @@ namespace DroidLib.Communication
             {
                 await Writer.WriteAndFlushAsync(message);
             }
-            await Log(CommunicationDirection.Outgoing, message);
+            await Log(CommunicationDirection.Out, message);
         }
 
         /// <summary>
@@ -318,7 +318,7 @@ namespace DroidLib.Communication
                     {
                         // The log entry is written before the data and stays even if the write
                         // then fails.
-                        await Log(CommunicationDirection.Outgoing, data, messageType, "");
+                        await Log(CommunicationDirection.Out, data, messageType, "");
                         await WriteDescrite(data);
                     }
                     return true;
@@ -359,7 +359,7 @@ namespace DroidLib.Communication
                     {
                         using (await CriticalLock.LockAsync())
                         {
-                            await Log(CommunicationDirection.Outgoing, data, messageType);
+                            await Log(CommunicationDirection.Out, data, messageType);
                             if (descrite)
                             {
                                 await WriteDescrite(data);

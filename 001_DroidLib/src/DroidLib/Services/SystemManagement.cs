@@ -40,15 +40,15 @@ namespace DroidLib.Services
                     // https://developer.android.com/training/dark-theme
                     if (BMMainActivity.Instance.Resources.Configuration.UiMode.HasFlag(UiMode.NightYes))
                     {
-                        themeChoice = ColorThemeChoice.DarkTheme;
+                        themeChoice = ColorThemeChoice.Dark;
                     }
                     else
                     {
-                        themeChoice = ColorThemeChoice.LightTheme;
+                        themeChoice = ColorThemeChoice.Light;
                     }
                 }
 
-                if (themeChoice == ColorThemeChoice.DarkTheme)
+                if (themeChoice == ColorThemeChoice.Dark)
                 {
                     // The style is looked up by name at run time; an unknown name gives 0.
                     var resource = BMMainActivity.Instance.Resources.GetIdentifier("MainDarkTheme", "style", BMMainActivity.Instance.ApplicationContext.PackageName);

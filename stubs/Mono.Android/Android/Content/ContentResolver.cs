@@ -13,6 +13,17 @@ namespace Android.Content
             return new EmptyCursor();
         }
 
+        /// <summary>Only file URIs have content here; they open the file.</summary>
+        public System.IO.Stream OpenInputStream(Android.Net.Uri uri)
+        {
+            string text = uri.ToString();
+            if (!text.StartsWith("file://"))
+            {
+                throw new Java.IO.IOException("No content provider for " + text);
+            }
+            return System.IO.File.OpenRead(text.Substring("file://".Length));
+        }
+
         sealed class EmptyCursor : Java.Lang.Object, ICursor
         {
             public int Count

@@ -3,10 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Autofac;
+using Autofac.Extras.CommonServiceLocator;
+using CommonServiceLocator;
+using TelroZa.Core.Helpers;
+using TelroZa.Core.Interfaces;
 using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.ViewModels.Interfaces;
 
-namespace TelroZa.Tests.MainPage
+namespace TelroZa.Tests
 {
     /// <summary>
     /// Stands in for an interface: records every call and answers with an empty value (a
@@ -26,7 +31,10 @@ namespace TelroZa.Tests.MainPage
 
         protected override object Invoke(MethodInfo targetMethod, object[] args)
         {
-            Calls.Add((targetMethod.Name, args));
+            lock (Calls)
+            {
+                Calls.Add((targetMethod.Name, args));
+            }
             return EmptyValue(targetMethod.ReturnType);
         }
 
@@ -134,6 +142,30 @@ namespace TelroZa.Tests.MainPage
         public void Remove(string key)
         {
             values.Remove(key);
+        }
+    }
+
+    /// <summary>
+    /// The view models read a few services through the service locator when they are made; this
+    /// gives them a container holding only stand-ins for those.
+    /// </summary>
+    public static class TestLocator
+    {
+        public static void Set()
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(RecordingFake<IPermissionService>.Create().Proxy).As<IPermissionService>();
+            var container = builder.Build();
+            ServiceLocator.SetLocatorProvider(() => new AutofacServiceLocator(container));
+        }
+    }
+
+    /// <summary>Runs dispatched work at once, on the calling thread.</summary>
+    public class ImmediateDispatcher : ICoreDispatcher
+    {
+        public void BeginInvoke(Action action)
+        {
+            action();
         }
     }
 }
