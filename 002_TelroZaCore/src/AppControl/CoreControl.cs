@@ -22,7 +22,7 @@ using System.Threading.Tasks;
 
 namespace TelroZa.Core.AppControl;
 
-public class CoreControl : INotifyPropertyChanged
+public class CoreControl : INotifyPropertyChanged, ITAppControl
 {
     public List<InspectionTester> AvailableTesters = new();
     
@@ -366,6 +366,12 @@ public class CoreControl : INotifyPropertyChanged
 
         CommLog = new CommunicationLog(dataService);
 
+        // The tests of the current vehicle and the station's queue, which TQueue fills.
+        AvailableTests = new TestSuite();
+        CurrentTest = new TCurrentTest();
+        QueueArray = new Dictionary<string, QueueObject>();
+        Queue = new TQueue(this);
+
         // The load is not awaited, so the constructor returns before UserList and the other lists
         // are set.
         Task.Run(async () => await UpdateDataLists());
@@ -391,6 +397,7 @@ public class CoreControl : INotifyPropertyChanged
         if (sender?.Protocol == CommunicationProtocol.Host && connected != null && appControl != null)
         {
             AppStatus.WiFiConnected = UDP.Connected;
+            AppStatus.FCConnected = sender.FCConnected;
             if (AppStatus.FCConnected)
             {
                 // Data is requested only once per connection unless a request failed, which clears
@@ -523,7 +530,7 @@ public class CoreControl : INotifyPropertyChanged
                 }
                 else
                 {
-                    k = Convert.ToDouble(QueueArray[CurrentTest.GUID].GetPredefinedValue(PreID.AbsorptionCoefficientThreshold).GetNumberFromStrFaster());
+                    double.TryParse(QueueArray[CurrentTest.GUID].GetPredefinedValue(PreID.AbsorptionCoefficientThreshold).GetNumberFromStrFaster(), out k);
                     if (k <= 0)
                     {
                         k = 1.5;
@@ -561,7 +568,7 @@ public class CoreControl : INotifyPropertyChanged
                 }
                 else
                 {
-                    k = Convert.ToDouble(qo.GetPredefinedValue(PreID.AbsorptionCoefficientThreshold).GetNumberFromStrFaster());
+                    double.TryParse(qo.GetPredefinedValue(PreID.AbsorptionCoefficientThreshold).GetNumberFromStrFaster(), out k);
                     if (k <= 0)
                     {
                         // Unlike the other customers, DK falls back to 0 rather than 1.5.
@@ -571,7 +578,7 @@ public class CoreControl : INotifyPropertyChanged
             }
             else if (Settings.CustomerIs(Customers.GhanaInspection))
             {
-                k = Convert.ToDouble(QueueArray[CurrentTest.GUID].GetPredefinedValue(PreID.AbsorptionCoefficientThreshold).GetNumberFromStrFaster());
+                double.TryParse(QueueArray[CurrentTest.GUID].GetPredefinedValue(PreID.AbsorptionCoefficientThreshold).GetNumberFromStrFaster(), out k);
                 if (k <= 0)
                 {
                     k = CurrentTest.HasTurbo ? 3 : 2.5;
@@ -579,7 +586,7 @@ public class CoreControl : INotifyPropertyChanged
             }
             else
             {
-                k = Convert.ToDouble(QueueArray[CurrentTest.GUID].GetPredefinedValue(PreID.AbsorptionCoefficientThreshold).GetNumberFromStrFaster());
+                double.TryParse(QueueArray[CurrentTest.GUID].GetPredefinedValue(PreID.AbsorptionCoefficientThreshold).GetNumberFromStrFaster(), out k);
                 if (k <= 0)
                 {
                     k = 1.5;
@@ -628,6 +635,59 @@ public class CoreControl : INotifyPropertyChanged
     public async Task<bool> ReConnect()
     {
         return await UDP.ReConnect();
+    }
+
+    /// <summary>
+    /// Connects to the station PC (Settings.LaneIP) through the container's station link and host.
+    /// </summary>
+    public async Task ConnectToPC()
+    {
+        UDP ??= ServiceLocator.Current.GetInstance<IConnectionUDP>();
+        CommHost ??= ServiceLocator.Current.GetInstance<ICommunicationHost>();
+        await CommHost.Connect();
+        await UpdateAvailableTesters();
+    }
+
+    public void Close()
+    {
+        CommHost?.Disconnect(true);
+    }
+
+    public void SettingsOnBrakeTesterSettingsChanged()
+    {
+        _ = UpdateAvailableTesters();
+    }
+
+    /// <summary>
+    /// The paired known testers, each device once, as the Bluetooth link finds them for the test
+    /// types (the emission query offers them to its gas and smoke slots); then the test slots take
+    /// theirs.
+    /// </summary>
+    public async Task UpdateAvailableTesters()
+    {
+        var testers = new List<InspectionTester>();
+        foreach (TestType testType in Enum.GetValues<TestType>())
+        {
+            var found = Bluetooth == null ? new List<InspectionTester>() : await Bluetooth.RetrieveAvailableDevices(testType);
+            testers.AddRange(found.Where(t => !testers.Any(known => known.BluetoothName == t.BluetoothName)).ToList());
+        }
+        AvailableTesters = testers;
+        AvailableTests.SetVisibleTesters(true);
+    }
+
+    public void OnBluetoothConnectionStatusChanged(bool connected)
+    {
+        BluetoothStateChanged(connected);
+    }
+
+    public void OnConnectionLost(bool networkExist)
+    {
+        SetWiFiConnectionLevel(networkExist, false);
+    }
+
+    public void UploadBraketestData(BrakeSystemIdentifier brakeSystem, string data)
+    {
+        CommHost.UploadData(brakeSystem, data);
     }
 
     /// <summary>
@@ -866,7 +926,7 @@ public class CoreControl : INotifyPropertyChanged
 
     public virtual ICoreDispatcher GetDispatcher()
     {
-        return null;
+        return new MainThreadDispatcher();
     }
 
     #region protected functions
@@ -1151,7 +1211,7 @@ public class CoreControl : INotifyPropertyChanged
             CoreDispatcher.BeginInvoke(
                                        () =>
                                        {
-                                           AvailableTests.SetVisibleTesters(true);
+                                           _ = UpdateAvailableTesters();
                                        });
         }
 

@@ -26,10 +26,15 @@ namespace TelroZa.Core.BootStrapping
 			base.Load(builder);
 
 			Register<IDataService, SQLiteDataService>(Lifetime.SingleInstance);
+			// The app control is made by the bootstrapper after the container; the station host is
+			// built on it, one for the app (CoreControl.ConnectToPC takes the same one).
+			builder.Register(c => AppControl.CoreControl.appControl).As<AppControl.CoreControl>().As<AppControl.Interfaces.ITAppControl>().ExternallyOwned();
+			Register<Communication.Interfaces.ICommunicationHost, CommunicationHost>(Lifetime.SingleInstance);
 
 			Register<IOverviewResultsViewModel, OverviewResultsViewModel>();
 			Register<IInspectionResultViewModel, InspectionResultViewModel>();
 			Register<LoginViewModel>(Lifetime.SingleInstance);
+			Register<IUserLoginViewModel, UserLoginViewModel>();
 			
 			Register<IVisualInspectionViewModel, VisualInspectionViewModel>();
 			Register<IVIFieldViewModel, VIFieldViewModel>();

@@ -108,7 +108,8 @@ namespace TelroZa.Core.Communication
         }
 
         /// <summary>
-        /// The number after a quoted key, skipping separators such as ':' and spaces.
+        /// The first number in the 10 characters after a quoted key, read as CommBoschBEAx50Gas
+        /// reads its keys.
         /// </summary>
         private static bool TryGetValue(string line, string key, out double value)
         {
@@ -119,16 +120,7 @@ namespace TelroZa.Core.Communication
                 return false;
             }
             pos += key.Length;
-            while (pos < line.Length && (line[pos] == ':' || line[pos] == '=' || line[pos] == ' ' || line[pos] == '\t'))
-            {
-                pos++;
-            }
-            int end = pos;
-            while (end < line.Length && (char.IsDigit(line[end]) || line[end] == '.' || line[end] == ',' || line[end] == '-'))
-            {
-                end++;
-            }
-            return TryParse(line.Substring(pos, end - pos), out value);
+            return TryParse(line.Substring(pos, Math.Min(10, line.Length - pos)).GetNumberFromStrFaster(), out value);
         }
 
         private static bool TryParse(string text, out double value)

@@ -226,7 +226,9 @@ namespace TelroZa.Core.Communication
             if ((Connection == null) || (!Connection.Connected)) return false;
 
             // The 250 ms interval has to be set before activation, because derived classes may
-            // start the timer in ActivateCapelec.
+            // start the timer in ActivateCapelec. The link starts its timer when it connects, so
+            // it is stopped first, or StartCAP3200 would take the start as already in progress.
+            FirstTimer.Stop();
             FirstTimer.Interval = new TimeSpan(0, 0, 0, 0, 250);
             ActivateCapelec();
 

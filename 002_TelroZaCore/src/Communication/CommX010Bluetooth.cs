@@ -7,9 +7,10 @@ namespace TelroZa.Core.Communication
 {
     /// <summary>
     /// X010 brake tester over Bluetooth or Moxa TCP. Frames from the tester:
-    /// 0x0A 0x0A, payload length (2 bytes, high first), packet id (X010_Packet), one reserved
-    /// byte, the payload (big-endian values) and the XOR check byte. Frames to the tester are
-    /// those of CommX010Direct: 0x0A 0x0A, length (1 byte), packet id, payload.
+    /// 0x0A 0x0A, payload length (2 bytes, high first), packet id (X010_Packet), the packet
+    /// number (read by the print-out), the payload (big-endian values) and the XOR check byte.
+    /// Frames to the tester are those of CommX010Direct: 0x0A 0x0A, length (1 byte), packet id,
+    /// payload.
     /// </summary>
     public class CommX010Bluetooth : CommBraketestBluetooth
     {

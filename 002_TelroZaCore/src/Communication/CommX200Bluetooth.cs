@@ -8,9 +8,9 @@ namespace TelroZa.Core.Communication
 {
     /// <summary>
     /// X200 brake tester over Bluetooth or Moxa TCP. Frames both ways: packet type (X200_Packet
-    /// from the tester, X200_Send/X200_Request to it), payload length (2 bytes, low first), two
-    /// reserved bytes, the payload and the XOR check byte. The payload starts at offset 5, where
-    /// the key data and config readers expect it.
+    /// from the tester, X200_Send/X200_Request to it), payload length (2 bytes, low first), a
+    /// reserved byte, the packet number (read by the print-out), the payload and the XOR check
+    /// byte. The payload starts at offset 5, where the key data and config readers expect it.
     /// </summary>
     public class CommX200Bluetooth : CommBraketestBluetooth
     {
@@ -94,6 +94,32 @@ namespace TelroZa.Core.Communication
             {
                 Send(Frame((byte)X200_Request.Config));
             }
+        }
+
+        /// <summary>
+        /// Sends an edited table back in an X200_Send.Config packet: the language and version
+        /// bytes, then the ByteSize bytes of arrays, as TX200Config.PopulateDataArray writes them.
+        /// </summary>
+        public override bool SendBTConfig(BraketestConfig config)
+        {
+            if (Connection == null || !Connection.Connected)
+            {
+                return false;
+            }
+            byte[] table = new byte[2 + config.ByteSize];
+            config.PopulateDataArray(table, 0);
+            Send(Frame((byte)X200_Send.Config, table));
+            return true;
+        }
+
+        /// <summary>
+        /// Sets the tester's clock with an X200_Send.DateTime packet laid out as the date and time
+        /// of its config: day, month, year (low byte first), hour, minute, second.
+        /// </summary>
+        public override async Task SendDateTime(DateTime date)
+        {
+            await Send(Frame((byte)X200_Send.DateTime, (byte)date.Day, (byte)date.Month, (byte)(date.Year & 0xFF),
+                (byte)(date.Year >> 8), (byte)date.Hour, (byte)date.Minute, (byte)date.Second));
         }
     }
 }

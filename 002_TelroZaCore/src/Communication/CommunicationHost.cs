@@ -37,6 +37,7 @@ namespace TelroZa.Core.Communication
 		int reconnect = 0;
 		
 		protected IDataService dataService = null;
+		private List<byte[]> setupData = new List<byte[]>();
 
 		protected void DoDatabaseDownloadStateChanged(DatabaseDownloadState newState, string tableName = "", int tableCount = 0, int recCount = 0)
 		{
@@ -91,6 +92,10 @@ namespace TelroZa.Core.Communication
 
 			UDP = connection;
 			TCP = tcpClient;
+			// The check polls the station (fast until it answers, see UpdateConnectionStatus); the
+			// reconnect timer is the base's, which stops itself while the link is up.
+			ConnectCheckTimer = new ThreadPoolTimerWrapper(state => { UpdateConnectionStatus(true); CheckConnection(); }, TimeSpan.FromSeconds(1));
+			ReconnectTimer = reconnectTimer;
 			// The TCP endpoint is always set up, but it connects immediately only when UDP is
 			// already up and the host version supports it.
 			tcpClient.Reset(CoreControl.appControl.Settings.LaneIP, serverPort);
@@ -174,11 +179,101 @@ namespace TelroZa.Core.Communication
 						Settings.ValidLicense = data.Length > 6 && data[6] == 1;
 						CoreControl.appControl.PerformLicenseValidation();
 						break;
+					// The tables go to the database before the reply counts as received (ConvLog
+					// below), so the lists reloaded then hold them.
+					case CommReceive.Users:
+						dataService.UpdateUsers(data).Wait();
+						CoreControl.appControl.UserList = dataService.GetUserListAsync().Result;
+						DoOnUserListReceived();
+						break;
+					case CommReceive.Classes:
+						dataService.UpdateClasses(data).Wait();
+						break;
+					case CommReceive.Setup:
+						// The basic set-up: the station's version (packed as MyVersion), name,
+						// address, city and VAT number.
+						if (Settings.SetupFromPC)
+						{
+							FieldValueExtractor setup = new FieldValueExtractor(data, 0);
+							Settings.FCVersion = (uint)setup.ExtractInt(4);
+							Settings.StationName = setup.ExtractString(false);
+							Settings.StationAddress = setup.ExtractString(false);
+							Settings.StationCity = setup.ExtractString(false);
+							Settings.StationVAT = setup.ExtractString(false);
+						}
+						break;
+					case CommReceive.Zones:
+						dataService.ReceiveZones(data).Wait();
+						break;
+					case CommReceive.Lanes:
+						dataService.ReceiveLanes(data).Wait();
+						break;
+					case CommReceive.Target_Speed_Distance:
+						dataService.ReceiveTargetSpeed(data).Wait();
+						break;
+					case CommReceive.Equipment_Types:
+						dataService.ReceiveEquipmentTypes(data).Wait();
+						break;
+					case CommReceive.Equipment:
+						dataService.ReceiveEquipment(data).Wait();
+						break;
+					case CommReceive.DB_Version:
+						// The GUID of the station database's last change; a change not yet stored
+						// here (BM_System) asks for the set-up database.
+						if (dataService.GUIDChanged(StringLib.ByteArrayToString(data, 6, MyVar.EmptyGuid.Length)).Result)
+						{
+							RequestVisualDatabase();
+						}
+						break;
+					// The set-up database: one record a Setup_Data frame between Start_Setup and
+					// Stop_Setup, stored together at the end.
+					case CommReceive.Start_Setup:
+						setupData.Clear();
+						DoDatabaseDownloadStateChanged(DatabaseDownloadState.Start);
+						break;
+					case CommReceive.Setup_Data:
+						setupData.Add(data);
+						DoDatabaseDownloadStateChanged(DatabaseDownloadState.Receiving, "", 0, setupData.Count);
+						break;
+					case CommReceive.Stop_Setup:
+						DoDatabaseDownloadStateChanged(DatabaseDownloadState.Loading);
+						dataService.GetData(setupData, (table, progress, target) => DoDatabaseDownloadStateChanged(DatabaseDownloadState.Loading, table, setupData.Count, progress)).Wait();
+						CoreControl.appControl.UpdateDataLists().Wait();
+						DoDatabaseDownloadStateChanged(DatabaseDownloadState.Stop);
+						break;
+					case CommReceive.Current_Queue:
+						CoreControl.appControl.Queue.ReceiveQueue(data).Wait();
+						DoOnQueueDataReceived();
+						break;
+					case CommReceive.TestStatus:
+						ReceiveTestStatus(data);
+						break;
+					case CommReceive.TachografResult:
+						ReceiveTachograph(data);
+						break;
+					case CommReceive.TyreScan:
+						ReceiveTyreData(data);
+						break;
+					case CommReceive.SubProductStatus:
+						ReceiveStatus(data);
+						break;
+					case CommReceive.SelectedSubProduct:
+						ReceiveSelectedSubProduct(data);
+						break;
+					case CommReceive.CreateNewVehicleStatus:
+						ReceiveCreateNewVehicleStatus(data).Wait();
+						break;
+					case CommReceive.InspectionWarning:
+						dataService.ReceiveInspectionWarning(data, Settings.FCVersion, out string warning, out string result, out int severity, out bool allowFinalize);
+						DoOnResultWarningReceived(warning, result, severity, allowFinalize);
+						break;
 					default:
 						messageUnderstood = false;
 						break;
 				}
+				e.MessageCode = data[1];
 				e.MessageUnderstood = messageUnderstood;
+				CoreControl.appControl.ConvLog.ResponseReceived(data[1]);
 			}
 			catch
 			{
@@ -742,7 +837,7 @@ namespace TelroZa.Core.Communication
 					// After a successful poll at the fast one-second rate, polling slows to five
 					// seconds. After more than three failed polls in a row it speeds back up to
 					// one second.
-					if (ConnectCheckTimer.Interval.Milliseconds == 1000)
+					if (ConnectCheckTimer.Interval.TotalMilliseconds == 1000)
 					{
 						ConnectCheckTimer.Interval = new TimeSpan(0, 0, 5);
 					}

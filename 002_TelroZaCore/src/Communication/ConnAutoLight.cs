@@ -24,9 +24,10 @@ namespace TelroZa.Core.Communication
     {
         private IAutoLight autoLightService;
         /// <summary>
-        /// Passes an empty name to the base; the real device name arrives through Connect.
+        /// The meter is the paired device whose name contains "AutoLight"; Connect(name) may name
+        /// another.
         /// </summary>
-        public ConnAutoLight(IAutoLight autoLightService) : base("")
+        public ConnAutoLight(IAutoLight autoLightService) : base("AutoLight")
         {
             this.autoLightService = autoLightService;
             // Data is pushed by the AutoLight service callback, so no request timer is used.

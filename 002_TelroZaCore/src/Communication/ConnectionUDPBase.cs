@@ -215,6 +215,8 @@ namespace TelroZa.Core.Communication
                                         if (((UDP_buffer[DoneCount - 2] << 8) | UDP_buffer[DoneCount - 1]) == blkcrc(DoneCount - 2, UDP_buffer))  // check the crc
                                         {
                                             //Received Correct data
+                                            // A good frame shows that the station answers.
+                                            FCConnected = true;
                                             int datacount = DoneCount - 2;
                                             ReceiveData = new byte[datacount];
                                             Array.Copy(UDP_buffer, 0, ReceiveData, 0, datacount);

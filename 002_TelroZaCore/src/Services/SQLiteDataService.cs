@@ -786,8 +786,8 @@ namespace TelroZa.Core.Services
 
 		public async Task<IEnumerable<SmokeItem>> GetSmokeAsync(string testGuid)
 		{
-			ConnectionTelroZa.Table<SmokeItem>()?.Where(n => n.TestGUID == testGuid);
-			return null;
+			var smokeItems = ConnectionTelroZa.Table<SmokeItem>()?.Where(n => n.TestGUID == testGuid);
+			return await smokeItems.ToListAsync();
 		}
 
 		public async Task<IEnumerable<VisualInspectionFault>> GetTempFaultsAsync(string templateguid, string testguid)

@@ -86,12 +86,18 @@ namespace TelroZa.Core.Settings
         private string serialNoKeyPairsText;
         private bool serialNoKeyPairsLoaded;
 
+        /// <summary>
+        /// Raised when an instance stores the pairs, so every instance refills its collection.
+        /// </summary>
+        private static event Action SerialNoKeyPairsSaved;
+
         public TSettings(ISettings store)
         {
             this.store = store;
             Load();
             // The station's tyre settings reply (CommunicationHost.ReceiveTyreData) is kept here.
             TyreTreadEvent.TyreScanSettings += OnTyreScanSettings;
+            SerialNoKeyPairsSaved += () => RefreshSerialNoKeyPairs(false);
         }
 
         #region Station
@@ -422,7 +428,7 @@ namespace TelroZa.Core.Settings
 
         /// <summary>
         /// The adapter serial numbers and their licence keys, as last loaded or saved. A pair list
-        /// saved by another instance is taken over on the next read.
+        /// saved by another instance is taken over when it is saved.
         /// </summary>
         public ObservableCollection<SerialNoKeyPair> SerialNoKeyPairs
         {
@@ -453,6 +459,7 @@ namespace TelroZa.Core.Settings
                 serialNoKeyPairsText = text;
                 serialNoKeyPairsLoaded = true;
             }
+            SerialNoKeyPairsSaved?.Invoke();
         }
 
         private void RefreshSerialNoKeyPairs(bool force)

@@ -361,6 +361,7 @@ namespace TelroZa.Core.ViewModels
 			if (IsReadyToSave)
 			{
 				await SaveAndSendGasAsync();
+				await SaveGasTestAsync();
 				ClearAllValues();
 				CloseTest();
 			}

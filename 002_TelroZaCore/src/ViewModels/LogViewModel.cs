@@ -129,7 +129,7 @@ namespace TelroZa.Core.ViewModels
 
 		private void ExecuteVerifyLicensedToViewLogCommand()
 		{
-			long productResult = randomNo * 87762214;
+			long productResult = (long)randomNo * 87762214;
 			IsViewLogDetailAllowed = productResult.ToString().Substring(3, 6) == Password;
 		}
 

@@ -104,6 +104,20 @@ namespace TelroZa.Core.ViewModels
             RunInDemoModeCommand = new RelayCommand(ExecuteRunInDemoModeCommand);
 
             LoadQueue();
+            // Connected to a station, the page follows its queue and the selected vehicle's tests.
+            if (AppControl?.CommHost != null)
+            {
+                AppControl.CommHost.OnQueueDataReceived += () => AppControl.CoreDispatcher.BeginInvoke(() => LoadQueue());
+                AppControl.CommHost.OnTestStatusReceived += () => AppControl.CoreDispatcher.BeginInvoke(LoadTests);
+            }
+        }
+
+        /// <summary>
+        /// Lists the tests the station gives the selected vehicle (those with a status).
+        /// </summary>
+        public void LoadTests()
+        {
+            VehicleTests = new ObservableCollection<TestDisplay>(AppControl.AvailableTests.Select(slot => new TestDisplay(slot)).Where(test => test.Visible));
         }
 
         /// <summary>

@@ -108,13 +108,13 @@ namespace TelroZa.Core.ViewModels
         }
 
         /// <summary>
-        /// Copies the config bytes into the address list by position. A config longer than 193
-        /// entries would index past the end of the list.
+        /// Copies the config bytes into the address list by position. The config holds two
+        /// trailing bytes past the 193 addresses, which are not addresses and are left out.
         /// </summary>
         private void ParseConfigData()
         {
             var data = ((TX010Config)tester.TesterConfig).aConfig;
-            for (var i = 0; i < data.Length; i++)
+            for (var i = 0; i < addressList.Count; i++)
             {
                 addressList[i].Value = data[i];
             }

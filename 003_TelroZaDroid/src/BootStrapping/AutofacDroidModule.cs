@@ -1,4 +1,5 @@
 using Android.Net.Wifi;
+using Autofac;
 using Android.Text.Format;
 using TelroZa.Core.BootStrapping;
 using TelroZa.Core.Communication;

@@ -83,7 +83,7 @@ namespace TelroZa.Droid.Communication
             }
         }
 
-        protected void DisposeSockets()
+        protected virtual void DisposeSockets()
         {
         }
 

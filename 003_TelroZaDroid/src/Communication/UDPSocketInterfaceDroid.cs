@@ -75,9 +75,9 @@ namespace TelroZa.Droid.Communication
             SocketOut = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
             SocketIn.Bind(localIPEndpoint); 
-            // For UDP, Connected is already set once BeginConnect returns, so the check below does
-            // not wait for the callback.
-            SocketOut.BeginConnect(remoteIPEndPoint, new AsyncCallback(connectCallback), SocketOut);
+            // For UDP a connect only records the remote end and completes at once, so the check
+            // below sees its result.
+            SocketOut.Connect(remoteIPEndPoint);
 
             if (SocketOut.Connected)
             {
@@ -105,7 +105,7 @@ namespace TelroZa.Droid.Communication
             SocketOut.EnableBroadcast = true;
             SocketOut.MulticastLoopback = false;
             SocketIn.Bind(localIPEndpoint);
-            SocketOut.BeginConnect(remoteIPEndPoint, new AsyncCallback(connectCallback), SocketOut);
+            SocketOut.Connect(remoteIPEndPoint);
 
             if (SocketOut.Connected)
             {
@@ -127,7 +127,8 @@ namespace TelroZa.Droid.Communication
             IsConnected = true;
             // The buffer is 32768 bytes, so a single receive takes datagrams up to that size.
             StateObject readState = new StateObject(MAX_BUF_LENGHT, SocketIn);
-            SocketIn.BeginReceive(readState.sBuffer, 0, readState.sBuffer.Length, SocketFlags.None, new AsyncCallback(receiveCallback), readState);
+            EndPoint anySender = new IPEndPoint(IPAddress.Any, 0);
+            SocketIn.BeginReceiveFrom(readState.sBuffer, 0, readState.sBuffer.Length, SocketFlags.None, ref anySender, new AsyncCallback(receiveCallback), readState);
 
         }
 
@@ -135,15 +136,38 @@ namespace TelroZa.Droid.Communication
         {
             StateObject readState = (StateObject)asyncReceive.AsyncState;
             int bytesRead;
-            // When no peer is known yet, ReceiveFrom reads the next datagram and records its
-            // sender.
+            // When no peer is known yet, the sender of this datagram is recorded as the peer.
+            EndPoint sender = new IPEndPoint(IPAddress.Any, 0);
+            try
+            {
+                bytesRead = readState.sSocket.EndReceiveFrom(asyncReceive, ref sender);
+            }
+            catch (Exception)
+            {
+                // The socket was closed (DisposeSockets), which ends its receiving.
+                return;
+            }
             if (((IPEndPoint)ConnectedEndPoint).Address == IPAddress.Any)
-                bytesRead = readState.sSocket.ReceiveFrom(readState.sBuffer, ref ConnectedEndPoint);
-            else
-                bytesRead = readState.sSocket.EndReceive(asyncReceive);
+                ConnectedEndPoint = sender;
             
             ParseMessageReceived(readState.sBuffer, bytesRead);
-            SocketIn.BeginReceive(readState.sBuffer, 0, readState.sBuffer.Length, SocketFlags.None, new AsyncCallback(receiveCallback), readState);
+            EndPoint anySender = new IPEndPoint(IPAddress.Any, 0);
+            try
+            {
+                readState.sSocket.BeginReceiveFrom(readState.sBuffer, 0, readState.sBuffer.Length, SocketFlags.None, ref anySender, new AsyncCallback(receiveCallback), readState);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Frees the ports, so a later Connect can bind them again; a receive still pending ends.
+        /// </summary>
+        protected override void DisposeSockets()
+        {
+            SocketIn?.Close();
+            SocketOut?.Close();
         }
 
         public async Task Send(byte[] data)

@@ -1,4 +1,6 @@
+using System.Linq;
 using Autofac;
+using TelroZa.Core;
 using TelroZa.Core.AppControl;
 using TelroZa.Core.AppControl.Interfaces;
 using TelroZa.Core.Communication.Interfaces;
@@ -53,11 +55,15 @@ namespace TelroZa.Bootstrapping
                                               container.Resolve<TSettings>(),
                                               container.Resolve<MessageBroker>());
             coreControl.AppStatus = container.Resolve<ITAppStatus>();
+            // The Bluetooth link the test slots and the emission query take their paired testers from.
+            coreControl.Bluetooth = container.Resolve<IBluetooth>();
             coreControl.StandAloneMode = true;
             coreControl.CompleteAppControl = false;
             // The OBD view models put their OBD test in the current test slot; in the full app the
-            // test selection sets the slot, stand-alone nothing else does.
+            // test selection sets the slot, stand-alone nothing else does. Its tester is the known
+            // OBD adapter, whose Bluetooth name the OBD link connects to.
             coreControl.CurrentTestSlot = new TestSlot(TestType.OBD);
+            coreControl.CurrentTestSlot.SelectAvailableTesters(KnownBluetoothTesters.Instance.ToList());
         }
     }
 }

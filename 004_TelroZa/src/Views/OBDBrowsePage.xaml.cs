@@ -21,6 +21,7 @@ namespace TelroZa.Views
             base.OnAppearing();
             // OnDisappearing and Picker_Focused rely on this being set first.
             viewmodel = (OBDBrowseViewModel)BindingContext;
+            viewmodel.OnAppearing();
         }
 
         protected override void OnDisappearing()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using TelroZa.Core.AppControl;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Helpers;
@@ -27,6 +28,28 @@ namespace TelroZa.Tests.Braketest
             public UdpConnection()
             {
                 Protocol = ConnectionProtocol.UDP;
+            }
+        }
+
+        /// <summary>
+        /// A serial link (Bluetooth) whose received bytes the test hands in and whose sent frames
+        /// it reads.
+        /// </summary>
+        public class SerialLink : BluetoothBase
+        {
+            public List<byte[]> Sent { get; } = new List<byte[]>();
+
+            public SerialLink() : base("BM TEST-01")
+            {
+                Connected = true;
+            }
+
+            public void Deliver(params byte[] data) => Receive(data);
+
+            public override Task<bool> Send(byte[] data, int messageType = 0, bool descrite = false)
+            {
+                Sent.Add(data);
+                return Task.FromResult(true);
             }
         }
     }

@@ -214,6 +214,9 @@ namespace DroidLib.Communication
                 return new byte[0];
             }
             byte[] aBuffer = new byte[bufferSize];
+            // A read of a socket that has since been closed ends with no bytes or fails; neither
+            // tells anything of the link a reconnect has made.
+            BluetoothSocket reading = socket;
             try
             {
                 // Counts reads in progress; it goes back to zero only after a read succeeds.
@@ -224,17 +227,17 @@ namespace DroidLib.Communication
                     Array.Resize(ref aBuffer, read);
                 }
                 connectionAttempt = 0;
-                SetConnectionStatus(ConnectIntention.Connected, true);
+                if (read > 0) SetConnectionStatus(ConnectIntention.Connected, true);
             }
             catch (Java.IO.IOException ex)
             {
                 aBuffer = new byte[0];
-                SetConnectionStatus(ConnectIntention.HoldConnection, false);
+                if (reading == socket) SetConnectionStatus(ConnectIntention.HoldConnection, false);
             }
             catch (System.Exception ex)
             {
                 aBuffer = new byte[0];
-                SetConnectionStatus(ConnectIntention.HoldConnection, false);
+                if (reading == socket) SetConnectionStatus(ConnectIntention.HoldConnection, false);
             }
 
             return aBuffer;

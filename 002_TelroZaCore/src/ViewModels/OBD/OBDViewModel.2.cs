@@ -198,7 +198,8 @@ namespace TelroZa.Core.ViewModels.OBD
 			// Handlers are hooked before Connect so early status changes and data are not missed.
 			Communication.OnCommunicationStatusChangedEvent += OnConnectionStatusChanged;
 			Communication.OnData += this.ReceiveData;
-			Communication.Connect();
+			// A link another OBD page holds is taken over when this page appears.
+			if (!Communication.Connection.Connected) Communication.Connect();
 		}
 
 		protected virtual bool ReceiveData(byte[] data)
@@ -347,6 +348,8 @@ namespace TelroZa.Core.ViewModels.OBD
 		public override void OnAppearing()
 		{
 			base.OnAppearing();
+			// The OBD pages share one Bluetooth link; the page left last has stopped it.
+			if (Communication.Connection.Intention == TelroZa.Core.Communication.ConnectionBase.ConnectIntention.Disconnect) Communication.Start();
 		}
 
 		public override void OnDisappearing()

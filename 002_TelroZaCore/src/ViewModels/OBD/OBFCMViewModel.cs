@@ -819,7 +819,7 @@ public string RestFullRequest { get; set; } = "nothing yet";
              */
             var client = new RestClient(path);
             string JSONString = JsonConvert.SerializeObject(data);
-            var request = new RestRequest();
+            var request = new RestRequest("", Method.Post);
             request.AddStringBody(JSONString, ContentType.Json);
             RestFullRequest = JSONString;
             OnPropertyChanged(nameof(RestFullRequest));
@@ -884,11 +884,11 @@ public string RestFullRequest { get; set; } = "nothing yet";
                 OBFCM_Synsdata data = PrepareSynsdata();
                 if (this.settings.UseTestEndpoint)
                 {
-                    PostOBFCM(data, "https://obfcm-dev.inspection.example:4443/api/obfcm.php", "<test-auth-token>");
+                    PostOBFCM(data, this.settings.SynsdataTestEndpoint, "<test-auth-token>");
                 }
                 else
                 {
-                    PostOBFCM(data, "https://obfcm.inspection.example/api/obfcm.php", "<production-auth-token>");
+                    PostOBFCM(data, this.settings.SynsdataEndpoint, "<production-auth-token>");
                 }
             }
             catch (Exception e)
@@ -982,8 +982,12 @@ public string RestFullRequest { get; set; } = "nothing yet";
             OBDDataRequired = false;
             OBDDataRetrievalPermissionGranted = false;
             Responses.Clear();
+            DTCValues.Clear();
             GetOBDValue(OBDValueEnum.SerialNo).SetValue("0000-00000");
             GetOBDValue(OBDValueEnum.Protocol).SetValue("");
+            // The text and yes/no values take no number, so they are emptied by themselves.
+            GetOBDValue(OBDValueEnum.Vin).SetValue("");
+            GetOBDValue(OBDValueEnum.MIL).SetValue(null);
             if (!CoreControl.appControl.StandAloneMode)
             {
                 VINInput = CoreControl.appControl.Queue.CurrentQueueObject.GetPredefinedValue(PreID.VIN);
@@ -998,7 +1002,8 @@ public string RestFullRequest { get; set; } = "nothing yet";
             }
             foreach (var obdValue in OBFCMValues)
             {
-                obdValue.SetValue(0);
+                // As text, so the decimal values take the zero as well as the whole ones.
+                obdValue.SetValue("0");
             }
             // The reconnect comes after the values are reset so that no stale reply lands in the
             // cleared fields.
@@ -1210,6 +1215,8 @@ public string RestFullRequest { get; set; } = "nothing yet";
                         {
                             PendingCommandID += 1;
                             CommandAcknowledged = false;
+                            // Without consent the OBFCM steps are skipped and the run ends here.
+                            if (PendingCommandID >= OBDCommandType.QueryTotal && !ShowOBFCMData) PendingCommandID = OBDCommandType.Idle;
                             if (PendingCommandID == OBDCommandType.Idle)
                             {
                                 if (ShowOBFCMData)

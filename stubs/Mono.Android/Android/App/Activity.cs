@@ -1,7 +1,8 @@
-// Stands in for Android.App.Activity: the screen the app runs in. Starting another activity
-// prints its intent on the console (no other app is there to answer).
+// Stands in for Android.App.Activity: the screen the app runs in, with its window and action bar.
+// Starting another activity prints its intent on the console (no other app is there to answer).
 using Android.Content;
 using Android.OS;
+using Android.Views;
 
 namespace Android.App
 {
@@ -10,9 +11,18 @@ namespace Android.App
         /// <summary>The style resource id last given to SetTheme.</summary>
         internal int ThemeResId { get; private set; }
 
+        Window window;
+
         public Application Application
         {
             get { return Application.Instance; }
+        }
+
+        public ActionBar ActionBar { get; } = new ActionBar();
+
+        public Window Window
+        {
+            get { return window ?? (window = new Window(this)); }
         }
 
         protected internal virtual void OnCreate(Bundle savedInstanceState)

@@ -23,6 +23,7 @@ namespace Android.OS
         static readonly List<LoopTimer> timers = new List<LoopTimer>();
         static readonly AutoResetEvent wake = new AutoResetEvent(false);
         static readonly Stopwatch clock = Stopwatch.StartNew();
+        static TimeSpan skipped = TimeSpan.Zero;
         static TextWriter output = TextWriter.Synchronized(Console.Out);
         static int threadId = -1;
 
@@ -37,6 +38,12 @@ namespace Android.OS
         {
             output.WriteLine(text);
             output.Flush();
+        }
+
+        /// <summary>The loop's clock: real time, plus the time a test skipped (SkipToNextTimer).</summary>
+        static TimeSpan Now
+        {
+            get { return clock.Elapsed + skipped; }
         }
 
         internal static bool IsMainThread
@@ -71,7 +78,7 @@ namespace Android.OS
         {
             lock (gate)
             {
-                timers.Add(new LoopTimer { Interval = interval, Due = clock.Elapsed + interval, Callback = callback });
+                timers.Add(new LoopTimer { Interval = interval, Due = Now + interval, Callback = callback });
             }
             wake.Set();
         }
@@ -79,6 +86,16 @@ namespace Android.OS
         internal static void Wake()
         {
             wake.Set();
+        }
+
+        /// <summary>Drops the work and timers still waiting: the loop has ended.</summary>
+        internal static void Clear()
+        {
+            lock (gate)
+            {
+                work.Clear();
+                timers.Clear();
+            }
         }
 
         /// <summary>Runs the work queued so far and the timers that are due; returns how many ran.</summary>
@@ -97,7 +114,7 @@ namespace Android.OS
                 count++;
             }
 
-            TimeSpan now = clock.Elapsed;
+            TimeSpan now = Now;
             List<LoopTimer> due = new List<LoopTimer>();
             lock (gate)
             {
@@ -117,7 +134,7 @@ namespace Android.OS
                 {
                     if (again)
                     {
-                        timer.Due = clock.Elapsed + timer.Interval;
+                        timer.Due = Now + timer.Interval;
                     }
                     else
                     {
@@ -127,6 +144,36 @@ namespace Android.OS
                 count++;
             }
             return count;
+        }
+
+        /// <summary>
+        /// For tests only: when no work is queued, moves the clock on to the next timer's due
+        /// time, as if that time had passed, so RunPending runs it. Nothing else skips time, so
+        /// a run keeps real time. False when work is queued or no timer is waiting.
+        /// </summary>
+        internal static bool SkipToNextTimer()
+        {
+            lock (gate)
+            {
+                if (work.Count > 0 || timers.Count == 0)
+                {
+                    return false;
+                }
+                TimeSpan next = TimeSpan.MaxValue;
+                foreach (LoopTimer timer in timers)
+                {
+                    if (timer.Due < next)
+                    {
+                        next = timer.Due;
+                    }
+                }
+                TimeSpan now = Now;
+                if (next > now)
+                {
+                    skipped += next - now;
+                }
+                return true;
+            }
         }
 
         /// <summary>Blocks until work is posted, a timer falls due, or max has passed.</summary>
@@ -139,7 +186,7 @@ namespace Android.OS
                 {
                     return;
                 }
-                TimeSpan now = clock.Elapsed;
+                TimeSpan now = Now;
                 foreach (LoopTimer timer in timers)
                 {
                     TimeSpan untilDue = timer.Due - now;

@@ -18,6 +18,8 @@ namespace Xamarin.Forms
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
+            // Android always has the app's personal folder (SpecialFolder.Personal, here $HOME/Documents).
+            System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.Create);
             MainLoop.Adopt();
             Device.PlatformServices = new ConsolePlatformServices();
             Device.Info = new ConsoleDeviceInfo();

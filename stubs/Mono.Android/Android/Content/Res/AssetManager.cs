@@ -13,5 +13,15 @@ namespace Android.Content.Res
         {
             return File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Assets", fileName));
         }
+
+        /// <summary>The asset to play or read; an IOException when there is none.</summary>
+        public AssetFileDescriptor OpenFd(string fileName)
+        {
+            if (!File.Exists(Path.Combine(AppContext.BaseDirectory, "Assets", fileName)))
+            {
+                throw new Java.IO.IOException(fileName);
+            }
+            return new AssetFileDescriptor(fileName);
+        }
     }
 }

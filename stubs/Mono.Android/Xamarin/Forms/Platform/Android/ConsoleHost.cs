@@ -4,12 +4,14 @@
 // console (ConsoleScreen) whenever the page or an alert changes, and takes these commands:
 //   tap TEXT           button, toolbar item, tab or list row whose text matches; runs its command
 //   type FIELD TEXT    entry or picker by placeholder, caption, automation id or x:Name
-//   toggle TEXT        switch or check box by its caption or automation id
+//   toggle TEXT        switch or check box by its caption (the label before it, else the label
+//                      after it on its row) or automation id
 //   answer BUTTON      answers the alert or action sheet on top
 //   back               the back button
 //   show               prints the page again
-//   quit               ends the loop
-// A host program calls RunMainLoop; a test may call Execute, RunUntilIdle and Render itself.
+//   quit               ends the loop (the work and timers still waiting are dropped)
+// A host program calls RunMainLoop; a test may call Execute, RunUntilIdle and Render itself, and
+// SkipToNextTimer to have the timers fire without waiting out their time (a run keeps real time).
 // Whichever thread calls them is the main thread.
 using System;
 using System.Collections.Concurrent;
@@ -130,6 +132,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 case "quit":
                     quitRequested = true;
+                    MainLoop.Clear();
                     return false;
                 case "show":
                     PrintScreen();
@@ -171,6 +174,25 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         public static bool RunUntilIdle(int maxMilliseconds = 2000)
         {
+            return RunUntilQuiet(maxMilliseconds, quiet);
+        }
+
+        /// <summary>
+        /// For tests only: runs the loop until nothing has happened on it for quietMilliseconds
+        /// (long enough for a device's reply over its socket to come in), then moves the loop's
+        /// clock on to the next timer, as if its time had passed, so the next run of the loop
+        /// fires it. False when no timer is waiting (or the loop never went quiet within
+        /// maxMilliseconds); then nothing is skipped.
+        /// </summary>
+        public static bool SkipToNextTimer(int quietMilliseconds = 400, int maxMilliseconds = 5000)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            RunUntilQuiet(maxMilliseconds, TimeSpan.FromMilliseconds(quietMilliseconds));
+            return clock.ElapsedMilliseconds < maxMilliseconds && !quitRequested && MainLoop.SkipToNextTimer();
+        }
+
+        static bool RunUntilQuiet(int maxMilliseconds, TimeSpan quietFor)
+        {
             MainLoop.Adopt();
             bool printed = false;
             Stopwatch clock = Stopwatch.StartNew();
@@ -185,7 +207,7 @@ namespace Xamarin.Forms.Platform.Android
                     quietSince = clock.Elapsed;
                     continue;
                 }
-                TimeSpan left = quiet - (clock.Elapsed - quietSince);
+                TimeSpan left = quietFor - (clock.Elapsed - quietSince);
                 if (left <= TimeSpan.Zero)
                 {
                     break;

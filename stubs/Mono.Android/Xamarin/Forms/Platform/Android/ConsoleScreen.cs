@@ -67,6 +67,9 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>A caption this part showed that the part before it wrote as a label.</summary>
         string takenCaption;
 
+        /// <summary>The label after this part on its row, whose text this part showed as its caption.</summary>
+        Label takenNextLabel;
+
         public string Text
         {
             get { return string.Join(System.Environment.NewLine, Lines); }
@@ -292,6 +295,10 @@ namespace Xamarin.Forms.Platform.Android
             {
                 ConsoleScreen part = new ConsoleScreen();
                 part.Write(view);
+                if (parts.Count > 0 && ReferenceEquals(parts[parts.Count - 1].takenNextLabel, view))
+                {
+                    part.Lines.Clear();
+                }
                 if (part.takenCaption != null && parts.Count > 0 && parts[parts.Count - 1].Lines.SequenceEqual(new[] { part.takenCaption }))
                 {
                     parts[parts.Count - 1].Lines.Clear();
@@ -317,7 +324,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             string caption = CaptionOf(input);
             string label = FirstOf(input.Placeholder, caption, input.AutomationId, input.GetType().Name.ToLowerInvariant());
-            TakeCaption(caption, label);
+            TakeCaption(input, caption, label);
             string value = input.Text ?? "";
             if (input is Entry entry && entry.IsPassword)
             {
@@ -331,7 +338,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             string caption = CaptionOf(picker);
             string label = FirstOf(picker.Title, caption, picker.AutomationId, "picker");
-            TakeCaption(caption, label);
+            TakeCaption(picker, caption, label);
             string selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "";
             Lines.Add(label + ": [" + selected + "] choices: " + string.Join(" | ", picker.Items) + Disabled(picker));
             AddControl(ControlKind.Field, picker, typed =>
@@ -348,7 +355,7 @@ namespace Xamarin.Forms.Platform.Android
         void WriteToggle(View view, bool on, Action flip)
         {
             string caption = FirstOf(CaptionOf(view), view.AutomationId, view.GetType().Name.ToLowerInvariant());
-            TakeCaption(CaptionOf(view), caption);
+            TakeCaption(view, CaptionOf(view), caption);
             Lines.Add("[" + (on ? "x" : " ") + "] " + caption + Disabled(view));
             AddControl(ControlKind.Toggle, view, _ => flip(), CaptionOf(view), view.AutomationId);
         }
@@ -464,15 +471,20 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>
         /// When the control is shown with the caption of the label before it, that label's own
-        /// line (just written, here or in the part beside it) is dropped.
+        /// line (just written, here or in the part beside it) is dropped; when with the caption of
+        /// the label after it on its row, that label is not written (WriteRow).
         /// </summary>
-        void TakeCaption(string caption, string shownAs)
+        void TakeCaption(View view, string caption, string shownAs)
         {
             if (caption == null || caption != shownAs)
             {
                 return;
             }
-            if (Lines.Count > 0 && Lines[Lines.Count - 1] == caption)
+            if (LabelBefore(view) == null)
+            {
+                takenNextLabel = LabelAfter(view);
+            }
+            else if (Lines.Count > 0 && Lines[Lines.Count - 1] == caption)
             {
                 Lines.RemoveAt(Lines.Count - 1);
             }
@@ -505,18 +517,46 @@ namespace Xamarin.Forms.Platform.Android
             return label.Text;
         }
 
-        /// <summary>The text of the label just before the element in its layout, if any.</summary>
+        /// <summary>
+        /// The text of the label just before the element in its layout, else of the label just
+        /// after it on the same row (a switch with its text on the right), if any.
+        /// </summary>
         static string CaptionOf(View view)
+        {
+            Label label = LabelBefore(view) ?? LabelAfter(view);
+            return label == null ? null : TextOf(label);
+        }
+
+        static Label LabelBefore(View view)
         {
             if (view.Parent is Layout<View> layout)
             {
                 int index = layout.Children.IndexOf(view);
                 if (index > 0 && layout.Children[index - 1] is Label label && label.IsVisible)
                 {
-                    return TextOf(label);
+                    return label;
                 }
             }
             return null;
+        }
+
+        /// <summary>The label next after the element on its row, as WriteRow orders the row.</summary>
+        static Label LabelAfter(View view)
+        {
+            List<View> row;
+            switch (view.Parent)
+            {
+                case StackLayout stack when stack.Orientation == StackOrientation.Horizontal:
+                    row = stack.Children.ToList();
+                    break;
+                case Grid grid:
+                    row = grid.Children.Where(c => Grid.GetRow(c) == Grid.GetRow(view)).OrderBy(Grid.GetColumn).ToList();
+                    break;
+                default:
+                    return null;
+            }
+            int index = row.IndexOf(view);
+            return index + 1 < row.Count && row[index + 1] is Label label && label.IsVisible ? label : null;
         }
 
         static string FirstOf(params string[] texts)
