@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using TelroZa.Core.Enums;
+using TelroZa.Core.Helpers;
 using TelroZa.Core.Settings;
 using Xunit;
 
@@ -61,6 +62,15 @@ namespace TelroZa.Tests.Settings
             settings.LoadSetting(share);
             Assert.Equal("default", share.Value);
             Assert.Single(settings.BackupList());
+        }
+
+        [Fact]
+        public void KeysAreTranslatedWordByWord_AndAnUnknownKeyComesBackWithoutItsUnderscore()
+        {
+            Assert.Equal("Gem", LanguageManager.Translate("_Save"));
+            Assert.Equal("Afslut Fejl!", LanguageManager.Translate("_Exit _Fault!"));
+            Assert.Equal("NoSuchKey", LanguageManager.Translate("_NoSuchKey"));
+            Assert.Equal("Standard", LanguageManager.Translate("_NoSuchKey", "Standard"));
         }
     }
 }
