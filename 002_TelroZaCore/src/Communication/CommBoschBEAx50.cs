@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Text;
 using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.ViewModels.Interfaces;
 
@@ -36,7 +35,7 @@ namespace TelroZa.Core.Communication
                     int tag = received.IndexOf((byte)'<');
                     if (tag >= 0 && (lineEnd < 0 || tag < lineEnd))
                     {
-                        string text = Text(received, received.Count);
+                        string text = StringLib.ByteArrayToString(received.ToArray());
                         int end = text.IndexOf(ReportEnd);
                         if (end < 0)
                         {
@@ -73,16 +72,6 @@ namespace TelroZa.Core.Communication
                     }
                 }
             }
-        }
-
-        private static string Text(List<byte> bytes, int count)
-        {
-            StringBuilder builder = new StringBuilder(count);
-            for (int i = 0; i < count; i++)
-            {
-                builder.Append((char)bytes[i]);
-            }
-            return builder.ToString();
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Text;
 using System.Xml;
 using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.ViewModels.Interfaces;
@@ -28,7 +27,7 @@ namespace TelroZa.Core.Communication
             {
                 return;
             }
-            string line = Text(data, length);
+            string line = StringLib.ByteArrayToString(data, 0, length);
             if (TryGetValue(line, "\"K\"", out double k))
             {
                 smokeViewModel.CurrentTest.KLive = k;
@@ -95,16 +94,6 @@ namespace TelroZa.Core.Communication
                 smokeViewModel.CurrentTest.Opacity = Math.Round(nSum / nCount, 1);
             }
             smokeViewModel.CurrentTest.FinalKValueReceived = true;
-        }
-
-        private static string Text(byte[] data, int length)
-        {
-            StringBuilder builder = new StringBuilder(length);
-            for (int i = 0; i < length && i < data.Length; i++)
-            {
-                builder.Append((char)data[i]);
-            }
-            return builder.ToString();
         }
 
         /// <summary>

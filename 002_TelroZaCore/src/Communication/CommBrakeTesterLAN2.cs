@@ -16,7 +16,7 @@ namespace TelroZa.Core.Communication
     {
         private const int DataStart = 6;
 
-        public event Action<TesterIdentification> OnTesterIdentification;
+        public event OnTesterIdentificationEventHandler OnTesterIdentification;
 
         public CommBrakeTesterLAN2(IConnectionUDPLAN connection, INetworkTCP networkDevice, TSettings settings)
             : base(connection, networkDevice, settings)

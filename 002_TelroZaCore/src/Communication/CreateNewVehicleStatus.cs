@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.Text;
 
 namespace TelroZa.Core.Communication
 {
@@ -102,13 +101,8 @@ namespace TelroZa.Core.Communication
                 pos = start;
                 return false;
             }
-            StringBuilder builder = new StringBuilder(length);
-            for (int i = 0; i < length; i++)
-            {
-                builder.Append((char)data[pos + i]);
-            }
+            text = data.ByteArrayToString(pos, length);
             pos += length;
-            text = builder.ToString();
             return true;
         }
     }

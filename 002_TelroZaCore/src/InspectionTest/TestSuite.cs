@@ -54,17 +54,15 @@ namespace TelroZa.Core.InspectionTest
         }
 
         /// <summary>
-        /// Fills each slot's testers from the paired Bluetooth testers that can run it; with
-        /// visible false every slot's tester list is emptied.
+        /// Fills each slot's testers from the paired testers the app control listed
+        /// (CoreControl.AvailableTesters), the slot keeping those that can run it; with visible
+        /// false every slot's tester list is emptied.
         /// </summary>
         public async void SetVisibleTesters(bool visible)
         {
-            var bluetooth = CoreControl.appControl?.Bluetooth;
+            var testers = visible ? CoreControl.appControl?.AvailableTesters : null;
             foreach (var slot in this.ToList())
             {
-                var testers = visible && bluetooth != null
-                    ? await bluetooth.RetrieveAvailableDevices(slot.ID)
-                    : new List<InspectionTester>();
                 await slot.SelectAvailableTesters(testers);
             }
         }

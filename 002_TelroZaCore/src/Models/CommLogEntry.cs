@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using SQLite;
 using TelroZa.Core.Communication;
 
@@ -68,23 +67,7 @@ namespace TelroZa.Core.Models
         /// Each byte as the character of the same code (0-255), as the packets are built.
         /// </summary>
         [Ignore]
-        public string RawDataAsString
-        {
-            get
-            {
-                if (RawData == null)
-                {
-                    return string.Empty;
-                }
-
-                StringBuilder builder = new StringBuilder(RawData.Length);
-                foreach (byte b in RawData)
-                {
-                    builder.Append((char)b);
-                }
-                return builder.ToString();
-            }
-        }
+        public string RawDataAsString => RawData == null ? string.Empty : RawData.ByteArrayToString();
 
         [Ignore]
         public int DataSize => RawData == null ? 0 : RawData.Length;

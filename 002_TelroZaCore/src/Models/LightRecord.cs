@@ -1,6 +1,5 @@
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using SQLite;
+using TelroZa.Core.ViewModels;
 
 namespace TelroZa.Core.Models
 {
@@ -8,7 +7,7 @@ namespace TelroZa.Core.Models
     /// The result of one light in the headlight test, filled by the headlight testers and by the
     /// station's headlight data. One row per test GUID and light, so saving again replaces it.
     /// </summary>
-    public class LightRecord : ITransferable, INotifyPropertyChanged
+    public class LightRecord : NotifyPropertyBaseClass, ITransferable
     {
         private int typeOfLight;
         private byte bulbType;
@@ -29,8 +28,6 @@ namespace TelroZa.Core.Models
         private double breakPointY;
         private double shadowZoneIntensity;
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
         [Indexed(Name = "LightOfTest", Order = 1, Unique = true)]
         public string TestGUID { get; set; }
 
@@ -38,41 +35,41 @@ namespace TelroZa.Core.Models
         /// The light: 1/2 high beam left/right, 3/4 low beam, 5/6 fog, 7/8 second high beam.
         /// </summary>
         [Indexed(Name = "LightOfTest", Order = 2, Unique = true)]
-        public int TypeOfLight { get => typeOfLight; set => Set(ref typeOfLight, value); }
+        public int TypeOfLight { get => typeOfLight; set => SetProperty(ref typeOfLight, value); }
 
-        public byte BulbType { get => bulbType; set => Set(ref bulbType, value); }
+        public byte BulbType { get => bulbType; set => SetProperty(ref bulbType, value); }
 
-        public byte HeightGroup { get => heightGroup; set => Set(ref heightGroup, value); }
+        public byte HeightGroup { get => heightGroup; set => SetProperty(ref heightGroup, value); }
 
-        public int Evaluation { get => evaluation; set => Set(ref evaluation, value); }
+        public int Evaluation { get => evaluation; set => SetProperty(ref evaluation, value); }
 
-        public double Intensity { get => intensity; set => Set(ref intensity, value); }
+        public double Intensity { get => intensity; set => SetProperty(ref intensity, value); }
 
-        public double IntensityHot { get => intensityHot; set => Set(ref intensityHot, value); }
+        public double IntensityHot { get => intensityHot; set => SetProperty(ref intensityHot, value); }
 
-        public double Glare { get => glare; set => Set(ref glare, value); }
+        public double Glare { get => glare; set => SetProperty(ref glare, value); }
 
-        public double Height { get => height; set => Set(ref height, value); }
+        public double Height { get => height; set => SetProperty(ref height, value); }
 
-        public double PitchAngle { get => pitchAngle; set => Set(ref pitchAngle, value); }
+        public double PitchAngle { get => pitchAngle; set => SetProperty(ref pitchAngle, value); }
 
-        public double RollAngle { get => rollAngle; set => Set(ref rollAngle, value); }
+        public double RollAngle { get => rollAngle; set => SetProperty(ref rollAngle, value); }
 
-        public double YawAngle { get => yawAngle; set => Set(ref yawAngle, value); }
+        public double YawAngle { get => yawAngle; set => SetProperty(ref yawAngle, value); }
 
-        public double PreAimX { get => preAimX; set => Set(ref preAimX, value); }
+        public double PreAimX { get => preAimX; set => SetProperty(ref preAimX, value); }
 
-        public double PreAimY { get => preAimY; set => Set(ref preAimY, value); }
+        public double PreAimY { get => preAimY; set => SetProperty(ref preAimY, value); }
 
-        public double AfterAimX { get => afterAimX; set => Set(ref afterAimX, value); }
+        public double AfterAimX { get => afterAimX; set => SetProperty(ref afterAimX, value); }
 
-        public double AfterAimY { get => afterAimY; set => Set(ref afterAimY, value); }
+        public double AfterAimY { get => afterAimY; set => SetProperty(ref afterAimY, value); }
 
-        public double BreakPointX { get => breakPointX; set => Set(ref breakPointX, value); }
+        public double BreakPointX { get => breakPointX; set => SetProperty(ref breakPointX, value); }
 
-        public double BreakPointY { get => breakPointY; set => Set(ref breakPointY, value); }
+        public double BreakPointY { get => breakPointY; set => SetProperty(ref breakPointY, value); }
 
-        public double ShadowZoneIntensity { get => shadowZoneIntensity; set => Set(ref shadowZoneIntensity, value); }
+        public double ShadowZoneIntensity { get => shadowZoneIntensity; set => SetProperty(ref shadowZoneIntensity, value); }
 
         public void Load(FieldValueExtractor oExtractor)
         {
@@ -98,15 +95,6 @@ namespace TelroZa.Core.Models
             BreakPointX = oExtractor.ExtractFloat();
             BreakPointY = oExtractor.ExtractFloat();
             ShadowZoneIntensity = oExtractor.ExtractFloat();
-        }
-
-        private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (!Equals(field, value))
-            {
-                field = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-            }
         }
     }
 }

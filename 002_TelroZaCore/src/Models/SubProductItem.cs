@@ -1,6 +1,6 @@
-using System.ComponentModel;
 using System.Linq;
 using TelroZa.Core.AppControl;
+using TelroZa.Core.ViewModels;
 
 namespace TelroZa.Core.Models
 {
@@ -8,7 +8,7 @@ namespace TelroZa.Core.Models
     /// A sub-product of the current test as the station reports it, with the operator's choice:
     /// selected or not, and the lane it is to be done on.
     /// </summary>
-    public class SubProductItem : INotifyPropertyChanged
+    public class SubProductItem : NotifyPropertyBaseClass
     {
         /// <summary>
         /// The lane given to a selected sub-product that has none.
@@ -17,8 +17,6 @@ namespace TelroZa.Core.Models
 
         private bool selected;
         private int laneIndex = -1;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string SubProductGuid { get; set; }
 
@@ -46,8 +44,7 @@ namespace TelroZa.Core.Models
             set
             {
                 laneIndex = value;
-                OnPropertyChanged(nameof(LaneIndex));
-                OnPropertyChanged(nameof(LaneItem));
+                OnPropertyChanged(nameof(LaneIndex), nameof(LaneItem));
             }
         }
 
@@ -55,10 +52,5 @@ namespace TelroZa.Core.Models
         /// The lane at LaneIndex, or null when none is chosen.
         /// </summary>
         public Lane LaneItem => laneIndex < 0 ? null : CoreControl.appControl?.LaneList?.ElementAtOrDefault(laneIndex);
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-        }
     }
 }

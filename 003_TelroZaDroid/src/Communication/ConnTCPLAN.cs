@@ -26,11 +26,5 @@ namespace TelroZa.Droid.Communication
             Port = port;
             return await Connect();
         }
-
-        public override async Task<bool> Connect(string name)
-        {
-            await base.Connect(name);
-            return await Open();
-        }
     }
 }

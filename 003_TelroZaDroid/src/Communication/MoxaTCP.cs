@@ -1,4 +1,3 @@
-using System.Threading.Tasks;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Communication.Interfaces;
 
@@ -21,12 +20,6 @@ namespace TelroZa.Droid.Communication
         {
             Protocol = ConnectionProtocol.MoxaTCP;
             SetEndpoint(ipAddress, DefaultPort);
-        }
-
-        public override async Task<bool> Connect(string name)
-        {
-            await base.Connect(name);
-            return await Open();
         }
     }
 }

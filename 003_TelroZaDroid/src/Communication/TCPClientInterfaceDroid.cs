@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using DroidLib.Communication;
 using TelroZa.Core;
 using TelroZa.Core.Communication;
 using TelroZa.Core.Helpers;
@@ -199,27 +200,11 @@ namespace TelroZa.Droid.Communication
         /// </summary>
         async Task Listen(TcpClient listenClient, NetworkStream input)
         {
-            byte[] buffer = new byte[ReadBufferSize];
-            while (true)
+            await input.ReadUntilClosedAsync(ReadBufferSize, chunk =>
             {
-                int read;
-                try
-                {
-                    read = await input.ReadAsync(buffer, 0, buffer.Length);
-                }
-                catch (Exception)
-                {
-                    read = 0;
-                }
-                if (read <= 0)
-                {
-                    break;
-                }
-                byte[] chunk = new byte[read];
-                Array.Copy(buffer, chunk, read);
                 OnDataReceived?.Invoke(chunk);
                 ReadPhotos(chunk);
-            }
+            });
             lock (sync)
             {
                 if (client != listenClient)

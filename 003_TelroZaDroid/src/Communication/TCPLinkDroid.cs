@@ -44,9 +44,16 @@ namespace TelroZa.Droid.Communication
         }
 
         /// <summary>
-        /// Opens the connection to Host:Port in place of any open one, and listens on it.
+        /// Records the wish to be connected, then opens the connection to Host:Port in place of
+        /// any open one, and listens on it.
         /// </summary>
-        protected async Task<bool> Open()
+        public override async Task<bool> Connect(string name)
+        {
+            await base.Connect(name);
+            return await Open();
+        }
+
+        async Task<bool> Open()
         {
             CloseConnection(false);
             if (string.IsNullOrEmpty(Host) || Port <= 0)

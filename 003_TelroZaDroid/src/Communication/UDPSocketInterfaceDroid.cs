@@ -115,13 +115,6 @@ namespace TelroZa.Droid.Communication
             return false;
         }
 
-        public void connectCallback(IAsyncResult asyncConnect)
-        {
-            // This callback is not expected to run for a UDP connect, and if it does run it
-            // throws.
-            throw (new Exception("connectCallback called after UDP connect"));
-        }
-
         void BeginReceive()
         {
             IsConnected = true;

@@ -1,8 +1,8 @@
 using Android.Bluetooth;
+using DroidLib.Communication;
 using Java.Util;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using TelroZa.Core.Services.Interfaces;
@@ -100,31 +100,16 @@ namespace TelroZa.Droid.Services
         /// </summary>
         async Task Read(BluetoothSocket readSocket)
         {
-            Stream input = readSocket.InputStream;
-            byte[] buffer = new byte[ReadBufferSize];
-            while (true)
+            await readSocket.InputStream.ReadUntilClosedAsync(ReadBufferSize, chunk =>
             {
-                int read;
-                try
-                {
-                    read = await input.ReadAsync(buffer, 0, buffer.Length);
-                }
-                catch (Exception)
-                {
-                    read = 0;
-                }
-                if (read <= 0)
-                {
-                    break;
-                }
-                List<int> readings = buffer.Take(read).Select(b => (int)b).ToList();
+                List<int> readings = chunk.Select(b => (int)b).ToList();
                 OnIntListDataCallback callback;
                 lock (sync)
                 {
                     callback = dataCallback;
                 }
                 callback?.Invoke(readings);
-            }
+            });
             lock (sync)
             {
                 if (socket != readSocket)

@@ -25,8 +25,7 @@ namespace TelroZa.Views
 		{
 			bool horizontal = Width > 0 && Width >= Height;
 
-			Grid.SetRow(inputPanel, 0);
-			Grid.SetColumn(inputPanel, 0);
+			// The input panel stays in the first row and column; only its spans change.
 			Grid.SetRowSpan(inputPanel, horizontal ? 2 : 1);
 			Grid.SetColumnSpan(inputPanel, horizontal ? 1 : 2);
 

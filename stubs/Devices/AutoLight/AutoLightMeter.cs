@@ -6,28 +6,23 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace TelroZa.Devices.AutoLight
 {
     [Kind("autolight", "[--port N] --readings R,R,...[;R,R,...]  the AutoLight tint meter; one batch of opacity "
         + "readings (0-255) per link")]
-    public sealed class AutoLightMeter : IStandIn
+    public sealed class AutoLightMeter : TcpStandIn
     {
-        private readonly int port;
         private readonly List<byte[]> batches = new List<byte[]>();
-        private TcpListener listener;
-        private int links;
 
-        public AutoLightMeter(string[] args)
+        public AutoLightMeter(string[] args) : base(linksAtOnce: false)
         {
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
                 {
-                    case "--port": port = int.Parse(args[i + 1]); break;
+                    case "--port": Port = int.Parse(args[i + 1]); break;
                     case "--readings":
                         batches.AddRange(args[i + 1].Split(';').Select(batch => batch.Split(',').Select(byte.Parse).ToArray()));
                         break;
@@ -36,43 +31,14 @@ namespace TelroZa.Devices.AutoLight
             }
         }
 
-        /// <summary>How many links the meter has answered.</summary>
-        public int Links => Volatile.Read(ref links);
-
-        public int Start()
-        {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
-        private void Serve()
+        protected override void Serve(NetworkStream stream)
         {
             try
             {
-                while (true)
-                {
-                    using (TcpClient client = listener.AcceptTcpClient())
-                    {
-                        Answer(client.GetStream());
-                    }
-                }
-            }
-            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
-            {
-                // Stopped.
-            }
-        }
-
-        private void Answer(NetworkStream stream)
-        {
-            try
-            {
-                int link = Interlocked.Increment(ref links) - 1;
                 if (batches.Count > 0)
                 {
-                    byte[] batch = batches[Math.Min(link, batches.Count - 1)];
+                    // Links counts this link already.
+                    byte[] batch = batches[Math.Min(Links - 1, batches.Count - 1)];
                     stream.Write(batch, 0, batch.Length);
                 }
                 // The link stays open until the service closes it.
@@ -85,11 +51,6 @@ namespace TelroZa.Devices.AutoLight
             {
                 // The service dropped the link.
             }
-        }
-
-        public void Dispose()
-        {
-            listener?.Stop();
         }
     }
 }

@@ -5,24 +5,20 @@
 // by a carriage return. Like the module, it answers nothing: the rename reads no reply.
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace TelroZa.Devices.BtModule
 {
     [Kind("btmodule", "[--port N]  a tester's Bluetooth module; prints the rename commands it receives")]
-    public sealed class BtModule : IStandIn
+    public sealed class BtModule : TcpStandIn
     {
-        private readonly int port;
         private readonly List<string> received = new List<string>();
-        private TcpListener listener;
 
-        public BtModule(string[] args)
+        public BtModule(string[] args) : base(linksAtOnce: false)
         {
             int at = Array.IndexOf(args, "--port");
-            port = at >= 0 && at + 1 < args.Length ? int.Parse(args[at + 1]) : 0;
+            Port = at >= 0 && at + 1 < args.Length ? int.Parse(args[at + 1]) : 0;
         }
 
         /// <summary>The escape and the commands received so far, without their carriage returns.</summary>
@@ -37,34 +33,8 @@ namespace TelroZa.Devices.BtModule
             }
         }
 
-        public int Start()
-        {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
-        /// <summary>Takes one link after the other, as the app connects again for each rename.</summary>
-        private void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    using (TcpClient client = listener.AcceptTcpClient())
-                    {
-                        Read(client.GetStream());
-                    }
-                }
-            }
-            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
-            {
-                // Stopped.
-            }
-        }
-
-        private void Read(NetworkStream stream)
+        /// <summary>Reads one link; the links come one after the other, as the app connects again for each rename.</summary>
+        protected override void Serve(NetworkStream stream)
         {
             var pending = new StringBuilder();
             byte[] buffer = new byte[256];
@@ -101,11 +71,6 @@ namespace TelroZa.Devices.BtModule
                 received.Add(command);
             }
             Console.WriteLine("btmodule received: " + command);
-        }
-
-        public void Dispose()
-        {
-            listener?.Stop();
         }
     }
 }

@@ -70,13 +70,8 @@ namespace TelroZa.Devices.Gas
             }
         }
 
-        /// <summary>The reading shown now (0 is the first).</summary>
-        public int Reading => Volatile.Read(ref reading);
-
         /// <summary>How many readings (L answers) went out, spoiled ones included.</summary>
         public int ReadingsSent => Volatile.Read(ref readingsSent);
-
-        public bool PumpOn => Volatile.Read(ref pumpOn);
 
         protected override void Connected()
         {
@@ -108,7 +103,7 @@ namespace TelroZa.Devices.Gas
                         }
                         if (data[0] == OkKey && reading < readings.Count - 1)
                         {
-                            Interlocked.Increment(ref reading);
+                            reading++;
                         }
                     }
                     Reply(Frame('I', new byte[0]));

@@ -145,9 +145,9 @@ namespace TelroZa.Devices
 
         /// <summary>
         /// A number right-aligned in a field of the width, with as many of the decimals as fit
-        /// (invariant culture, '.' as the decimal point).
+        /// (invariant culture, '.' as the decimal point). The CAP 2500 writes its numbers so too.
         /// </summary>
-        protected static string Field(double value, int width, int decimals)
+        internal static string Field(double value, int width, int decimals)
         {
             for (int d = decimals; d >= 0; d--)
             {

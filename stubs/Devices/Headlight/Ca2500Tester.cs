@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -17,24 +16,22 @@ namespace TelroZa.Devices.Headlight
     [Kind("ca2500", "[--port N] [--gap MS] --lamp DIGIT:YAW:VERDICT[:GLARE] ...  a CAP 2500 headlight tester; "
         + "DIGIT 1 low, 2 high beam, 3/4 fog (no yaw), 5/6 direction (no glare); VERDICT G or D passes, "
         + "any other letter fails; YAW N = lamp not selected, ---- = no result")]
-    public sealed class Ca2500Tester : IStandIn
+    public sealed class Ca2500Tester : TcpStandIn
     {
         private const byte Stx = 0x02;
         private const byte Etx = 0x03;
 
-        private readonly int port;
         private readonly int gap = 200;
         private readonly List<byte[]> frames = new List<byte[]>();
-        private TcpListener listener;
         private int linksServed;
 
-        public Ca2500Tester(string[] args)
+        public Ca2500Tester(string[] args) : base(linksAtOnce: false)
         {
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
                 {
-                    case "--port": port = int.Parse(args[i + 1]); break;
+                    case "--port": Port = int.Parse(args[i + 1]); break;
                     case "--gap": gap = int.Parse(args[i + 1]); break;
                     case "--lamp": frames.Add(Frame(args[i + 1])); break;
                     default: throw new ArgumentException("unknown option " + args[i]);
@@ -44,14 +41,6 @@ namespace TelroZa.Devices.Headlight
 
         /// <summary>How many links have had every frame sent.</summary>
         public int LinksServed => Volatile.Read(ref linksServed);
-
-        public int Start()
-        {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
 
         /// <summary>
         /// The text of one lamp's frame, at the places the tester puts them: after the lamp digit
@@ -88,44 +77,17 @@ namespace TelroZa.Devices.Headlight
             return frame.ToArray();
         }
 
-        /// <summary>A number right-aligned in a field of the width, with as many decimals as fit.</summary>
+        /// <summary>A number right-aligned in a field of the width, with as many of two decimals as fit.</summary>
         private static string Field(string number, int width)
         {
-            double value = double.Parse(number, CultureInfo.InvariantCulture);
-            for (int decimals = 2; decimals >= 0; decimals--)
-            {
-                string text = value.ToString("F" + decimals, CultureInfo.InvariantCulture);
-                if (text.Length <= width)
-                {
-                    return text.PadLeft(width);
-                }
-            }
-            throw new ArgumentException(number + " does not fit in " + width + " characters");
+            return Cap3200Link.Field(double.Parse(number, CultureInfo.InvariantCulture), width, 2);
         }
 
         /// <summary>
-        /// Takes one link after the other. Each frame goes out alone, with a pause after it, as the
-        /// tester reports each lamp when it is measured.
+        /// Reports on one link, the links taken one after the other. Each frame goes out alone,
+        /// with a pause after it, as the tester reports each lamp when it is measured.
         /// </summary>
-        private void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    using (TcpClient client = listener.AcceptTcpClient())
-                    {
-                        Report(client.GetStream());
-                    }
-                }
-            }
-            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
-            {
-                // Stopped.
-            }
-        }
-
-        private void Report(NetworkStream stream)
+        protected override void Serve(NetworkStream stream)
         {
             try
             {
@@ -145,11 +107,6 @@ namespace TelroZa.Devices.Headlight
             {
                 // The app dropped the link.
             }
-        }
-
-        public void Dispose()
-        {
-            listener?.Stop();
         }
     }
 }

@@ -25,10 +25,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace TelroZa.Devices.Obd
 {
@@ -38,7 +36,7 @@ namespace TelroZa.Devices.Obd
         + "[--fuel-charge-increasing L] [--grid-energy KWH]  the CAP 4350 OBD adapter in a vehicle; a serial "
         + "\"NNNN-LOCK\" with LOCK > 0 carries a licence lock; protocols: PWM, VPW, ISO9141, ISO14230, "
         + "ISO15765 (default), J1939, ISO27145")]
-    public sealed class ObdAdapter : IStandIn
+    public sealed class ObdAdapter : TcpStandIn
     {
         private const byte Nack = 0x41;
         private const byte BadChecksum = 0x80;
@@ -51,7 +49,6 @@ namespace TelroZa.Devices.Obd
 
         private readonly object sync = new object();
         private readonly List<string> received = new List<string>();
-        private readonly int port;
         private readonly string model = "CAP4350";
         private readonly string firmware = "1.00";
         private readonly string serial;
@@ -63,10 +60,8 @@ namespace TelroZa.Devices.Obd
         private int activeProtocol;
         private bool emulation;
         private int scanPolls = -1;
-        private TcpListener listener;
-        private int links;
 
-        public ObdAdapter(string[] args)
+        public ObdAdapter(string[] args) : base(linksAtOnce: true)
         {
             string[] totalNames =
             {
@@ -78,7 +73,7 @@ namespace TelroZa.Devices.Obd
                 string value = args[i + 1];
                 switch (args[i])
                 {
-                    case "--port": port = int.Parse(value); break;
+                    case "--port": Port = int.Parse(value); break;
                     case "--serial": serial = value; break;
                     case "--model": model = value; break;
                     case "--firmware": firmware = value; break;
@@ -119,22 +114,6 @@ namespace TelroZa.Devices.Obd
             }
         }
 
-        /// <summary>The links the app has opened so far.</summary>
-        public int Links => Volatile.Read(ref links);
-
-        public int Start()
-        {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
-        public void Dispose()
-        {
-            listener?.Stop();
-        }
-
         private static int ProtocolNumber(string name)
         {
             int number = Array.IndexOf(ProtocolNames, name.Trim().ToUpperInvariant());
@@ -145,25 +124,8 @@ namespace TelroZa.Devices.Obd
             return number;
         }
 
-        /// <summary>Each link (a page's connection) is served on its own thread.</summary>
-        private void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    Interlocked.Increment(ref links);
-                    new Thread(() => Link(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
-            {
-                // Stopped.
-            }
-        }
-
-        private void Link(TcpClient client)
+        /// <summary>Serves one link (a page's connection); each link has a thread of its own.</summary>
+        protected override void Serve(NetworkStream stream)
         {
             lock (sync)
             {
@@ -173,20 +135,16 @@ namespace TelroZa.Devices.Obd
             byte[] buffer = new byte[256];
             try
             {
-                using (client)
+                int count;
+                while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    NetworkStream stream = client.GetStream();
-                    int count;
-                    while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    pending.AddRange(buffer.Take(count));
+                    byte[] reply;
+                    while ((reply = TakeRequest(pending)) != null)
                     {
-                        pending.AddRange(buffer.Take(count));
-                        byte[] reply;
-                        while ((reply = TakeRequest(pending)) != null)
+                        if (reply.Length > 0)
                         {
-                            if (reply.Length > 0)
-                            {
-                                stream.Write(reply, 0, reply.Length);
-                            }
+                            stream.Write(reply, 0, reply.Length);
                         }
                     }
                 }

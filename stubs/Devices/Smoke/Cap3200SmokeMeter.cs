@@ -40,7 +40,6 @@ namespace TelroZa.Devices.Smoke
         private bool ready;
         private bool textChanged;
         private string line1 = "", line2 = "";
-        private int resultsRead;
         private bool finished;
 
         public Cap3200SmokeMeter(string[] args) : base(args)
@@ -87,9 +86,6 @@ namespace TelroZa.Devices.Smoke
             }
         }
 
-        /// <summary>How many acceleration results the app has read.</summary>
-        public int ResultsRead => Volatile.Read(ref resultsRead);
-
         /// <summary>True once the app has read the test result.</summary>
         public bool Finished => Volatile.Read(ref finished);
 
@@ -123,7 +119,6 @@ namespace TelroZa.Devices.Smoke
                         ready = false;
                         acceleration++;
                         polls = 0;
-                        Interlocked.Increment(ref resultsRead);
                         Show("IDLE SPEED", acceleration < accelerations.Count ? "WAIT" : "RESULT");
                     }
                     break;

@@ -10,17 +10,15 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
-using System.Threading;
 
 namespace TelroZa.Devices.Synsdata
 {
     [Kind("synsdata", "[--port N] --token TEXT  the Synsdata OBFCM upload server; answers OK to a POST of the "
         + "OBFCM JSON carrying X-SYNSDATA-AUTH: TEXT")]
-    public sealed class SynsdataServer : IStandIn
+    public sealed class SynsdataServer : TcpStandIn
     {
         private static readonly string[] NumberFields =
         {
@@ -33,9 +31,7 @@ namespace TelroZa.Devices.Synsdata
         private static readonly string[] TextFields = { "deviceSerialNumber", "VehicleIdentificationNumber" };
 
         private readonly List<Upload> received = new List<Upload>();
-        private readonly int port;
         private readonly string token;
-        private TcpListener listener;
 
         /// <summary>One request as it came, with the answer given.</summary>
         public sealed class Upload
@@ -47,13 +43,13 @@ namespace TelroZa.Devices.Synsdata
             public string Answer { get; set; }
         }
 
-        public SynsdataServer(string[] args)
+        public SynsdataServer(string[] args) : base(linksAtOnce: true)
         {
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
                 {
-                    case "--port": port = int.Parse(args[i + 1]); break;
+                    case "--port": Port = int.Parse(args[i + 1]); break;
                     case "--token": token = args[i + 1]; break;
                     default: throw new ArgumentException("unknown option " + args[i]);
                 }
@@ -76,108 +72,75 @@ namespace TelroZa.Devices.Synsdata
             }
         }
 
-        public int Start()
-        {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
-        public void Dispose()
-        {
-            listener?.Stop();
-        }
-
-        private void Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    TcpClient client = listener.AcceptTcpClient();
-                    new Thread(() => Answer(client)) { IsBackground = true }.Start();
-                }
-            }
-            catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
-            {
-                // Stopped.
-            }
-        }
-
         /// <summary>One request a connection: read it, check it, answer and close.</summary>
-        private void Answer(TcpClient client)
+        protected override void Serve(NetworkStream stream)
         {
             try
             {
-                using (client)
+                var upload = new Upload();
+                var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                string[] requestLine = ReadLine(stream).Split(' ');
+                upload.Method = requestLine[0];
+                upload.Path = requestLine.Length > 1 ? requestLine[1] : "";
+                string line;
+                while ((line = ReadLine(stream)).Length > 0)
                 {
-                    NetworkStream stream = client.GetStream();
-                    var upload = new Upload();
-                    var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    string[] requestLine = ReadLine(stream).Split(' ');
-                    upload.Method = requestLine[0];
-                    upload.Path = requestLine.Length > 1 ? requestLine[1] : "";
-                    string line;
-                    while ((line = ReadLine(stream)).Length > 0)
+                    int colon = line.IndexOf(':');
+                    if (colon > 0)
                     {
-                        int colon = line.IndexOf(':');
-                        if (colon > 0)
-                        {
-                            headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
-                        }
+                        headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
                     }
-                    headers.TryGetValue("X-SYNSDATA-AUTH", out string auth);
-                    upload.Auth = auth;
-                    headers.TryGetValue("Content-Length", out string length);
-                    byte[] body = new byte[length == null ? 0 : int.Parse(length)];
-                    for (int read = 0; read < body.Length;)
-                    {
-                        int count = stream.Read(body, read, body.Length - read);
-                        if (count == 0)
-                        {
-                            break;
-                        }
-                        read += count;
-                    }
-                    upload.Body = Encoding.UTF8.GetString(body);
-                    headers.TryGetValue("Content-Type", out string contentType);
-
-                    int status = 200;
-                    string answer = "OK";
-                    if (upload.Method != "POST")
-                    {
-                        (status, answer) = (405, "method must be POST");
-                    }
-                    else if (auth != token)
-                    {
-                        (status, answer) = (401, "X-SYNSDATA-AUTH does not match");
-                    }
-                    else if (contentType == null || !contentType.StartsWith("application/json", StringComparison.OrdinalIgnoreCase))
-                    {
-                        (status, answer) = (415, "Content-Type must be application/json");
-                    }
-                    else
-                    {
-                        string fault = CheckBody(upload.Body);
-                        if (fault != null)
-                        {
-                            (status, answer) = (400, fault);
-                        }
-                    }
-                    upload.Answer = answer;
-                    lock (received)
-                    {
-                        received.Add(upload);
-                    }
-                    Console.WriteLine($"synsdata received: {upload.Method} {upload.Path} {upload.Body} -> {status} {answer}");
-
-                    byte[] content = Encoding.UTF8.GetBytes(answer);
-                    string head = $"HTTP/1.1 {status} {(status == 200 ? "OK" : "Error")}\r\nContent-Type: text/plain; charset=utf-8\r\n"
-                        + $"Content-Length: {content.Length}\r\nConnection: close\r\n\r\n";
-                    stream.Write(Encoding.ASCII.GetBytes(head));
-                    stream.Write(content);
                 }
+                headers.TryGetValue("X-SYNSDATA-AUTH", out string auth);
+                upload.Auth = auth;
+                headers.TryGetValue("Content-Length", out string length);
+                byte[] body = new byte[length == null ? 0 : int.Parse(length)];
+                for (int read = 0; read < body.Length;)
+                {
+                    int count = stream.Read(body, read, body.Length - read);
+                    if (count == 0)
+                    {
+                        break;
+                    }
+                    read += count;
+                }
+                upload.Body = Encoding.UTF8.GetString(body);
+                headers.TryGetValue("Content-Type", out string contentType);
+
+                int status = 200;
+                string answer = "OK";
+                if (upload.Method != "POST")
+                {
+                    (status, answer) = (405, "method must be POST");
+                }
+                else if (auth != token)
+                {
+                    (status, answer) = (401, "X-SYNSDATA-AUTH does not match");
+                }
+                else if (contentType == null || !contentType.StartsWith("application/json", StringComparison.OrdinalIgnoreCase))
+                {
+                    (status, answer) = (415, "Content-Type must be application/json");
+                }
+                else
+                {
+                    string fault = CheckBody(upload.Body);
+                    if (fault != null)
+                    {
+                        (status, answer) = (400, fault);
+                    }
+                }
+                upload.Answer = answer;
+                lock (received)
+                {
+                    received.Add(upload);
+                }
+                Console.WriteLine($"synsdata received: {upload.Method} {upload.Path} {upload.Body} -> {status} {answer}");
+
+                byte[] content = Encoding.UTF8.GetBytes(answer);
+                string head = $"HTTP/1.1 {status} {(status == 200 ? "OK" : "Error")}\r\nContent-Type: text/plain; charset=utf-8\r\n"
+                    + $"Content-Length: {content.Length}\r\nConnection: close\r\n\r\n";
+                stream.Write(Encoding.ASCII.GetBytes(head));
+                stream.Write(content);
             }
             catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is SocketException || e is FormatException)
             {

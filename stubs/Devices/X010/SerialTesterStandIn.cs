@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,20 +14,20 @@ using System.Threading.Tasks;
 namespace TelroZa.Devices
 {
     /// <summary>
-    /// The TCP side shared by the tester stand-ins: listening, one link at a time, a timer that
-    /// sends the tester's periodic frames while a link is up, and the options of the command line.
+    /// The serial link shared by the tester stand-ins: one link at a time, a timer that sends the
+    /// tester's periodic frames while a link is up, and the options of the command line.
     /// </summary>
-    public abstract class SerialTesterStandIn : IStandIn
+    public abstract class SerialTesterStandIn : TcpStandIn
     {
         private readonly string[] args;
         private readonly object sendLock = new object();
-        private TcpListener listener;
         private NetworkStream stream;
         private CancellationTokenSource stop = new CancellationTokenSource();
 
-        protected SerialTesterStandIn(string[] args)
+        protected SerialTesterStandIn(string[] args) : base(linksAtOnce: false)
         {
             this.args = args ?? new string[0];
+            Port = (int)Number("port", 0);
         }
 
         /// <summary>Time between two periodic frames (realtime data).</summary>
@@ -37,18 +36,10 @@ namespace TelroZa.Devices
         /// <summary>True while the app's link is open.</summary>
         public bool LinkOpen => stream != null;
 
-        public int Start()
-        {
-            listener = new TcpListener(IPAddress.Loopback, (int)Number("port", 0));
-            listener.Start();
-            Task.Run(() => Accept(stop.Token));
-            return ((IPEndPoint)listener.LocalEndpoint).Port;
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             stop.Cancel();
-            listener?.Stop();
+            base.Dispose();
             Close();
         }
 
@@ -62,38 +53,20 @@ namespace TelroZa.Devices
             }
         }
 
-        private async Task Accept(CancellationToken token)
+        protected override void Serve(NetworkStream own)
         {
-            while (!token.IsCancellationRequested)
+            Close();
+            lock (sendLock)
             {
-                TcpClient client;
-                try
-                {
-                    client = await listener.AcceptTcpClientAsync(token);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                Close();
-                lock (sendLock)
-                {
-                    stream = client.GetStream();
-                }
-                Connected();
-                _ = Task.Run(() => Tick(client, token));
-                await Read(client, token);
+                stream = own;
             }
-        }
-
-        private async Task Read(TcpClient client, CancellationToken token)
-        {
+            Connected();
+            _ = Task.Run(() => Tick(own.Socket, stop.Token));
             byte[] buffer = new byte[1024];
             try
             {
-                NetworkStream own = client.GetStream();
                 int read;
-                while ((read = await own.ReadAsync(buffer, 0, buffer.Length, token)) > 0)
+                while ((read = own.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     byte[] chunk = new byte[read];
                     Array.Copy(buffer, chunk, read);
@@ -106,12 +79,11 @@ namespace TelroZa.Devices
             catch (Exception)
             {
             }
-            client.Dispose();
         }
 
-        private async Task Tick(TcpClient client, CancellationToken token)
+        private async Task Tick(Socket socket, CancellationToken token)
         {
-            while (!token.IsCancellationRequested && client.Connected)
+            while (!token.IsCancellationRequested && socket.Connected)
             {
                 lock (this)
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Autofac;
 using TelroZa.Core;
-using TelroZa.Core.AppControl;
 using TelroZa.Core.InspectionTest;
 using TelroZa.Core.InspectionTest.Braketest;
 using TelroZa.Core.ViewModels;
@@ -22,25 +21,6 @@ namespace TelroZa.Tests.Braketest
             "--bf-left", "250", "--bf-right", "230", "--weight-left", "520", "--weight-right", "500", "--pedal", "40", "--run-frames", "3"
         };
 
-        /// <summary>
-        /// How the app starts a brake test: the helper picks the brake system and the link from the
-        /// settings and the chosen tester, CoreControl prepares the test on that link for the test
-        /// slot, and the page's view model comes from the container.
-        /// </summary>
-        private static T Start<T>(BraketestSession session, BrakeSystemIdentifier system) where T : BrakeTestViewModel
-        {
-            CoreControl app = session.App.AppControl;
-            app.Settings.UseX010Bluetooth = system == BrakeSystemIdentifier.X010;
-            app.Settings.UseX200Bluetooth = system == BrakeSystemIdentifier.X200;
-            var helper = session.App.Resolve<BrakeTestHelper>();
-            helper.Initialize();
-            Assert.Equal(system, helper.BrakeSystem);
-            app.CurrentTestSlot.Test = system == BrakeSystemIdentifier.X200
-                ? app.PrepareX200Test(helper.Communication)
-                : app.PrepareX010Test(helper.Communication);
-            return session.App.Resolve<T>();
-        }
-
         private static bool Contains(byte[] data, params byte[] part)
         {
             for (int i = 0; i + part.Length <= data.Length; i++)
@@ -56,7 +36,7 @@ namespace TelroZa.Tests.Braketest
         {
             using (var session = new BraketestSession(new X010Tester(TestValues), "BM X010-01", TestType.Brake))
             {
-                var vm = Start<X010BrakeTestViewModel>(session, BrakeSystemIdentifier.X010);
+                var vm = session.StartBrakeTest<X010BrakeTestViewModel>(BrakeSystemIdentifier.X010);
 
                 Assert.True(session.Until(() => vm.X010RTBase.BfL == 250));
                 Assert.Equal(230, vm.X010RTBase.BfR);
@@ -86,7 +66,7 @@ namespace TelroZa.Tests.Braketest
                 var buttons = session.App.Resolve<X010ButtonSettingsViewModel>();
                 buttons.AddButtonToGuide((int)X010_IR.CMD_PRINTGR);
                 buttons.OnDisappearing();
-                var vm = Start<X010BrakeTestViewModel>(session, BrakeSystemIdentifier.X010);
+                var vm = session.StartBrakeTest<X010BrakeTestViewModel>(BrakeSystemIdentifier.X010);
                 Assert.Equal(new[] { X010_IR.CMD_PRINTGR }, vm.X010RTBase.QuickCommands);
                 Assert.True(session.Until(() => tester.LinkOpen && vm.X010RTBase.Tick > 0));
 
@@ -108,7 +88,7 @@ namespace TelroZa.Tests.Braketest
             var tester = new X200Tester(TestValues.Concat(new[] { "--config", "190=3,200=7,250=1234", "--eprom", "14200" }).ToArray());
             using (var session = new BraketestSession(tester, "BM X200-01", TestType.Brake))
             {
-                var brakeVm = Start<X200BrakeTestViewModel>(session, BrakeSystemIdentifier.X200);
+                var brakeVm = session.StartBrakeTest<X200BrakeTestViewModel>(BrakeSystemIdentifier.X200);
                 Assert.True(session.Until(() => tester.LinkOpen && brakeVm.X200RTBase.Tick > 0));
 
                 // The config page, as the navigator builds it from ShowConfigCommand's parameter.
@@ -138,7 +118,7 @@ namespace TelroZa.Tests.Braketest
         {
             using (var session = new BraketestSession(new X010Tester(TestValues), "BM X010-01", TestType.Brake))
             {
-                var vm = Start<X010BrakeTestViewModel>(session, BrakeSystemIdentifier.X010);
+                var vm = session.StartBrakeTest<X010BrakeTestViewModel>(BrakeSystemIdentifier.X010);
                 Assert.True(session.Until(() => vm.X010RTBase.Tick > 0));
                 vm.KeyPadPressedCommand.Execute(X010_IR.CMD_LR);
                 Assert.True(session.Until(() => vm.TestCompleted));
@@ -164,7 +144,7 @@ namespace TelroZa.Tests.Braketest
             using (var session = new BraketestSession(tester, "BM X010-01", TestType.Brake))
             {
                 tester.Dispose();
-                var vm = Start<X010BrakeTestViewModel>(session, BrakeSystemIdentifier.X010);
+                var vm = session.StartBrakeTest<X010BrakeTestViewModel>(BrakeSystemIdentifier.X010);
 
                 vm.SetBraketesterTimeCommand.Execute(null);
 

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using TelroZa.Core;
@@ -46,13 +45,13 @@ namespace TelroZa.Tests.Emission
                     // send live readings.
                     if (code == "BEA3")
                     {
-                        Assert.True(Until(app, () => gas.Emission.IdleHC == "120"));
+                        Assert.True(app.Until(() => gas.Emission.IdleHC == "120"));
                         Assert.Equal(new[] { 0.45, 14.2, 820, 1.012 },
                             new[] { gas.Emission.IdleCO, gas.Emission.IdleCO2, gas.Emission.IdleSpeed, gas.Emission.IdleLambda }.Select(v => Math.Round(double.Parse(v), 3)));
                     }
                     else
                     {
-                        Assert.True(Until(app, () => gas.HC == 120));
+                        Assert.True(app.Until(() => gas.HC == 120));
                         Assert.Equal(new[] { 0.45, 14.2, 820, 1.012 }, new[] { gas.CO, gas.CO2, gas.RPM, gas.Lambd }.Select(v => Math.Round(v, 3)));
                     }
                 }
@@ -73,7 +72,7 @@ namespace TelroZa.Tests.Emission
             {
                 using (TestBase test = StartSmoke(app, code, meter, out ISmokeViewModel smoke))
                 {
-                    Assert.True(Until(app, () => HasK(smoke)));
+                    Assert.True(app.Until(() => HasK(smoke)));
                 }
             }
         }
@@ -90,11 +89,11 @@ namespace TelroZa.Tests.Emission
             {
                 using (TestBase test = StartSmoke(app, "MDO2", "MDO2Bluetooth", out ISmokeViewModel smoke))
                 {
-                    Assert.True(Until(app, () => device.Written.Contains((byte)0x15)));
+                    Assert.True(app.Until(() => device.Written.Contains((byte)0x15)));
                     Assert.False(HasK(smoke));
                     Assert.DoesNotContain((byte)0x06, device.Written);
 
-                    Assert.True(Until(app, () => HasK(smoke)));
+                    Assert.True(app.Until(() => HasK(smoke)));
                     Assert.Contains((byte)0x06, device.Written);
                     Assert.Equal(41.3, smoke.CurrentTest.Opacity, 3);
                     Assert.Equal(85, smoke.CurrentTest.OilTemperature, 3);
@@ -133,22 +132,7 @@ namespace TelroZa.Tests.Emission
         private static void Connect(AppHarness app, TestBase test)
         {
             var connect = test.Communication.Connect();
-            Assert.True(Until(app, () => connect.IsCompleted) && connect.Result);
-        }
-
-        /// <summary>Runs the app's main loop until the condition holds or 5 s have passed.</summary>
-        private static bool Until(AppHarness app, Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > 5000)
-                {
-                    return false;
-                }
-                app.RunUntilIdle(50);
-            }
-            return true;
+            Assert.True(app.Until(() => connect.IsCompleted) && connect.Result);
         }
 
         private static byte[] GasReply(string code)

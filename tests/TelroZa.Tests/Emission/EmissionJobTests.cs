@@ -37,7 +37,7 @@ namespace TelroZa.Tests.Emission
             var analyser = new Cap3200GasAnalyser(new[] { "--gap", "60",
                 "--reading", "120:0.45:14.2:0.80:15:820:1.012:IDLE",
                 "--reading", "60:0.20:14.5:0.50:10:2550:1.008:RAISED IDLE" });
-            using (var session = new Session(analyser, Customers.EUInspection, Fueltype.BENZIN, turbo: "2", catalyst: "1", new DateTime(2012, 3, 1)))
+            using (var session = Session(analyser, Customers.EUInspection, Fueltype.BENZIN, turbo: "2", catalyst: "1", new DateTime(2012, 3, 1)))
             {
                 AppHarness app = session.App;
                 app.Resolve<IEmissionQueryViewModel>().SaveAndExitCommand.Execute(null);
@@ -74,7 +74,7 @@ namespace TelroZa.Tests.Emission
             var meter = new Cap3200SmokeMeter(new[] { "--gap", "60", "--idle-rpm", "820", "--oil", "85",
                 "--acc", "1.21:4400:0.85", "--acc", "1.05:4500:0.80", "--acc", "0.98:4450:0.90" });
             // Denmark, first registered before 1 July 2003, no turbo: k = 2.5.
-            using (var session = new Session(meter, Customers.DK, Fueltype.DIESEL, turbo: "2", catalyst: "2", new DateTime(2001, 5, 1)))
+            using (var session = Session(meter, Customers.DK, Fueltype.DIESEL, turbo: "2", catalyst: "2", new DateTime(2001, 5, 1)))
             {
                 AppHarness app = session.App;
                 app.Resolve<IEmissionQueryViewModel>().SaveAndExitCommand.Execute(null);
@@ -121,7 +121,7 @@ namespace TelroZa.Tests.Emission
         public void GasReadingsWithAWrongCheckByteAreDropped_AndTheFirstGoodOneIsShown()
         {
             var analyser = new Cap3200GasAnalyser(new[] { "--gap", "60", "--spoil", "2", "--reading", "120:0.45:14.2:0.80:15:820:1.012" });
-            using (var session = new Session(analyser, Customers.EUInspection, Fueltype.BENZIN, turbo: "2", catalyst: "1", new DateTime(2012, 3, 1)))
+            using (var session = Session(analyser, Customers.EUInspection, Fueltype.BENZIN, turbo: "2", catalyst: "1", new DateTime(2012, 3, 1)))
             {
                 session.App.Resolve<IEmissionQueryViewModel>().SaveAndExitCommand.Execute(null);
                 var gas = (GasViewModel)session.App.Resolve<IGasViewModel>();
@@ -144,7 +144,7 @@ namespace TelroZa.Tests.Emission
         public void EmissionQueryStartsTheTestOfTheFuelChosen(Fueltype fuel, int fuelToTest, TestType started)
         {
             var analyser = new Cap3200GasAnalyser(new[] { "--reading", "120:0.45:14.2:0.80:15:820:1.012" });
-            using (var session = new Session(analyser, Customers.EUInspection, fuel, turbo: "2", catalyst: "1", new DateTime(2012, 3, 1)))
+            using (var session = Session(analyser, Customers.EUInspection, fuel, turbo: "2", catalyst: "1", new DateTime(2012, 3, 1)))
             {
                 AppHarness app = session.App;
                 IEmissionQueryViewModel query = app.Resolve<IEmissionQueryViewModel>();
@@ -171,43 +171,25 @@ namespace TelroZa.Tests.Emission
         /// The app with the CAP 3200 stand-in paired and the station stand-in on its link
         /// (BraketestSession), which the app lists among its paired testers for the emission query
         /// once the station link connects, the customer set, and the vehicle under test as the
-        /// station's queue gives it, selected.
+        /// station's queue gives it, selected. Disposing the session stops the emission test as its
+        /// page does, which closes the analyser link, and disconnects the station link.
         /// </summary>
-        private sealed class Session : IDisposable
+        private static BraketestSession Session(SerialTesterStandIn analyser, Customers customer, Fueltype fuel, string turbo, string catalyst, DateTime firstRegistration)
         {
-            private readonly BraketestSession session;
-
-            public Session(SerialTesterStandIn analyser, Customers customer, Fueltype fuel, string turbo, string catalyst, DateTime firstRegistration)
-            {
-                session = new BraketestSession(analyser, Analyser, TestType.Gas);
-                StartPage.Leave(App);
-                CoreControl appControl = App.AppControl;
-                appControl.Settings.Customer = (int)customer;
-                var vehicle = new QueueObject();
-                vehicle.Predefined[(int)PreID.GUID] = Vehicle;
-                vehicle.Predefined[(int)PreID.FuelType] = ((int)fuel).ToString();
-                vehicle.Predefined[(int)PreID.HasTurbo] = turbo;
-                vehicle.Predefined[(int)PreID.HasKatalysator] = catalyst;
-                vehicle.Predefined[(int)PreID.Reg1Date] = firstRegistration.Ticks.ToString();
-                appControl.QueueArray[Vehicle] = vehicle;
-                appControl.Queue.CurrentQueueObject = vehicle;
-                appControl.Queue.UpdateVehicle();
-            }
-
-            public AppHarness App => session.App;
-
-            public StationPC Station => session.Station;
-
-            public bool Until(Func<bool> condition, int milliseconds = 5000) => session.Until(condition, milliseconds);
-
-            /// <summary>
-            /// The session stops the emission test as its page does, which closes the analyser
-            /// link, and disconnects the station link.
-            /// </summary>
-            public void Dispose()
-            {
-                session.Dispose();
-            }
+            var session = new BraketestSession(analyser, Analyser, TestType.Gas);
+            StartPage.Leave(session.App);
+            CoreControl appControl = session.App.AppControl;
+            appControl.Settings.Customer = (int)customer;
+            var vehicle = new QueueObject();
+            vehicle.Predefined[(int)PreID.GUID] = Vehicle;
+            vehicle.Predefined[(int)PreID.FuelType] = ((int)fuel).ToString();
+            vehicle.Predefined[(int)PreID.HasTurbo] = turbo;
+            vehicle.Predefined[(int)PreID.HasKatalysator] = catalyst;
+            vehicle.Predefined[(int)PreID.Reg1Date] = firstRegistration.Ticks.ToString();
+            appControl.QueueArray[Vehicle] = vehicle;
+            appControl.Queue.CurrentQueueObject = vehicle;
+            appControl.Queue.UpdateVehicle();
+            return session;
         }
 
         /// <summary>Reads the app's database off the main thread, whose awaits wait for the loop.</summary>

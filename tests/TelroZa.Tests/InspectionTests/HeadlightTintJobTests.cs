@@ -56,9 +56,8 @@ namespace TelroZa.Tests.InspectionTests
         public void TheTintMetersReadingsAreShownAndSentToTheStation()
         {
             using (var meter = new AutoLightMeter(new[] { "--readings", "70,72,68" }))
-            using (var station = new StationHarness())
+            using (var station = new StationHarness(btDevices: $"AutoLight-0042=127.0.0.1:{meter.Start()}"))
             {
-                Environment.SetEnvironmentVariable("TELROZA_BT_DEVICES", $"AutoLight-0042=127.0.0.1:{meter.Start()}");
                 station.SelectTest(TestType.Tint);
 
                 var tint = station.Resolve<TintViewModel>();

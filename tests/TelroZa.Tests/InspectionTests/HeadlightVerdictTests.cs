@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using DroidLib.Communication;
 using TelroZa.Core.Communication;
@@ -47,7 +48,7 @@ namespace TelroZa.Tests.InspectionTests
             try
             {
                 Assert.True(await driver.Start());
-                Assert.True(InspectionWait.Until(() => model.SecondHighRight.Glare == -8000));
+                Assert.True(SpinWait.SpinUntil(() => model.SecondHighRight.Glare == -8000, 5000));
             }
             finally
             {

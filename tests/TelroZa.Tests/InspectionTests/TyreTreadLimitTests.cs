@@ -1,15 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Autofac;
-using Autofac.Extras.CommonServiceLocator;
-using CommonServiceLocator;
 using TelroZa.Core;
 using TelroZa.Core.AppControl;
 using TelroZa.Core.AppControl.Interfaces;
 using TelroZa.Core.Enums;
-using TelroZa.Core.Interfaces;
 using TelroZa.Core.Models;
-using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.Settings;
 using TelroZa.Core.ViewModels;
 using TelroZa.Core.ViewModels.TyreTest;
@@ -42,11 +37,7 @@ namespace TelroZa.Tests.InspectionTests
         public void AGrooveIsGoodAboveTheWarningLimit_AWarningAboveTheLegalLimit_ElseAFail_WithWinterLimitsForWinterTyres(
             int vehicleClass, string tyreType, double depth, ColorId expected)
         {
-            var builder = new ContainerBuilder();
-            builder.RegisterInstance(RecordingFake<IPermissionService>.Create().Proxy).As<IPermissionService>();
-            builder.RegisterInstance(RecordingFake<IDataService>.Create().Proxy).As<IDataService>();
-            var locator = new AutofacServiceLocator(builder.Build());
-            ServiceLocator.SetLocatorProvider(() => locator);
+            TestLocator.Set();
             var appControl = new CoreControl();
             var settings = new TSettings(new MemorySettings());
             settings.TyreTreadWearClasses = new Dictionary<int, TyreTreadWearClass>

@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using Autofac;
-using Autofac.Extras.CommonServiceLocator;
-using CommonServiceLocator;
 using TelroZa.Core;
 using TelroZa.Core.AppControl;
 using TelroZa.Core.AppControl.Interfaces;
 using TelroZa.Core.BootStrapping;
 using TelroZa.Core.Communication.Interfaces;
 using TelroZa.Core.Helpers;
-using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.Settings;
 using TelroZa.Core.ViewModels;
 using TelroZa.Core.ViewModels.Interfaces;
@@ -33,13 +30,11 @@ namespace TelroZa.Tests.MainPage
 
         public MainPageViewModelTests()
         {
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<AutofacCoreModule>();
-            builder.RegisterInstance(navigation).As<INavigationService>();
-            builder.RegisterInstance(RecordingFake<IDataService>.Create().Proxy).As<IDataService>();
-            container = builder.Build();
-            var locator = new AutofacServiceLocator(container);
-            ServiceLocator.SetLocatorProvider(() => locator);
+            container = TestLocator.Set(builder =>
+            {
+                builder.RegisterModule<AutofacCoreModule>();
+                builder.RegisterInstance(navigation).As<INavigationService>();
+            });
 
             var hostFake = RecordingFake<ICommunicationHost>.Create();
             host = hostFake.Recorder;

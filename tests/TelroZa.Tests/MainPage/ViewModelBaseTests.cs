@@ -4,11 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
-using Autofac.Extras.CommonServiceLocator;
-using CommonServiceLocator;
 using TelroZa.Core.BootStrapping;
 using TelroZa.Core.Helpers;
-using TelroZa.Core.Services.Interfaces;
 using TelroZa.Core.ViewModels;
 using TelroZa.Core.ViewModels.Interfaces;
 using Xunit;
@@ -25,13 +22,11 @@ namespace TelroZa.Tests.MainPage
 
         public ViewModelBaseTests()
         {
-            var builder = new ContainerBuilder();
-            builder.RegisterModule<AutofacCoreModule>();
-            builder.RegisterInstance(navigation).As<INavigationService>();
-            builder.RegisterInstance(RecordingFake<IDataService>.Create().Proxy).As<IDataService>();
-            container = builder.Build();
-            var locator = new AutofacServiceLocator(container);
-            ServiceLocator.SetLocatorProvider(() => locator);
+            container = TestLocator.Set(builder =>
+            {
+                builder.RegisterModule<AutofacCoreModule>();
+                builder.RegisterInstance(navigation).As<INavigationService>();
+            });
         }
 
         [Fact]

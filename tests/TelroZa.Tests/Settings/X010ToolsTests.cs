@@ -49,12 +49,7 @@ namespace TelroZa.Tests.Settings
         /// </summary>
         private static void StartX010(BraketestSession session)
         {
-            CoreControl app = session.App.AppControl;
-            app.Settings.UseX010Bluetooth = true;
-            var helper = session.App.Resolve<BrakeTestHelper>();
-            helper.Initialize();
-            app.CurrentTestSlot.Test = app.PrepareX010Test(helper.Communication);
-            var page = session.App.Resolve<X010BrakeTestViewModel>();
+            var page = session.StartBrakeTest<X010BrakeTestViewModel>(BrakeSystemIdentifier.X010);
             Assert.True(session.Until(() => page.X010RTBase.BfL == 250));
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -50,14 +51,10 @@ namespace TelroZa.Tests
             Environment.SetEnvironmentVariable("TELROZA_IDIOM", idiom);
 
             ConsoleHost.Out = Output;
-            Activity = new MainActivity();
-            new Instrumentation().CallActivityOnCreate(Activity, null);
-            ConsoleHost.RunUntilIdle();
+            Start();
         }
 
         public string DataFolder { get; }
-
-        public MainActivity Activity { get; }
 
         /// <summary>
         /// Everything printed: the pages as shown, the started intents, toasts.
@@ -71,11 +68,6 @@ namespace TelroZa.Tests
 
         public CoreControl AppControl => CoreControl.appControl;
 
-        /// <summary>
-        /// The container the bootstrapper built.
-        /// </summary>
-        public IServiceLocator Container => ServiceLocator.Current;
-
         public T Resolve<T>() => ServiceLocator.Current.GetInstance<T>();
 
         /// <summary>
@@ -85,6 +77,40 @@ namespace TelroZa.Tests
         public bool Execute(string command) => ConsoleHost.Execute(command);
 
         public bool RunUntilIdle(int maxMilliseconds = 2000) => ConsoleHost.RunUntilIdle(maxMilliseconds);
+
+        /// <summary>
+        /// Runs the main loop until the condition holds or the time is up.
+        /// </summary>
+        public bool Until(Func<bool> condition, int milliseconds = 5000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > milliseconds)
+                {
+                    return false;
+                }
+                RunUntilIdle(50);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// A new start, as Android starts the app again: the running app ends (its waiting work is
+        /// dropped) and a new MainActivity is created and its OnCreate called, on the same data
+        /// folder and devices. Dispose still puts everything back.
+        /// </summary>
+        public void StartAgain()
+        {
+            Execute("quit");
+            Start();
+        }
+
+        private static void Start()
+        {
+            new Instrumentation().CallActivityOnCreate(new MainActivity(), null);
+            ConsoleHost.RunUntilIdle();
+        }
 
         public void Dispose()
         {

@@ -1,16 +1,16 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
-using TelroZa.Core;
 using TelroZa.Core.AppControl;
 using TelroZa.Core.InspectionTest;
+using TelroZa.Core.InspectionTest.Braketest;
 using TelroZa.Core.Settings;
+using TelroZa.Core.ViewModels;
 using TelroZa.Devices;
 using TelroZa.Devices.Station;
+using TelroZa.Droid.Communication;
+using Xunit;
 
 namespace TelroZa.Tests
 {
@@ -23,29 +23,27 @@ namespace TelroZa.Tests
     {
         private readonly string stationFile = Path.GetTempFileName();
 
-        /// <param name="tester">The tester stand-in, not started yet; null for none paired.</param>
+        /// <param name="tester">The tester stand-in, not started yet.</param>
         /// <param name="deviceName">Its Bluetooth name, e.g. "BM X010-01".</param>
         /// <param name="stationData">The station's data file (JSON), as the station stand-in reads it.</param>
         public BraketestSession(SerialTesterStandIn tester, string deviceName, TestType testType, string stationData = "{}")
         {
             Tester = tester;
-            string devices = tester == null ? null : $"{deviceName}=127.0.0.1:{tester.Start()}";
+            string devices = $"{deviceName}=127.0.0.1:{tester.Start()}";
             File.WriteAllText(stationFile, stationData);
             // The app takes the station's datagrams on its own port (LaneLocalPort).
-            int appPort = FreeUdpPort();
+            int appPort = StationHarness.FreeUdpPort();
             Station = new StationPC(new[] { "--data", stationFile, "--app-port", appPort.ToString(), "--photo-port", "0" });
             int stationPort = Station.Start();
             App = new AppHarness(devices);
 
             TSettings settings = App.AppControl.Settings;
             settings.LaneIP = "127.0.0.1";
-            settings.SaveSetting(new TSetting("LanePort", stationPort.ToString()));
-            settings.SaveSetting(new TSetting("LaneLocalPort", appPort.ToString()));
+            settings.SaveSetting(new TSetting(ConnUDPDroid.StationPortKey, stationPort.ToString()));
+            settings.SaveSetting(new TSetting(ConnUDPDroid.LocalPortKey, appPort.ToString()));
+            // Once the station link connects, the app's test slots take the paired testers.
             App.AppControl.ConnectToPC().Wait();
-            App.AppControl.CurrentTestSlot = new TestSlot(testType)
-            {
-                Tester = KnownBluetoothTesters.Instance.GetBluetoothTester(deviceName)
-            };
+            App.AppControl.CurrentTestSlot = App.AppControl.AvailableTests.Single(slot => slot.ID == testType);
         }
 
         public AppHarness App { get; }
@@ -57,26 +55,25 @@ namespace TelroZa.Tests
         /// <summary>
         /// Runs the app's main loop until the condition holds or the time is up.
         /// </summary>
-        public bool Until(Func<bool> condition, int milliseconds = 5000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > milliseconds)
-                {
-                    return false;
-                }
-                App.RunUntilIdle(50);
-            }
-            return true;
-        }
+        public bool Until(Func<bool> condition, int milliseconds = 5000) => App.Until(condition, milliseconds);
 
-        private static int FreeUdpPort()
+        /// <summary>
+        /// How the app starts a brake test: the helper picks the brake system and the link from the
+        /// settings and the chosen tester, CoreControl prepares the test on that link for the test
+        /// slot, and the page's view model comes from the container.
+        /// </summary>
+        public T StartBrakeTest<T>(BrakeSystemIdentifier system) where T : BrakeTestViewModel
         {
-            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-            {
-                return ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            }
+            CoreControl app = App.AppControl;
+            app.Settings.UseX010Bluetooth = system == BrakeSystemIdentifier.X010;
+            app.Settings.UseX200Bluetooth = system == BrakeSystemIdentifier.X200;
+            var helper = App.Resolve<BrakeTestHelper>();
+            helper.Initialize();
+            Assert.Equal(system, helper.BrakeSystem);
+            app.CurrentTestSlot.Test = system == BrakeSystemIdentifier.X200
+                ? app.PrepareX200Test(helper.Communication)
+                : app.PrepareX010Test(helper.Communication);
+            return App.Resolve<T>();
         }
 
         public void Dispose()
@@ -99,7 +96,7 @@ namespace TelroZa.Tests
                 App.AppControl.CommHost?.Disconnect(false);
                 App.Dispose();
                 Station.Dispose();
-                Tester?.Dispose();
+                Tester.Dispose();
                 File.Delete(stationFile);
             }
         }

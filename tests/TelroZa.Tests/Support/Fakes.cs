@@ -147,16 +147,21 @@ namespace TelroZa.Tests
 
     /// <summary>
     /// The view models read a few services through the service locator when they are made; this
-    /// gives them a container holding only stand-ins for those.
+    /// gives them a container holding what register adds and, over it, stand-ins for those (the
+    /// permission and data services), and returns it.
     /// </summary>
     public static class TestLocator
     {
-        public static void Set()
+        public static IContainer Set(Action<ContainerBuilder> register = null)
         {
             var builder = new ContainerBuilder();
+            register?.Invoke(builder);
             builder.RegisterInstance(RecordingFake<IPermissionService>.Create().Proxy).As<IPermissionService>();
+            builder.RegisterInstance(RecordingFake<IDataService>.Create().Proxy).As<IDataService>();
             var container = builder.Build();
-            ServiceLocator.SetLocatorProvider(() => new AutofacServiceLocator(container));
+            var locator = new AutofacServiceLocator(container);
+            ServiceLocator.SetLocatorProvider(() => locator);
+            return container;
         }
     }
 

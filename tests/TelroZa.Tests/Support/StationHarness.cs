@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -95,19 +94,7 @@ namespace TelroZa.Tests
         /// Runs the app's main loop until the condition holds; false when it did not within the
         /// time.
         /// </summary>
-        public bool RunUntil(Func<bool> condition, int milliseconds = 8000)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.ElapsedMilliseconds > milliseconds)
-                {
-                    return false;
-                }
-                App.RunUntilIdle(50);
-            }
-            return true;
-        }
+        public bool RunUntil(Func<bool> condition, int milliseconds = 8000) => App.Until(condition, milliseconds);
 
         /// <summary>Logs the operator in on the login page, as the operator does.</summary>
         public LoginViewModel LogIn(string initials = "AB", string password = "1234")
@@ -158,7 +145,8 @@ namespace TelroZa.Tests
             return Station.Messages(type).LastOrDefault();
         }
 
-        private static int FreeUdpPort()
+        /// <summary>A UDP port on 127.0.0.1 that is free now.</summary>
+        internal static int FreeUdpPort()
         {
             using (UdpClient probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             {

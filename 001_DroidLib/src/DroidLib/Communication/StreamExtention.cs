@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
@@ -26,6 +27,34 @@ namespace DroidLib.Communication
             byte[] bytes = Encoding.ASCII.GetBytes(message);
             stream.Write(bytes, 0, bytes.Length);
             await stream.FlushAsync();
+        }
+
+        /// <summary>
+        /// Reads until the other end closes the stream or a read fails, and hands each chunk read
+        /// on as an array of its own.
+        /// </summary>
+        public static async Task ReadUntilClosedAsync(this Stream stream, int bufferSize, Action<byte[]> received)
+        {
+            byte[] buffer = new byte[bufferSize];
+            while (true)
+            {
+                int read;
+                try
+                {
+                    read = await stream.ReadAsync(buffer, 0, buffer.Length);
+                }
+                catch (Exception)
+                {
+                    read = 0;
+                }
+                if (read <= 0)
+                {
+                    return;
+                }
+                byte[] chunk = new byte[read];
+                Array.Copy(buffer, chunk, read);
+                received(chunk);
+            }
         }
     }
 }

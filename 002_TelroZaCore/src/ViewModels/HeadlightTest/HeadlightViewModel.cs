@@ -287,14 +287,13 @@ namespace TelroZa.Core.ViewModels.HeadlightTest
             sb.Append((char)(MyVar.DoneManuelAuto.Light ? 1 : 0));
 
             var records = MeasuredRecords();
-            AppendBytes(sb, BitConverter.GetBytes(records.Count));
+            sb.Append(BitConverter.GetBytes(records.Count).ByteArrayToString());
             foreach (var record in records)
             {
                 sb.Append((char)(byte)record.TypeOfLight);
                 sb.Append((char)record.BulbType);
                 sb.Append((char)record.HeightGroup);
-                sb.Append((char)((record.Evaluation >> 8) & 0xFF));
-                sb.Append((char)(record.Evaluation & 0xFF));
+                sb.Append(StringLib.ReturnTwoByte(record.Evaluation));
                 foreach (var value in new[]
                 {
                     record.Intensity, record.IntensityHot, record.Glare, record.Height, record.PitchAngle,
@@ -302,7 +301,7 @@ namespace TelroZa.Core.ViewModels.HeadlightTest
                     record.AfterAimY, record.BreakPointX, record.BreakPointY, record.ShadowZoneIntensity
                 })
                 {
-                    AppendBytes(sb, BitConverter.GetBytes(value));
+                    sb.Append(BitConverter.GetBytes(value).ByteArrayToString());
                 }
             }
             return Task.FromResult(sb.ToString());
@@ -343,14 +342,6 @@ namespace TelroZa.Core.ViewModels.HeadlightTest
             {
                 IsChanged = changed;
                 OnPropertyChanged(nameof(HasChanges));
-            }
-        }
-
-        private static void AppendBytes(StringBuilder sb, byte[] bytes)
-        {
-            foreach (var b in bytes)
-            {
-                sb.Append((char)b);
             }
         }
 

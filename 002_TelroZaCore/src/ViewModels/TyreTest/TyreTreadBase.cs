@@ -267,7 +267,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
         /// </summary>
         public byte[] StringToByteArray(string text)
         {
-            return (text ?? string.Empty).Select(c => (byte)c).ToArray();
+            return (text ?? string.Empty).StringToByteArray();
         }
         #endregion
 

@@ -1,5 +1,6 @@
-// Stands in for Android.App.ActionBar, the activity's title bar: it keeps what the app sets (the
-// console shows the Xamarin.Forms page's own title bar).
+// Stands in for Android.App.ActionBar, the activity's title bar: it keeps the titles the app sets;
+// the custom view, the display options and the icon go nowhere (the console shows the
+// Xamarin.Forms page's own title bar).
 using Android.Views;
 
 namespace Android.App
@@ -10,32 +11,20 @@ namespace Android.App
 
         public string Subtitle { get; set; }
 
-        public View CustomView { get; private set; }
-
-        internal bool ShowCustom { get; private set; }
-
-        internal bool ShowTitle { get; private set; } = true;
-
-        internal int IconResId { get; private set; }
-
         public void SetCustomView(View view)
         {
-            CustomView = view;
         }
 
         public void SetDisplayShowCustomEnabled(bool showCustom)
         {
-            ShowCustom = showCustom;
         }
 
         public void SetDisplayShowTitleEnabled(bool showTitle)
         {
-            ShowTitle = showTitle;
         }
 
         public void SetIcon(int resId)
         {
-            IconResId = resId;
         }
     }
 }

@@ -8,9 +8,6 @@ namespace Android.App
 {
     public class Activity : Context
     {
-        /// <summary>The style resource id last given to SetTheme.</summary>
-        internal int ThemeResId { get; private set; }
-
         Window window;
 
         public Application Application
@@ -38,9 +35,9 @@ namespace Android.App
             MainLoop.Print("[start activity for result " + requestCode + "] " + intent);
         }
 
+        /// <summary>Nothing is drawn, so the theme changes nothing.</summary>
         public virtual void SetTheme(int resid)
         {
-            ThemeResId = resid;
         }
     }
 }

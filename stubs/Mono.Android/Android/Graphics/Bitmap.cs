@@ -8,16 +8,10 @@ namespace Android.Graphics
     {
         readonly byte[] encoded;
 
-        internal Bitmap(byte[] encoded, int width, int height)
+        internal Bitmap(byte[] encoded)
         {
             this.encoded = encoded;
-            Width = width;
-            Height = height;
         }
-
-        internal int Width { get; }
-
-        internal int Height { get; }
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {

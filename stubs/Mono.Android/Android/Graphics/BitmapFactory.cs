@@ -1,6 +1,6 @@
 // Stands in for Android.Graphics.BitmapFactory. It reads a PNG's or JPEG's size from its header;
 // other data is not an image (null, as on Android). With InJustDecodeBounds only the size is
-// reported; otherwise the bitmap is the image with its size divided by InSampleSize.
+// reported; otherwise the bitmap is the image as it is (InSampleSize does not scale it).
 using System.IO;
 
 namespace Android.Graphics
@@ -40,13 +40,8 @@ namespace Android.Graphics
                 {
                     return null;
                 }
-                if (opts.InSampleSize > 1)
-                {
-                    width /= opts.InSampleSize;
-                    height /= opts.InSampleSize;
-                }
             }
-            return new Bitmap(data, width, height);
+            return new Bitmap(data);
         }
 
         static bool TryReadSize(byte[] data, out int width, out int height)

@@ -1,14 +1,11 @@
-// Stands in for Android.OS.StrictMode. Nothing here checks the VM, so setting a policy only
-// records it.
+// Stands in for Android.OS.StrictMode. Nothing here checks the VM, so setting a policy does
+// nothing.
 namespace Android.OS
 {
     public static class StrictMode
     {
-        internal static VmPolicy CurrentVmPolicy { get; private set; }
-
         public static void SetVmPolicy(VmPolicy policy)
         {
-            CurrentVmPolicy = policy;
         }
 
         public sealed class VmPolicy : Java.Lang.Object

@@ -54,7 +54,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>The text of the current page and of the alert on top of it.</summary>
         public static string Render()
         {
-            return ConsoleScreen.Of(Chain(), TopAlert()).Text;
+            return Screen().Text;
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace Xamarin.Forms.Platform.Android
                     refusal = Type(rest);
                     break;
                 case "toggle":
-                    refusal = Act(ControlKind.Toggle, rest, null);
+                    refusal = Act(ControlKind.Toggle, rest);
                     break;
                 case "answer":
                     refusal = Answer(rest);
@@ -359,7 +359,7 @@ namespace Xamarin.Forms.Platform.Android
                     ? Answer(text)
                     : "answer the alert first";
             }
-            return Act(ControlKind.Tap, text, null);
+            return Act(ControlKind.Tap, text);
         }
 
         /// <summary>FIELD may have spaces: the longest leading words that name a field are taken.</summary>
@@ -383,7 +383,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>Acts on the first control of kind whose name is text, else that contains it.</summary>
-        static string Act(ControlKind kind, string text, string argument)
+        static string Act(ControlKind kind, string text)
         {
             if (kind != ControlKind.Tap && TopAlert() != null)
             {
@@ -400,7 +400,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 return "nothing to " + kind.ToString().ToLowerInvariant() + " named \"" + text + "\"";
             }
-            return Run(control, argument);
+            return Run(control, null);
         }
 
         static string Run(ScreenControl control, string argument)

@@ -158,13 +158,12 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     Lines.Add(a.Message);
                 }
-                Lines.Add("answer: " + string.Join(" ", new[] { a.Accept, a.Cancel }.Where(s => s != null).Select(s => "[" + s + "]")));
             }
-            else if (alert is ActionSheetArguments s)
+            else
             {
-                Lines.Add("-- choose: " + s.Title + " --");
-                Lines.Add("answer: " + string.Join(" ", AnswersOf(s).Select(b => "[" + b + "]")));
+                Lines.Add("-- choose: " + ((ActionSheetArguments)alert).Title + " --");
             }
+            Lines.Add("answer: " + string.Join(" ", AnswersOf(alert).Select(b => "[" + b + "]")));
         }
 
         /// <summary>The buttons of an alert or action sheet, and the result each gives.</summary>
@@ -354,10 +353,11 @@ namespace Xamarin.Forms.Platform.Android
 
         void WriteToggle(View view, bool on, Action flip)
         {
-            string caption = FirstOf(CaptionOf(view), view.AutomationId, view.GetType().Name.ToLowerInvariant());
-            TakeCaption(view, CaptionOf(view), caption);
-            Lines.Add("[" + (on ? "x" : " ") + "] " + caption + Disabled(view));
-            AddControl(ControlKind.Toggle, view, _ => flip(), CaptionOf(view), view.AutomationId);
+            string caption = CaptionOf(view);
+            string label = FirstOf(caption, view.AutomationId, view.GetType().Name.ToLowerInvariant());
+            TakeCaption(view, caption, label);
+            Lines.Add("[" + (on ? "x" : " ") + "] " + label + Disabled(view));
+            AddControl(ControlKind.Toggle, view, _ => flip(), caption, view.AutomationId);
         }
 
         void WriteListView(ListView list)
@@ -416,19 +416,7 @@ namespace Xamarin.Forms.Platform.Android
                     part.Write(viewCell.View);
                     break;
             }
-            List<string> texts = part.Lines.Where(l => !string.IsNullOrWhiteSpace(l)).ToList();
-            if (texts.Count == 0)
-            {
-                return;
-            }
-            string row = string.Join(" | ", texts);
-            Lines.Add("- " + row + (cell.IsEnabled ? "" : " (disabled)"));
-            Controls.AddRange(part.Controls);
-            if (cell.IsEnabled)
-            {
-                List<string> names = new List<string>(texts) { row };
-                AddControl(ControlKind.Tap, cell, _ => tapRow(), names.ToArray());
-            }
+            AddListRow(part, cell, cell.IsEnabled ? tapRow : null, cell.IsEnabled ? "" : " (disabled)");
         }
 
         void WriteItemsView(ItemsView items)
@@ -452,20 +440,33 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     part.Lines.Add(item?.ToString() ?? "");
                 }
-                List<string> texts = part.Lines.Where(l => !string.IsNullOrWhiteSpace(l)).ToList();
-                if (texts.Count == 0)
-                {
-                    continue;
-                }
-                string row = string.Join(" | ", texts);
-                Lines.Add("- " + row);
-                Controls.AddRange(part.Controls);
+                Action select = null;
                 if (items is SelectableItemsView selectable && selectable.SelectionMode != SelectionMode.None)
                 {
-                    object target = item;
-                    List<string> names = new List<string>(texts) { row };
-                    AddControl(ControlKind.Tap, items, _ => selectable.SelectedItem = target, names.ToArray());
+                    select = () => selectable.SelectedItem = item;
                 }
+                AddListRow(part, items, select, "");
+            }
+        }
+
+        /// <summary>
+        /// One list row: "- " and the texts part wrote, with part's controls; tap, when given, is
+        /// named by each of the texts and by the whole row. A part without text gives no row.
+        /// </summary>
+        void AddListRow(ConsoleScreen part, Element element, Action tap, string suffix)
+        {
+            List<string> texts = part.Lines.Where(l => !string.IsNullOrWhiteSpace(l)).ToList();
+            if (texts.Count == 0)
+            {
+                return;
+            }
+            string row = string.Join(" | ", texts);
+            Lines.Add("- " + row + suffix);
+            Controls.AddRange(part.Controls);
+            if (tap != null)
+            {
+                List<string> names = new List<string>(texts) { row };
+                AddControl(ControlKind.Tap, element, _ => tap(), names.ToArray());
             }
         }
 
