@@ -1,4 +1,6 @@
-using System;
+using TelroZa.Core.ViewModels.OBD;
+using TelroZa.Views;
+using Xamarin.Forms;
 using Xunit;
 
 namespace TelroZa.Tests.Start
@@ -28,6 +30,24 @@ namespace TelroZa.Tests.Start
                 app.Execute("show");
 
                 Assert.Equal(screen, app.Output.ToString().Substring(printed).Trim());
+            }
+        }
+
+        /// <summary>
+        /// On a tablet the bootstrapper roots the navigation at the tablet form of the page, bound
+        /// to the OBFCM view model, with the same read-out; its request panel stays hidden outside
+        /// debug mode.
+        /// </summary>
+        [Fact]
+        public void OnATabletTheTabletPageIsTheRoot()
+        {
+            using (var app = new AppHarness(idiom: "Tablet"))
+            {
+                Page root = ((NavigationPage)Application.Current.MainPage).RootPage;
+                Assert.IsType<OBFCMPageTablet>(root);
+                Assert.IsType<OBFCMViewModel>(root.BindingContext);
+                Assert.Contains("<Læs> | <Gem> | <Del>", app.Screen);
+                Assert.DoesNotContain("Request", app.Screen);
             }
         }
     }
