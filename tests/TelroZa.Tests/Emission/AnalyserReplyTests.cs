@@ -72,7 +72,7 @@ namespace TelroZa.Tests.Emission
             {
                 using (TestBase test = StartSmoke(app, code, meter, out ISmokeViewModel smoke))
                 {
-                    Assert.True(app.Until(() => HasK(smoke)));
+                    Assert.True(UntilK(app, smoke));
                 }
             }
         }
@@ -93,7 +93,7 @@ namespace TelroZa.Tests.Emission
                     Assert.False(HasK(smoke));
                     Assert.DoesNotContain((byte)0x06, device.Written);
 
-                    Assert.True(app.Until(() => HasK(smoke)));
+                    Assert.True(UntilK(app, smoke));
                     Assert.Contains((byte)0x06, device.Written);
                     Assert.Equal(41.3, smoke.CurrentTest.Opacity, 3);
                     Assert.Equal(85, smoke.CurrentTest.OilTemperature, 3);
@@ -116,6 +116,17 @@ namespace TelroZa.Tests.Emission
             smoke.StartTest();
             Connect(app, test);
             return test;
+        }
+
+        /// <summary>
+        /// Runs the app until the k value is shown, then until it is quiet, so the meter ends its
+        /// handling of that reply (the next row) before the test ends the app.
+        /// </summary>
+        private static bool UntilK(AppHarness app, ISmokeViewModel smoke)
+        {
+            bool shown = app.Until(() => HasK(smoke));
+            app.RunUntilIdle();
+            return shown;
         }
 
         private static bool HasK(ISmokeViewModel smoke)
