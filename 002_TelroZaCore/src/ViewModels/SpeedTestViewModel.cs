@@ -686,6 +686,7 @@ private CommunicationBase getCommunication()
             {
                 SpeedTestHoldIndex -= 1;
                 speedTestData.ClearLast();
+                currentDataObject = SpeedTestDataItems[SpeedTestHoldIndex];
                 SelectedRowIndex--;
                 OnPropertyChanged("SpeedTestDataItems");
             }

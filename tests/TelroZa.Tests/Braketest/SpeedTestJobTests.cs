@@ -67,5 +67,41 @@ namespace TelroZa.Tests.Braketest
                 Assert.Equal(80, BitConverter.ToDouble(log, 105 + 57 + 4), 3);
             }
         }
+
+        /// <summary>
+        /// Clear last empties the last held row and makes it the current row again, so the next
+        /// Hold fills it and the log holds both rows in order.
+        /// </summary>
+        [Fact]
+        public void HoldAfterClearLastFillsTheClearedRow()
+        {
+            var tester = new X05Speedometer(new[] { "--readings", "31.5:58,68:152,90:300" });
+            string station = "{ \"targets\": [ { \"no\": 1, \"speed\": 30, \"distance\": 60 }, { \"no\": 2, \"speed\": 70, \"distance\": 150 } ] }";
+            using (var session = new BraketestSession(tester, "BM X05-01", TestType.Speed, station))
+            {
+                var data = session.App.Resolve<IDataService>();
+                Assert.True(session.Until(() => Stored(data).Length == 2));
+                var vm = session.App.Resolve<SpeedTestViewModel>();
+                vm.PageLoaded();
+                vm.OnAppearing();
+                Assert.True(session.Until(() => vm.SpeedTestDataItems?.Count == 2 && vm.SpeedTestData.Data.Speed == 31.5f));
+                vm.CmdSendCommand.Execute((int)X010_IR.CMD_HOLD);
+                Assert.True(session.Until(() => vm.SpeedTestData.Data.Speed == 68f));
+                vm.CmdSendCommand.Execute((int)X010_IR.CMD_HOLD);
+                vm.ClearLastCommand.Execute(null);
+                Assert.True(session.Until(() => vm.SpeedTestData.Data.Speed == 90f));
+                vm.CmdSendCommand.Execute((int)X010_IR.CMD_HOLD);
+
+                vm.SaveAndExitCommand.Execute(null);
+
+                // Two 57-byte rows after the 105-byte head: 31.5 km/h, then 90 km/h against 70.
+                byte[] log = session.Station.WaitFor(184)?.Data;
+                Assert.NotNull(log);
+                Assert.Equal(105 + 2 * 57, log.Length);
+                Assert.Equal(31.5, BitConverter.ToDouble(log, 105 + 16), 3);
+                Assert.Equal(70, BitConverter.ToDouble(log, 105 + 57 + 4), 3);
+                Assert.Equal(90, BitConverter.ToDouble(log, 105 + 57 + 16), 3);
+            }
+        }
     }
 }

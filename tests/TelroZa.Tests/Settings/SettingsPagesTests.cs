@@ -45,6 +45,25 @@ namespace TelroZa.Tests.Settings
             }
         }
 
+        /// <summary>
+        /// Checking the app's permissions asks the system for the denied ones only, and for
+        /// nothing when all are granted.
+        /// </summary>
+        [Fact]
+        public void CheckingAppPermissionsRequestsTheDeniedOnes()
+        {
+            using (var app = new AppHarness())
+            {
+                var general = app.Resolve<GeneralSettingsViewModel>();
+                general.CheckAppPermissionsCommand.Execute(null);
+                Assert.DoesNotContain("[request permissions", app.Output.ToString());
+
+                Environment.SetEnvironmentVariable("TELROZA_DENIED_PERMISSIONS", "android.permission.CAMERA");
+                general.CheckAppPermissionsCommand.Execute(null);
+                Assert.Contains("[request permissions 3000] android.permission.CAMERA\n", app.Output.ToString());
+            }
+        }
+
         [Fact]
         public void ABackupMadeOnThePageIsRestoredOverLaterChanges()
         {

@@ -26,7 +26,7 @@ namespace TelroZa.Tests
     /// </summary>
     public class AppHarness : IDisposable
     {
-        private static readonly string[] Variables = { "TELROZA_DATA", "HOME", "XDG_DATA_HOME", "TELROZA_BT_DEVICES", "TELROZA_IDIOM" };
+        private static readonly string[] Variables = { "TELROZA_DATA", "HOME", "XDG_DATA_HOME", "TELROZA_BT_DEVICES", "TELROZA_IDIOM", "TELROZA_DENIED_PERMISSIONS" };
 
         private readonly Dictionary<string, string> savedVariables = new Dictionary<string, string>();
         private readonly CoreControl savedAppControl = CoreControl.appControl;

@@ -7,6 +7,8 @@ using Android.Content.Res;
 using Android.Net.Wifi;
 using Android.OS;
 using Android.Runtime;
+using CommonServiceLocator;
+using TelroZa.Core.Interfaces;
 using TelroZa.Core.Services.Interfaces;
 using Xamarin.Essentials;
 
@@ -65,6 +67,7 @@ namespace DroidLib.Services
 
         public void CheckAppPermissions()
         {
+            ServiceLocator.Current.GetInstance<IPermissionService>().CheckAndRequestPermissions();
         }
 
         /// <summary>

@@ -1,5 +1,8 @@
 // Stands in for AndroidX.Core.Content.ContextCompat's permission check. The user of this device
-// has granted the app every permission it asks for.
+// has denied the app the permissions named in TELROZA_DENIED_PERMISSIONS (comma-separated
+// Android names) and granted every other it asks for.
+using System;
+using System.Linq;
 using Android.Content;
 using Android.Content.PM;
 
@@ -9,7 +12,8 @@ namespace AndroidX.Core.Content
     {
         public static Permission CheckSelfPermission(Context context, string permission)
         {
-            return Permission.Granted;
+            string denied = Environment.GetEnvironmentVariable("TELROZA_DENIED_PERMISSIONS") ?? "";
+            return denied.Split(',').Contains(permission) ? Permission.Denied : Permission.Granted;
         }
     }
 }
