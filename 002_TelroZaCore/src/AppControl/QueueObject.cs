@@ -213,8 +213,8 @@ namespace TelroZa.Core.AppControl
 
         public void ResetLines()
         {
-            // This indexer throws if key 1065 is absent. Only Lines[0] is reset here.
-            Lines[0] = Predefined[1065];
+            // A missing key 1065 gives an empty value. Only Lines[0] is reset here.
+            Lines[0] = GetPredefinedValue(1065);
             if (Lines[0]==string.Empty)
                 Lines[0] = GetPredefinedValue(PreID.VIN);
 
