@@ -448,6 +448,11 @@ namespace TelroZa.Core.AppControl
                                     NameList.Add(id);
                                     DataType += PreVehicle[id];
                                 }
+                                else
+                                {
+                                    NameList.Add(id);
+                                    DataType += "X";
+                                }
                                 Place += 2;
                             }
                             count = data[Place] << 8 | data[Place + 1];
@@ -593,6 +598,7 @@ namespace TelroZa.Core.AppControl
                     }
                     catch
                     {
+                        return false;
                     }
                 }
             }

@@ -150,5 +150,21 @@ namespace TelroZa.Tests.MainPage
 
             Assert.Equal(new[] { "RBT", "AA 11 111", "BB 22 222" }, mainPage.Vehicles.Select(v => v.RegNo));
         }
+
+        [Fact]
+        public void AQueueFieldTheFieldTableLacksIsSkippedWithoutShiftingTheNextField()
+        {
+            appControl.Queue.PreVehicle[(int)PreID.RegNo] = "V";
+            var frame = new List<byte>(new byte[6]) { 0, 0, 0, 0, 0, 1, 0, 0, 0, 2, 0, 99, 0, 65, 0, 0, 0, 0, 0, 0 };
+            frame.AddRange(System.Text.Encoding.ASCII.GetBytes(FirstGuid));
+            frame.Add(1);
+            frame.AddRange(System.Text.Encoding.ASCII.GetBytes(SecondGuid));
+            frame.AddRange(new byte[] { 0, 3, (byte)'X', (byte)'Y', (byte)'Z', 0, 9 });
+            frame.AddRange(System.Text.Encoding.ASCII.GetBytes("CC 33 333"));
+
+            Assert.True(appControl.Queue.ReceiveQueue(frame.ToArray()).Result);
+
+            Assert.Equal("CC 33 333", appControl.QueueArray[FirstGuid].RegNo);
+        }
     }
 }
