@@ -51,12 +51,14 @@ namespace TelroZa.Core.Communication
 
             // result xml starting section
 
-            data = data.Substring(data.IndexOf("<RESULTS>"));
+            int start = data.IndexOf("<RESULTS>");
+            if (start == -1) return;
+            data = data.Substring(start);
 
             // For performance of XML parsing, using XmlReader read and parse with sequential. (no loading tree structure)
             XmlReader global, fastIdle;
-            // Text before "<RESULTS>" was cut off above; without that tag Substring throws since
-            // IndexOf gives -1.
+            // Text before "<RESULTS>" was cut off above; a message without that tag is not
+            // parsed.
             XmlReader c = XmlReader.Create(new System.IO.StringReader(data));
             while (!c.EOF)
             {
@@ -171,30 +173,30 @@ namespace TelroZa.Core.Communication
 
             int pos = res.IndexOf("\"CO\"");
             // Offset 4 is the length of "CO" with its quotes; "CO2", "Lam" and "RPM" use 5.
-            if (pos != -1) gasViewModel.CO = ConvertToDouble(res.Substring(pos + 4, 10));
+            if (pos != -1) gasViewModel.CO = ConvertToDouble(res.Substring(pos + 4, Math.Min(10, res.Length - pos - 4)));
             else gasViewModel.CO = 0;
 
             // Searched separately because "\"CO\"" does not match inside "\"CO2\"" thanks to the
             // closing quote.
             pos = res.IndexOf("\"CO2\"");
-            if (pos != -1) gasViewModel.CO2 = ConvertToDouble(res.Substring(pos + 5, 10));
+            if (pos != -1) gasViewModel.CO2 = ConvertToDouble(res.Substring(pos + 5, Math.Min(10, res.Length - pos - 5)));
             else gasViewModel.CO2 = 0;
 
             pos = res.IndexOf("\"HC\"");
             // HC and RPM are read as integers, the rest as doubles.
-            if (pos != -1) gasViewModel.HC = ConvertToInt(res.Substring(pos + 4, 10));
+            if (pos != -1) gasViewModel.HC = ConvertToInt(res.Substring(pos + 4, Math.Min(10, res.Length - pos - 4)));
             else gasViewModel.HC = 0;
 
             pos = res.IndexOf("\"O2\"");
-            if (pos != -1) gasViewModel.O2 = ConvertToDouble(res.Substring(pos + 4, 10));
+            if (pos != -1) gasViewModel.O2 = ConvertToDouble(res.Substring(pos + 4, Math.Min(10, res.Length - pos - 4)));
             else gasViewModel.O2 = 0;
 
             pos = res.IndexOf("\"Lam\"");
-            if (pos != -1) gasViewModel.Lambd = ConvertToDouble(res.Substring(pos + 5, 10));
+            if (pos != -1) gasViewModel.Lambd = ConvertToDouble(res.Substring(pos + 5, Math.Min(10, res.Length - pos - 5)));
             else gasViewModel.Lambd = 0;
 
             pos = res.IndexOf("\"RPM\"");
-            if (pos != -1) gasViewModel.RPM = ConvertToInt(res.Substring(pos + 5, 10));
+            if (pos != -1) gasViewModel.RPM = ConvertToInt(res.Substring(pos + 5, Math.Min(10, res.Length - pos - 5)));
             else gasViewModel.RPM = 0;
         }
 

@@ -78,6 +78,31 @@ namespace TelroZa.Tests.Emission
         }
 
         /// <summary>
+        /// A BEA 150/250/350 live line may end right after its last value, fewer than ten
+        /// characters after that key; the value is read like the others.
+        /// </summary>
+        [Fact]
+        public void BeaLiveLineEndingRightAfterItsLastValue_IsReadWhole()
+        {
+            byte[] line = Ascii("\"CO\": 0.45 \"CO2\": 14.2 \"HC\": 120 \"O2\": 0.80 \"Lam\": 1.012 \"RPM\": 820\n");
+            using (var device = new ReplyDevice(false, line))
+            using (var app = new AppHarness($"BMSTBE25-01=127.0.0.1:{device.Port}"))
+            {
+                StartPage.Leave(app);
+                app.AppControl.CurrentTestSlot = Slot(TestType.Gas, "BE25");
+                using (var test = new GasTestHelper(null, null))
+                {
+                    app.AppControl.CurrentTestSlot.Test = test;
+                    var gas = (GasViewModel)app.Resolve<IGasViewModel>();
+                    Connect(app, test);
+
+                    Assert.True(app.Until(() => gas.RPM == 820));
+                    Assert.Equal(new[] { 0.45, 14.2, 120, 1.012 }, new[] { gas.CO, gas.CO2, gas.HC, gas.Lambd }.Select(v => Math.Round(v, 3)));
+                }
+            }
+        }
+
+        /// <summary>
         /// The MDO 2 checks the XOR byte of its report: a report whose byte does not fit is
         /// answered NAK (0x15) and not read, the next good one ACK (0x06) and read.
         /// </summary>
