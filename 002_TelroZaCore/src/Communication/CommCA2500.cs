@@ -57,7 +57,7 @@ namespace TelroZa.Core.Communication
                                 if (string.Compare(CheckSum.ToString("X2"), StringLib.ByteArrayToString(Public_RXBuffer, DoneCount - 2, 2), StringComparison.OrdinalIgnoreCase) == 0)
                                 {
                                     //Processes the measurement data
-                                    ProcessData(data);
+                                    ProcessData(Public_RXBuffer);
                                 }
                                 DoneCount = 0;
                                 State = "IDLE";
