@@ -387,9 +387,7 @@ namespace TelroZa.Core.Communication
                             break;
                             }
 
-                        // Chunks shorter than two bytes reset the parser, because RXbuf[1] is read
-                        // for the length check.
-                        if (RXbuf != null && RXbuf.Length >= 2)
+                        if (RXbuf != null)
                             {
                             // Read datacount
                             Public_RXBuffer[DoneCount] = RXbuf[WorkCount];
@@ -415,7 +413,7 @@ namespace TelroZa.Core.Communication
                             CheckSum += Public_RXBuffer[DoneCount];
 
                             // Last byte is the chksum
-                            if (RXbuf[1] + 1 == DoneCount)
+                            if (Public_RXBuffer[1] + 1 == DoneCount)
                                 {
                                 // After the last payload byte the running sum is turned into the
                                 // expected checksum, which the next byte must equal in WESC.

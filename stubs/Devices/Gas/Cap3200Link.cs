@@ -1,9 +1,8 @@
 // Stands in for the serial side of a Capelec CAP 3200 (CommCAP3200 and the gas and smoke classes
 // built on it), reached through the Bluetooth stand-in (TCP, named in TELROZA_BT_DEVICES). Frames
 // both ways are [letter][length][data...][check], the check making the sum of all bytes 0 mod 256.
-// The app reads each reply as one chunk and takes the length from the chunk's second byte, so the
-// analyser answers one frame at a time with a pause after each (--gap, longer than the 50 ms the
-// link waits before it hands a reply on).
+// The analyser answers one frame at a time with a pause after each (--gap, longer than the 50 ms
+// the link waits before it hands a reply on).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
