@@ -627,7 +627,7 @@ namespace TelroZa.Core.Communication
             base.ActivateCapelec();
             // Outside guided mode a test starts automatically once the meter is idle. Otherwise
             // the operator gets ESC and START.
-            if (!GuidedMode && TestingState == SmoketestState.inactive)
+            if (!GuidedMode && TestingState == SmoketestState.inactive && !SmoketestActive)
             {
                 StartNow();
             }
