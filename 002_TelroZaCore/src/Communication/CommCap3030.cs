@@ -428,9 +428,9 @@ namespace TelroZa.Core.Communication
                             break;
                     }
                 }
-
-                await SendCAP3030Command(command);
             }
+
+            await SendCAP3030Command(command);
 
             // This block only records the last command and state.
             if (command != Cap3030Command.FilteredOpacity || command != prevcommand || prevstate != CapState)
@@ -656,7 +656,8 @@ namespace TelroZa.Core.Communication
             else
             {
                 // Outside the Danish rules the first peak at or below the limit ends the test; any
-                // higher peak just counts another acceleration.
+                // higher peak counts another acceleration, and after MaxAcc of them the last peak
+                // is reported.
                 if (value <= CapTypeValue)
                 {
                     await StopCAP3030();
@@ -666,6 +667,11 @@ namespace TelroZa.Core.Communication
                 else
                 {
                     CALC_AccCount++;
+                    if (CALC_AccCount >= MaxAcc)
+                    {
+                        await StopCAP3030();
+                        DisplayResult(value);
+                    }
                     bResultReturned = true;
                 }
             }
