@@ -17,6 +17,8 @@ namespace TelroZa.Core.Communication
     {
 		protected IThreadPoolTimerWrapper FirstTimer;
 
+		private bool CheckSumMatched;
+
 		public CommMahaLite3(IConnectionBase connection, IHeadlightViewModel model) : base(connection, model) {
 			FirstTimer = Connection.DataRequestTimer;
 		}
@@ -70,6 +72,7 @@ namespace TelroZa.Core.Communication
                         {
                             State = CommState.WDATA;
                             CheckSum = 0;
+                            CheckSumMatched = false;
                             DoneCount = 1;
                             // The XOR checksum covers the start byte and every data byte up to the
                             // end of the length field.
@@ -99,23 +102,31 @@ namespace TelroZa.Core.Communication
                         State = CommState.IDLE;
                         continue;
                     case CommState.WESC:
-                        Public_RXBuffer[DoneCount] = data[WorkCount];
-                        DoneCount++;
-                        if (data[WorkCount] == CheckSum)
+                        if (CheckSumMatched)
                         {
+                            CheckSumMatched = false;
                             // The second check byte is the sum of the checksum's two nibbles. For
-                            // 0xA7 that is 10 + 7 = 17. It is read from the following byte of the
-                            // same buffer, so the frame must not end exactly at the end of data.
-                            if (((CheckSum >> 4) + (CheckSum & 0x0f)) == data[WorkCount + 1])
+                            // 0xA7 that is 10 + 7 = 17. It is the byte after the checksum and may
+                            // arrive in the next read.
+                            if (((CheckSum >> 4) + (CheckSum & 0x0f)) == data[WorkCount])
                             {
-                                // The fields are parsed from the raw receive buffer, not from
-                                // Public_RXBuffer, so the whole frame must arrive in one read with
-                                // the start byte at offset 0.
-                                ProcessData(data);
+                                // The fields are parsed from Public_RXBuffer, which holds the
+                                // frame with the start byte at offset 0.
+                                ProcessData(Public_RXBuffer);
 
                                 // Send ACK
                                 Connection.Send(new byte[] { 0x12, 0x00, 0x11 }, 3);
                             }
+                            DoneCount = 0;
+                            State = CommState.IDLE;
+                            continue;
+                        }
+                        Public_RXBuffer[DoneCount] = data[WorkCount];
+                        DoneCount++;
+                        if (data[WorkCount] == CheckSum)
+                        {
+                            CheckSumMatched = true;
+                            continue;
                         }
                         DoneCount = 0;
                         State = CommState.IDLE;
@@ -219,7 +230,7 @@ namespace TelroZa.Core.Communication
                             Read the evaluated values for headlight CB - High Beam.
                             ----------------------------------------- 
                             */
-                    if (data[75] != 1) record.Evaluation = 0;
+                    if (data[85] != 1) record.Evaluation = 0;
                     if (BitConverter.ToInt16(data, 89) != 32000) record.AfterAimX = Math.Atan(BitConverter.ToInt16(data, 89) / 1000.0);
                     if (BitConverter.ToInt16(data, 87) != 32000) record.AfterAimY = (BitConverter.ToInt16(data, 87) / 10.0);
                     if (BitConverter.ToInt16(data, 91) != 32000) record.Intensity = (BitConverter.ToInt16(data, 91) / 10.0);
@@ -246,10 +257,10 @@ namespace TelroZa.Core.Communication
         {
             switch (dataBit)
             {                
-                case 0x03: return LightTypeDict[0x03];   //TFL
-                case 0x04: return LightTypeDict[0x04];   //LL
-                case 0x02: return LightTypeDict[0x02];   //Asy Low Beam
-                case 0x01: return LightTypeDict[0x01];   //Asy High Beam
+                case 0x01: return LightTypeDict[0x03];   //TFL
+                case 0x02: return LightTypeDict[0x04];   //LL
+                case 0x03: return LightTypeDict[0x01];   //Asy Low Beam
+                case 0x04: return LightTypeDict[0x02];   //Asy High Beam
                 case 0x05: return LightTypeDict[0x05];   //CB Low Beam
                 case 0x06: return LightTypeDict[0x06];   //CB High Beam
                 default: return null;

@@ -82,6 +82,61 @@ namespace TelroZa.Tests.InspectionTests
             Assert.Equal(1, record.BulbType);
         }
 
+        /// <summary>
+        /// A MAHA LITE 3 reply (0x12, length 96 at byte 3, the light type at 7 and 9, its values,
+        /// the XOR of bytes 0 to 94 and the sum of that byte's nibbles): the daytime light (1)
+        /// fills the record of code 3 and keeps each record's code; the CB high beam (6) takes
+        /// its verdict from byte 85.
+        /// </summary>
+        [Fact]
+        public async Task MahaLite3_FillsTheRecordOfEachLightType_WithItsOwnVerdict()
+        {
+            TestLocator.Set();
+            const string Maha = "BMSTLIT3-01";
+            using (var device = new TelroZa.Tests.Emission.ReplyDevice(false, MahaFrame(1, 55, (57, 15)), MahaFrame(6, 85, (93, 12))))
+            {
+                Environment.SetEnvironmentVariable("TELROZA_BT_DEVICES", $"{Maha}=127.0.0.1:{device.Port}");
+                var model = new HeadlightViewModel(RecordingFake<IDataService>.Create().Proxy, null, null);
+                var driver = new CommMahaLite3(new Bluetooth(Maha, null), model);
+                try
+                {
+                    Assert.True(await driver.Start());
+                    Assert.True(SpinWait.SpinUntil(() => model.FogRight.Glare == 1.2, 5000));
+                }
+                finally
+                {
+                    await driver.Stop();
+                }
+
+                Assert.Equal(1.5, model.LowBeamLeft.AfterAimX);
+                Assert.Equal(1, model.LowBeamLeft.Evaluation);
+                Assert.Equal(0, model.HighBeamLeft.AfterAimX);
+                Assert.Equal(new[] { 1, 3 }, new[] { model.HighBeamLeft.TypeOfLight, model.LowBeamLeft.TypeOfLight });
+                Assert.Equal(1, model.FogRight.Evaluation);
+            }
+        }
+
+        private static byte[] MahaFrame(byte type, int verdictAt, params (int At, short Value)[] values)
+        {
+            byte[] frame = new byte[97];
+            frame[0] = 0x12;
+            frame[3] = 96;
+            frame[7] = frame[9] = type;
+            frame[verdictAt] = 1;
+            foreach (var (at, value) in values)
+            {
+                BitConverter.GetBytes(value).CopyTo(frame, at);
+            }
+            byte xor = 0;
+            for (int i = 0; i < 95; i++)
+            {
+                xor ^= frame[i];
+            }
+            frame[95] = xor;
+            frame[96] = (byte)((xor >> 4) + (xor & 0x0F));
+            return frame;
+        }
+
         [Theory]
         [InlineData("2:N")]
         [InlineData("2:----")]
