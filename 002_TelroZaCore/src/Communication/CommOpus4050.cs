@@ -226,6 +226,7 @@ namespace TelroZa.Core.Communication
                     break;
                 case 0x91:
                     {
+                        ContinuousSmokeMode = true;
                         OPUS_First_Receive(Public_RXBuffer);
                     }
                     break;
