@@ -167,10 +167,12 @@ namespace TelroZa.Core.Communication
                                 if (base.Public_RXBuffer[base.DoneCount - 1] == base.CheckSum)
                                 {
                                     OnACKCHR_Write();
-                                    // The chunk passed in is handed on, not Public_RXBuffer, so a
-                                    // frame split over several calls reaches ProcessData only
-                                    // partly.
-                                    ProcessData(data);
+                                    // The assembled frame from STX to ETX is copied out of
+                                    // Public_RXBuffer and handed on, so a frame split over
+                                    // several calls reaches ProcessData whole.
+                                    byte[] frame = new byte[base.DoneCount + 1];
+                                    Array.Copy(base.Public_RXBuffer, frame, frame.Length);
+                                    ProcessData(frame);
                                 }
                                 else
                                 {
