@@ -412,6 +412,8 @@ namespace TelroZa.Core.Communication
 
         public virtual void Dispose()
         {
+            StopReconnectTimer();
+            DisconnectEventHandlers();
             // Non-disposable connections are kept for reuse, and only the status is cleared to
             // null.
             if (Connection != null && Connection.Disposable)

@@ -20,6 +20,13 @@ namespace TelroZa.Core.Communication
             connection.OnReceive += OnReceive;
         }
 
+        public override void Dispose()
+        {
+            if (Connection != null)
+                Connection.OnReceive -= OnReceive;
+            base.Dispose();
+        }
+
         protected override void OnReceive(object sender, CommEventArg e, byte[] data)
         {
             try
