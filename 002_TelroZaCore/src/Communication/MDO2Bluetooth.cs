@@ -211,7 +211,8 @@ namespace TelroZa.Core.Communication
 					}
 					catch (Exception ex)
 					{
-						throw;
+						Model.AddLogEntry(ex.Message);
+						State = "IDLE";
 					}
 					finally
 					{
@@ -296,15 +297,15 @@ namespace TelroZa.Core.Communication
 				blank = StringLib.ByteArrayToString(data, Workindex, 4);
 				while (Workindex + 4 <= data.Length && StringLib.ByteArrayToString(data, Workindex, 4) != StringLib.ByteArrayToString(NoAnalyzer, 0, 4))
 				{
-					if (StringLib.ByteArrayToString(data, Workindex - 16, 4) != StringLib.ByteArrayToString(NoAnalyzer, 0, 4))
+					if (StringLib.ByteArrayToString(data, Workindex - 16, 4) != StringLib.ByteArrayToString(NoAnalyzer, 0, 4) && StringLib.ByteArrayToString(data, Workindex - 16, 4) != StringLib.ByteArrayToString(NoPhotocell, 0, 4))
 					{ OilTemps.Add(Convert.ToDouble(StringLib.ByteArrayToString(data, Workindex - 16, 4).Replace(" ", "").Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))); }
-					if (StringLib.ByteArrayToString(data, Workindex - 8, 4) != StringLib.ByteArrayToString(NoAnalyzer, 0, 4))
+					if (StringLib.ByteArrayToString(data, Workindex - 8, 4) != StringLib.ByteArrayToString(NoAnalyzer, 0, 4) && StringLib.ByteArrayToString(data, Workindex - 8, 4) != StringLib.ByteArrayToString(NoPhotocell, 0, 4))
 					{ RpmValues.Add(Convert.ToDouble(StringLib.ByteArrayToString(data, Workindex - 8, 4).Replace(" ", "").Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))); }
 
-					if (StringLib.ByteArrayToString(data, Workindex - 4, 4) != StringLib.ByteArrayToString(NoAnalyzer, 0, 4))
+					if (StringLib.ByteArrayToString(data, Workindex - 4, 4) != StringLib.ByteArrayToString(NoAnalyzer, 0, 4) && StringLib.ByteArrayToString(data, Workindex - 4, 4) != StringLib.ByteArrayToString(NoPhotocell, 0, 4))
 					{ kValues.Add(Convert.ToDouble(StringLib.ByteArrayToString(data, Workindex - 4, 4).Replace(" ", "").Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))); }
 
-					if (StringLib.ByteArrayToString(data, Workindex, 4) != StringLib.ByteArrayToString(NoAnalyzer, 0, 4))
+					if (StringLib.ByteArrayToString(data, Workindex, 4) != StringLib.ByteArrayToString(NoAnalyzer, 0, 4) && StringLib.ByteArrayToString(data, Workindex, 4) != StringLib.ByteArrayToString(NoPhotocell, 0, 4))
 					{ opacityValues.Add(Convert.ToDouble(StringLib.ByteArrayToString(data, Workindex, 4).Replace(" ", "").Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))); }
 
 					Workindex = Workindex + 24;

@@ -127,6 +127,25 @@ namespace TelroZa.Tests.Emission
         }
 
         /// <summary>
+        /// The MDO 2's record list ("GB" at 21): records 24 bytes apart from 113, oil temperature
+        /// at -16, RPM -8, K -4, opacity 0, ended by "  --"; a blank field has no photocell behind it.
+        /// </summary>
+        [Fact]
+        public void Mdo2ReadsARecordListWhoseSecondRecordHasBlankFields()
+        {
+            byte[] report = Mdo2Report(false, (21, "GB"), (97, "  85"), (105, "4500"), (133, " 123"), (137, "41.5"), (161, "  --"));
+            using (var device = new ReplyDevice(false, report))
+            using (var app = new AppHarness($"BMSTMDO2-01=127.0.0.1:{device.Port}"))
+            {
+                using (TestBase test = StartSmoke(app, "MDO2", "MDO2Bluetooth", out ISmokeViewModel smoke))
+                {
+                    Assert.True(UntilK(app, smoke));
+                    Assert.Equal(41.4, smoke.CurrentTest.Opacity, 3);
+                }
+            }
+        }
+
+        /// <summary>
         /// The tester selected as the emission query leaves it, the smoke helper made as it makes
         /// it, the page started as it shows (a row to fill) and the link opened.
         /// </summary>
@@ -244,7 +263,7 @@ namespace TelroZa.Tests.Emission
         /// at 53, oil temperature 73, RPM 81, K with an implied point at 109, opacity 113, "  --"
         /// in the summary field at 625), ETB at 1201 and the XOR of all bytes before it.
         /// </summary>
-        private static byte[] Mdo2Report(bool spoiled)
+        private static byte[] Mdo2Report(bool spoiled, params (int At, string Text)[] fields)
         {
             byte[] frame = Enumerable.Repeat((byte)' ', 1203).ToArray();
             frame[0] = 0x02;
@@ -255,6 +274,10 @@ namespace TelroZa.Tests.Emission
             Put(frame, 109, " 123");
             Put(frame, 113, "41.3");
             Put(frame, 625, "  --");
+            foreach (var (at, text) in fields)
+            {
+                Put(frame, at, text);
+            }
             frame[1201] = 0x17;
             byte xor = 0;
             for (int i = 0; i < 1202; i++)
