@@ -15,7 +15,7 @@ namespace TelroZa.Core.Communication.OBD
             int arg = 0;
             if (data[0] == 'A')
             {
-                cmd = 0;
+                cmd = 'A';
             }
             else if ((data[0] == 'R' || data[0] == 'Z') && data.Length >= 5 && !isDirectionOut && data[1] >= 0x40 && data[1] <= 0x49)
             {
