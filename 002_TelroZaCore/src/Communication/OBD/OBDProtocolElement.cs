@@ -116,7 +116,7 @@ namespace TelroZa.Core.Communication.OBD
                         itemCount = data[2] & 0x3F;
                         var moreFollow = data[3];
                         var moreRemain = data[4];
-                        itemLength = (data[2] & 0xC0) == 1 ? 10 : 7;
+                        itemLength = (data[2] & 0xC0) != 0 ? 10 : 7;
                         itemWidth = itemLength - 3;
                         switch (responsePropertyDef.BaseType)
                         {
