@@ -75,9 +75,7 @@ namespace TelroZa.Core.Communication.OBD
 											return intResult;
 									}
 								case BaseDataType.Byte2:
-									// Unlike the 4-byte case, no reversal is done, so the
-									// platform's byte order applies.
-									return BitConverter.ToInt16(Data, 0);
+									return (short)((Data[0] << 8) | Data[1]);
 
 								case BaseDataType.SubByte:
 
@@ -152,7 +150,7 @@ namespace TelroZa.Core.Communication.OBD
 											return intResult.ToString();
 									}
 								case BaseDataType.Byte2:
-									return BitConverter.ToInt16(Data, 0).ToString();
+									return ((short)((Data[0] << 8) | Data[1])).ToString();
 
 								case BaseDataType.SubByte:
 
