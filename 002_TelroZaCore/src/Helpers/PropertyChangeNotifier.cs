@@ -39,6 +39,7 @@ public class PropertyChangeNotifier : INotifyPropertyChanged
 
 	double MessageInterval;
 	bool pendingNotifications = false;
+	System.Threading.Timer flushTimer;
 	protected bool SetProperty<T>(ref T field, T value,
 		string name1 = "",
 		string name2 = "",
@@ -101,11 +102,20 @@ public class PropertyChangeNotifier : INotifyPropertyChanged
 	void NotifyBindings()
 	{
 		MessageInterval = DateTime.Now.Subtract(LastMessageReceived).TotalMilliseconds;
-		// Within 150 ms of the last batch, names stay marked until the next SetProperty call after
-		// the window. For example, a change at 100 ms waits, and one at 160 ms sends both.
+		// Within 150 ms of the last batch, names stay marked until the window ends or the next
+		// SetProperty call after it. For example, a change at 100 ms waits, and one at 160 ms sends both.
 		if (MessageInterval < 150)
 		{
 			pendingNotifications = true;
+			flushTimer ??= new System.Threading.Timer(_ =>
+			{
+				CoreDispatcher?.BeginInvoke(new Action(() =>
+				{
+					if (pendingNotifications)
+						NotifyBindings();
+				}));
+			});
+			flushTimer.Change(TimeSpan.FromMilliseconds(150 - MessageInterval + 1), System.Threading.Timeout.InfiniteTimeSpan);
 			return;
 		}
 
