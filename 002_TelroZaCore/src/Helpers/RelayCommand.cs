@@ -54,11 +54,7 @@ namespace TelroZa.Core.Helpers
 		{
 			if (CanExecute(parameter))
 			{
-				// A null parameter calls the action directly.
-				if (parameter == null)
-					_execute();
-				else
-					_execute.DynamicInvoke(parameter);
+				_execute();
 			}
 		}
 	}
