@@ -62,10 +62,10 @@ namespace TelroZa.Core.InspectionTest.Braketest {
 			byte[] tempData = new byte[279];
 			//MAGIC NUMBER
 			int iMax = data.Length;
-			// Only the first 179 received bytes are copied, so iMax - start is at most 173 (UDP)
-			// or 174; the rest of tempData stays zero.
-			if (iMax > 179) {
-				iMax = 179;
+			// Only the first 179 bytes after start are copied, so iMax - start is at most 179;
+			// the rest of tempData stays zero.
+			if (iMax > start + 179) {
+				iMax = start + 179;
 			}
 			System.Array.Copy(data, start, tempData, 0, iMax - start);
 			// The order below is the wire layout; each read advances pos by its field width, and
