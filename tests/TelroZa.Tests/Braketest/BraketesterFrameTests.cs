@@ -95,7 +95,7 @@ namespace TelroZa.Tests.Braketest
         [Theory]
         [InlineData(0, 0, 250, 4.706)]    // daN; deceleration (250 + 230) * 10 / (520 + 500)
         [InlineData(0, 1, 250, 47.059)]   // the other deceleration unit: * 100
-        [InlineData(3, 0, 255, 4.794)]    // kgf, rounded; the deceleration takes the converted forces
+        [InlineData(3, 0, 255, 4.706)]    // kgf, rounded; the deceleration still takes the forces in daN
         public void X010RealtimeFrameIsReadHighByteFirstInTheChosenUnits(int forceUnit, int decelerationUnit, double brakeForceLeft, double deceleration)
         {
             var comm = new CommX010Bluetooth(BrakeSystemIdentifier.X010, link);

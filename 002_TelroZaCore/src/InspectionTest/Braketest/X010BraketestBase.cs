@@ -184,10 +184,10 @@ namespace TelroZa.Core.InspectionTest.Braketest
                 rt.Speed = MathLib.TwoByteToUShort(data, 51, IsLittleEndian);
                 rt.Distance = MathLib.TwoByteToUShort(data, 53, IsLittleEndian);
                 rt.Target = MathLib.TwoByteToUShort(data, 55, IsLittleEndian);
-                // Both sums are cast to ushort, so the values wrap above 65535. The converted
-                // brake force is divided by the raw weight, so the result changes with the force
-                // unit.
-                rt.Deceleration = GetX010TDecel((ushort)(rt.BfL + rt.BfR), (ushort)(rt.ns_Weight_left + rt.ns_Weight_right));
+                // Both sums are cast to ushort, so the values wrap above 65535. The raw brake
+                // force in daN is divided by the raw weight, so the result does not depend on the
+                // force unit.
+                rt.Deceleration = GetX010TDecel((ushort)(MathLib.TwoByteToUShort(data, 9, IsLittleEndian) + MathLib.TwoByteToUShort(data, 11, IsLittleEndian)), (ushort)(rt.ns_Weight_left + rt.ns_Weight_right));
                 // Runs after every field is set, so derived values use this frame only.
                 rt.DigestData();
                 receivingData = false;
@@ -252,13 +252,13 @@ namespace TelroZa.Core.InspectionTest.Braketest
                 }
 
                 var rt = GetRTX010();
-                rt.id = data[arrayPos(56)];
-                rt.Status4 = data[arrayPos(55)];
-                rt.Status3 = data[arrayPos(54)];
-                rt.Status2 = data[arrayPos(53)];
-                rt.Status1 = data[arrayPos(52)];
-                rt.IrCmd = data[arrayPos(51)];
-                rt.num_type = data[arrayPos(48)];
+                rt.id = data[56];
+                rt.Status4 = data[55];
+                rt.Status3 = data[54];
+                rt.Status2 = data[53];
+                rt.Status1 = data[52];
+                rt.IrCmd = data[51];
+                rt.num_type = data[48];
                 rt.BfL = GetX010TBf(MathLib.TwoByteToUShort(data, 46, !IsLittleEndian));
                 rt.BfR = GetX010TBf(MathLib.TwoByteToUShort(data, 44, !IsLittleEndian));
                 rt.Bf_left_NoScale = GetX010Bf(MathLib.TwoByteToUShort(data, 46, !IsLittleEndian));
@@ -273,8 +273,8 @@ namespace TelroZa.Core.InspectionTest.Braketest
                 rt.Oval_right = GetX010TOval(MathLib.TwoByteToUShort(data, 34, !IsLittleEndian));
                 rt.Tick = MathLib.TwoByteToUShort(data, 32, !IsLittleEndian);
                 rt.Weight_beregn = MathLib.TwoByteToUShort(data, 30, !IsLittleEndian);
-                rt.Corridor = data[arrayPos(29)];
-                rt.Control = data[arrayPos(28)];
+                rt.Corridor = data[29];
+                rt.Control = data[28];
                 rt.Sus_static_left = MathLib.TwoByteToUShort(data, 26, !IsLittleEndian);
                 rt.Sus_static_right = MathLib.TwoByteToUShort(data, 24, !IsLittleEndian);
                 rt.Sus_left = MathLib.TwoByteToUShort(data, 22, !IsLittleEndian);
@@ -291,7 +291,7 @@ namespace TelroZa.Core.InspectionTest.Braketest
                 rt.Speed = MathLib.TwoByteToUShort(data, 4, !IsLittleEndian);
                 rt.Distance = MathLib.TwoByteToUShort(data, 2, !IsLittleEndian);
                 rt.Target = MathLib.TwoByteToUShort(data, 0, !IsLittleEndian);
-                rt.Deceleration = GetX010TDecel((ushort)(rt.BfL + rt.BfR), (ushort)(rt.ns_Weight_left + rt.ns_Weight_right));
+                rt.Deceleration = GetX010TDecel((ushort)(MathLib.TwoByteToUShort(data, 46, !IsLittleEndian) + MathLib.TwoByteToUShort(data, 44, !IsLittleEndian)), (ushort)(rt.ns_Weight_left + rt.ns_Weight_right));
                 rt.DigestData();
                 receivingData = false;
             }
