@@ -171,8 +171,8 @@ namespace TelroZa.Core.InspectionTest.Braketest
         }
 
         protected override void ClearDefaultQuickCommands() {
-            // Only a full default set of four or more is cleared; shorter guide lists are kept.
-            if (rtX010.GuideCommands.Count >= 4)
+            // The guide commands are reset whenever they hold any entries.
+            if (rtX010.GuideCommands.Count > 0)
                 rtX010.GuideCommands = new List<X010_IR>();
         }
 

@@ -53,9 +53,8 @@ namespace TelroZa.Core.InspectionTest.Braketest
 
         protected override void ClearDefaultQuickCommands()
         {
-            // The guide commands are reset only when they hold at least four entries. Shorter
-            // lists are kept.
-            if (this.rtX200.GuideCommands.Count >= 4)
+            // The guide commands are reset whenever they hold any entries.
+            if (this.rtX200.GuideCommands.Count > 0)
                 this.rtX200.GuideCommands = new List<X200_IR>();
         }
 
