@@ -428,8 +428,8 @@ namespace TelroZa.Core.InspectionTest
 
 
         /// <summary>
-        /// The inner lambda is async, so this await only waits until it reaches its first await.
-        /// result may still be false when it is returned.
+        /// The inner task is unwrapped, so this await waits until the lambda has finished and
+        /// result has been set.
         /// </summary>
         public override async Task<bool> Start()
         {
@@ -440,7 +440,7 @@ namespace TelroZa.Core.InspectionTest
                Communication.SetNewConnection(SelectedBluetoothTesterConnection);
                this.Communication.OnData += ReceiveData;
                result = await base.Start();
-           });
+           }).Unwrap();
             // Rows are cleared and rebuilt from the targets after connecting.
             Clear();
             await PrepareTargets();
@@ -454,8 +454,8 @@ namespace TelroZa.Core.InspectionTest
         }
 
         /// <summary>
-        /// Removes the current row when it has no distance. Returns true only when more than one
-        /// row was counted.
+        /// Removes the current row when it has no distance. Returns true when at least one row
+        /// remains counted.
         /// </summary>
         public bool ContainsData()
         {
@@ -465,7 +465,7 @@ namespace TelroZa.Core.InspectionTest
                 testCount--;
             }
 
-            return testCount > 1;
+            return testCount > 0;
         }
 
         public bool ReceiveData(byte[] data)

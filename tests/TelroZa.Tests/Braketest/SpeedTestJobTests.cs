@@ -103,5 +103,33 @@ namespace TelroZa.Tests.Braketest
                 Assert.Equal(90, BitConverter.ToDouble(log, 105 + 57 + 16), 3);
             }
         }
+
+        /// <summary>
+        /// With the one target row, a single Hold is a measurement, and Save sends it.
+        /// </summary>
+        [Fact]
+        public void ASingleHeldRowIsSentToTheStation()
+        {
+            var tester = new X05Speedometer(new[] { "--readings", "48.5:97" });
+            string station = "{ \"targets\": [ { \"no\": 1, \"speed\": 50, \"distance\": 100 } ] }";
+            using (var session = new BraketestSession(tester, "BM X05-01", TestType.Speed, station))
+            {
+                var data = session.App.Resolve<IDataService>();
+                Assert.True(session.Until(() => Stored(data).Length == 1));
+                var vm = session.App.Resolve<SpeedTestViewModel>();
+                vm.PageLoaded();
+                vm.OnAppearing();
+                Assert.True(session.Until(() => vm.SpeedTestDataItems?.Count == 1 && vm.SpeedTestData.Data.Speed == 48.5f));
+                vm.CmdSendCommand.Execute((int)X010_IR.CMD_HOLD);
+                Assert.True(session.Until(() => tester.Commands.Contains((int)X010_IR.CMD_HOLD)));
+
+                vm.SaveAndExitCommand.Execute(null);
+
+                byte[] log = session.Station.WaitFor(184)?.Data;
+                Assert.NotNull(log);
+                Assert.Equal(1, BitConverter.ToInt32(log, 100));
+                Assert.Equal(48.5, BitConverter.ToDouble(log, 105 + 16), 3);
+            }
+        }
     }
 }
