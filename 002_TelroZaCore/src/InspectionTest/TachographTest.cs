@@ -18,13 +18,12 @@ namespace TelroZa.Core.InspectionTest
         public override async Task<bool> Start()
         {
             bool result = false;
-            // The async lambda is not awaited to completion, so result may still be false when it
-            // is returned.
+            // The async lambda is awaited to completion before result is returned.
             await Task.Factory.StartNew(async () =>
             {
                 await Stop();
                 result = await base.Start();
-            });
+            }).Unwrap();
             return result;
         }
 
