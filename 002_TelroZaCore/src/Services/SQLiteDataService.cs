@@ -361,15 +361,9 @@ namespace TelroZa.Core.Services
 		{
 			using (await alockVisual.LockAsync())
 			{
-				try
-				{
-					// Errors from a batch are swallowed, so a failed batch is silently skipped
-					// while loading continues.
-					await connectionVisual.ExecuteAsync(commandtext, objectsToBind);
-				}
-				catch (Exception)
-				{
-				}
+				// Errors from a batch are passed on to the caller, so a failed batch stops
+				// the load.
+				await connectionVisual.ExecuteAsync(commandtext, objectsToBind);
 			}
 		}
 
@@ -796,7 +790,7 @@ namespace TelroZa.Core.Services
 			{
 				try
 				{
-					var query = ConnectionTelroZa.Table<VisualInspectionFault>().Where(x => x.TestGuid == testguid);
+					var query = ConnectionTelroZa.Table<VisualInspectionFault>().Where(x => x.TestGuid == testguid && x.TemplateGuid == templateguid);
 
 					int count = await query.CountAsync();
 
