@@ -159,19 +159,28 @@ namespace TelroZa.Core.ViewModels
         public override void OnAppearing()
         {
             base.OnAppearing();
+            if (GetConfigCommand != null)
+            {
+                AppControl.Braketest.OnConfigDataReceived -= DoOnConfigData;
+                AppControl.Braketest.OnConfigDataReceived += DoOnConfigData;
+            }
             ExecuteGetConfigCommand();
+        }
+        public override void OnDisappearing()
+        {
+            AppControl.Braketest.OnConfigDataReceived -= DoOnConfigData;
+            base.OnDisappearing();
         }
         async void ExecuteSendConfigCommand()
         {
             var configMatrix = new BraketestConfigMatrix();
+            if (configFromTester == null || ConfigRows.Count * 10 < configMatrix.All.Length) return;
             // Flattens the 27 rows of 10 values back into one array: element i comes from row i /
-            // 10, column i % 10, e.g. i = 253 reads row 25, column 3. Assumes ConfigRows already
-            // holds enough rows for configMatrix.All, so it depends on a config having been loaded
-            // first.
+            // 10, column i % 10, e.g. i = 253 reads row 25, column 3. The check above returns until a
+            // config has been received and loaded into all 27 rows.
             for (int i = 0; i < configMatrix.All.Length; i++) configMatrix.All[i] = ConfigRows[i / 10].rowValues[i % 10];
 
-            // The edited matrix is merged into the last config received from the tester, so
-            // sending before any config data has arrived leaves configFromTester null.
+            // The edited matrix is merged into the last config received from the tester.
             var config = configFromTester.ReadEdit(configMatrix);
 
             if (AppControl.Braketest.Communication.SendBTConfig(config))
