@@ -499,14 +499,18 @@ namespace TelroZa.Core.ViewModels
         }
 
         /// <summary>
-        /// Only the end handlers are removed here; other handlers subscribed in Start remain, and
-        /// Start will not add them again since started is already true until set false below.
+        /// The handlers subscribed in Start are removed here, so Start can add them again once
+        /// started is set false below.
         /// </summary>
         public virtual void Stop()
         {
             // Show braketest connection lost.
             brakeTest.CommunicationHost.OnBraketestEnd -= BraketestEnd;
             brakeTest.Communication.OnTestEnd -= BraketestEnd;
+            brakeTest.RealTimeData.OnBraketestActiveChange -= BraketestActiveChange;
+            brakeTest.RealTimeData.OnBraketestReset -= BraketestReset;
+            brakeTest.Communication.OnDataPause -= DataPausedHandler;
+            brakeTest.RealTimeData.OnKeyAcknowledged -= OnKeyAcknowledged;
         
 
 #pragma warning disable CS0618 // Type or member is obsolete
@@ -515,7 +519,8 @@ namespace TelroZa.Core.ViewModels
             // Leaving setup mode discards unsaved quick button changes.
             if (InSetupMode)
             {
-                ExitSetupMode(false);
+                InSetupMode = false;
+                brakeTest.ApplyQuickCommands();
             }
             started = false;
         }

@@ -66,7 +66,7 @@ namespace TelroZa.Core.ViewModels
         protected override BraketestRealtime getRealTimeData() => x010RTBase;
 
         /* Sideslip */
-        private void SideSlipchanged() => OnPropertyChanged(nameof(VisibleSideslipOut), nameof(VisibleSideslipIn),
+        private void SideSlipchanged(short value = 0) => OnPropertyChanged(nameof(VisibleSideslipOut), nameof(VisibleSideslipIn),
             nameof(VisibleSideslipZero), nameof(AxleNo), nameof(Sideslip));
 
         /* BraketestViewModelBase overrides */
@@ -83,9 +83,9 @@ namespace TelroZa.Core.ViewModels
                 // the first change event.
                 X010RTBase = AppControl.X010.GetRTX010();
                 SideSlipchanged();
-                // A new handler is added on every Start and none is removed in Stop, so repeated
-                // starts on the same instance raise SideSlipchanged several times per change.
-                X010RTBase.OnSideslipChanged += (value) => SideSlipchanged();
+                // Removed first, so repeated starts on the same instance keep one handler.
+                X010RTBase.OnSideslipChanged -= SideSlipchanged;
+                X010RTBase.OnSideslipChanged += SideSlipchanged;
                 return true;
             }
             return false;

@@ -82,6 +82,36 @@ namespace TelroZa.Tests.Braketest
             }
         }
 
+        private static int Handlers(Delegate handlers, object target)
+        {
+            return handlers?.GetInvocationList().Count(d => d.Target == target) ?? 0;
+        }
+
+        [Fact]
+        public void QuickButtonSetupLeftOrPageStoppedLeavesOneHandlerPerTesterEvent()
+        {
+            var tester = new X010Tester(TestValues);
+            using (var session = new BraketestSession(tester, "BM X010-01", TestType.Brake))
+            {
+                var vm = session.StartBrakeTest<X010BrakeTestViewModel>(BrakeSystemIdentifier.X010);
+                Assert.True(session.Until(() => tester.LinkOpen && vm.X010RTBase.Tick > 0));
+
+                // Setup mode entered and left: the handlers are attached once again, not twice.
+                Assert.True(vm.EnterSetupMode());
+                vm.ExitSetupMode(false);
+                Assert.Equal(1, Handlers(vm.X010RTBase.OnKeyAcknowledged, vm));
+                Assert.Equal(1, Handlers(vm.X010RTBase.OnBraketestActiveChange, vm));
+                Assert.Equal(1, Handlers(vm.X010RTBase.OnSideslipChanged, vm));
+
+                // The page stopped while in setup mode: no handler stays attached.
+                Assert.True(vm.EnterSetupMode());
+                vm.Stop();
+                Assert.False(vm.InSetupMode);
+                Assert.Equal(0, Handlers(vm.X010RTBase.OnKeyAcknowledged, vm));
+                Assert.Equal(0, Handlers(vm.X010RTBase.OnBraketestActiveChange, vm));
+            }
+        }
+
         [Fact]
         public void X200TesterConfigIsReadIntoTheTableAndAnEditedValueIsSentBack()
         {
