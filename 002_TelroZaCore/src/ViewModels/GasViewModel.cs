@@ -484,12 +484,12 @@ namespace TelroZa.Core.ViewModels
 
 		private void ClearIncrValues()
 		{
-			Emission.IncrCO = "0.0";
-			Emission.IncrCO2 = "0.0";
+			Emission.IncrCO = "0";
+			Emission.IncrCO2 = "0";
 			Emission.IncrHC = "0";
-			Emission.IncrLambda = "0.0";
+			Emission.IncrLambda = "0";
 			Emission.IncrNOX = "0";
-			Emission.IncrO2 = "0.0";
+			Emission.IncrO2 = "0";
 			Emission.IncrSpeed = "0";
 
 			ClearValues();
