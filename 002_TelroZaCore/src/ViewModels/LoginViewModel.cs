@@ -125,7 +125,7 @@ namespace TelroZa.Core.ViewModels
                     else
                     {
                         Settings.Lane = 0;
-                        Settings.Zone = value - AppControl.LaneList.Count();
+                        Settings.Zone = value - AppControl.LaneList.Count() + 1;
                     }
                 }
             }

@@ -32,6 +32,22 @@ namespace TelroZa.Tests.Station
             }
         }
     
+        [Fact]
+        public void TheZoneChosenInTheLanePickerIsTheOneShownAgain()
+        {
+            using (var station = new StationHarness())
+            {
+                var login = station.Resolve<LoginViewModel>();
+                login.MultiLane = true;
+
+                login.LaneName = "Yard";
+
+                Assert.Equal("Yard", login.LaneName);
+                Assert.Equal(0, station.AppControl.Settings.Lane);
+                Assert.Equal(1, station.AppControl.Settings.Zone);
+            }
+        }
+
         /// <summary>
         /// The station refuses the app licence, and the operator login page stays closed: its
         /// login cannot run and the password shows as invalid.
