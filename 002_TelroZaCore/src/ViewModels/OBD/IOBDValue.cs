@@ -52,7 +52,7 @@ namespace TelroZa.Core.ViewModels.OBD
         P = 0,
         C = 1,
         B = 2,
-        N = 3
+        U = 3
     }
 #endif
 
