@@ -39,7 +39,13 @@ namespace TelroZa.Core.ViewModels.OBD
                 // Texts of 3 characters or fewer are too short to hold a byte in "AA-BB" form, so
                 // an empty string is returned for them.
                 if (DataAsHex.Length > 3)
-                    return BitConverter.ToString(StringToByteArray(DataAsHex));
+                {
+                    try
+                    {
+                        return BitConverter.ToString(StringToByteArray(DataAsHex));
+                    }
+                    catch { }
+                }
                 return "";
             }
         }
