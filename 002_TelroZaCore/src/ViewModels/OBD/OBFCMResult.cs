@@ -40,7 +40,7 @@ namespace TelroZa.Core.ViewModels.OBD
             {
                 if (s.Length == 0)
                 {
-                    s = e;
+                    s = e ?? "";
                 }
                 else
                 {
