@@ -266,7 +266,18 @@ namespace TelroZa.Core.ViewModels
             // renamed local is never read.
             Task.Run(async () =>
             { 
-                renamed = await RenameDevice();
+                try
+                {
+                    renamed = await RenameDevice();
+                }
+                catch (Exception)
+                {
+                    this.AppControl.CoreDispatcher.BeginInvoke(() =>
+                    {
+                        this.Renaming = false;
+                        this.RenameResult = false;
+                    });
+                }
             });
         }
 
@@ -323,16 +334,22 @@ namespace TelroZa.Core.ViewModels
                 // Bluetooth settings are then opened, because the new name only shows in the
                 // paired list while that window stays open.
                 await Task.Delay(1000);
-                this.PendingNewDisplayName = this.CurrentBluetoothDevice.PendingDisplayName;
-                this.RenameIsPending = true;
-                this.RefreshNeeded = true;
-                this.refreshTimer.Start();
-                settingsMenuHandler.ShowBluetoothSettings();
+                this.AppControl.CoreDispatcher.BeginInvoke(() =>
+                {
+                    this.PendingNewDisplayName = this.CurrentBluetoothDevice.PendingDisplayName;
+                    this.RenameIsPending = true;
+                    this.RefreshNeeded = true;
+                    this.refreshTimer.Start();
+                    settingsMenuHandler.ShowBluetoothSettings();
+                });
             }
             else
             {
                 // After a failure the list is reloaded once, without polling.
-                this.ExecuteRefreshCommand();
+                this.AppControl.CoreDispatcher.BeginInvoke(() =>
+                {
+                    this.ExecuteRefreshCommand();
+                });
             }
             return renameResult;
         }
@@ -474,7 +491,20 @@ namespace TelroZa.Core.ViewModels
                 CurrentBluetoothDevice = null;
             }
             // The list is read on a worker thread; UpdateList is posted back to the UI thread.
-            Task.Run(() => this.RefreshPairedDevicesList());
+            Task.Run(async () =>
+            {
+                try
+                {
+                    await this.RefreshPairedDevicesList();
+                }
+                catch (Exception)
+                {
+                    this.AppControl.CoreDispatcher.BeginInvoke(() =>
+                    {
+                        this.Refreshing = false;
+                    });
+                }
+            });
         }
 
         public void ExecuteBluetoothSettingsCommand()
