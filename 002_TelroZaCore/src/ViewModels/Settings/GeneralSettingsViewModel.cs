@@ -70,9 +70,9 @@ namespace TelroZa.Core.ViewModels.Settings
                 {
                     Settings.LaneName = value;
                     OnPropertyChanged(nameof(LaneName));
-                    // A lane name of "Manual" also sets EnableForEdit, so whichever of Lane or
-                    // LaneName changed last decides it.
-                    EnableForEdit = value == "Manual";
+                    // EnableForEdit is re-derived from the current lane, so only lane 0 keeps
+                    // editing unlocked.
+                    EnableForEdit = Settings.Lane == 0;
                 }
             }
         }
