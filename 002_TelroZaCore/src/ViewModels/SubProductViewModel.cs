@@ -53,6 +53,7 @@ namespace TelroZa.Core.ViewModels
                 LaneList.Add(l);
             }
 
+            communicationHost.OnSubProductsReceivedEvent -= SubProductsReceived;
             communicationHost.OnSubProductsReceivedEvent += SubProductsReceived;
             communicationHost.RequestSubProductStatus(appControl.CurrentTest.GUID, appControl.CurrentOperator.Guid);
         }
@@ -102,11 +103,14 @@ namespace TelroZa.Core.ViewModels
         public override void OnAppearing()
         {
             base.OnAppearing();
+            communicationHost.OnSubProductsReceivedEvent -= SubProductsReceived;
+            communicationHost.OnSubProductsReceivedEvent += SubProductsReceived;
         }
 
         public override void OnDisappearing()
         {
             base.OnDisappearing();
+            communicationHost.OnSubProductsReceivedEvent -= SubProductsReceived;
         }
 
         public ICommand SaveAndExitCommand
