@@ -157,6 +157,10 @@ namespace TelroZa.Core.ViewModels
                 }
                 running = false;
             }
+            else
+            {
+                running = true;
+            }
 
             DisplayRealTimeDataST(brakeTestRealtimeClone);
         }
