@@ -114,14 +114,23 @@ namespace TelroZa.Core.ViewModels
             Recorder.Record();
             RefreshEnabled();
         }
-        private void ExecuteSaveCommand()
+        private async void ExecuteSaveCommand()
         {
             if (Recorder.SaveEnabled)
             {
-                // The insert is not awaited, so the session appears in the list before it is
+                // The insert is awaited, so the session appears in the list only after it is
                 // stored.
-                dataservice.InsertAsync(Recorder.CurrentSession);
-                Sessions.Add(Recorder.CurrentSession);
+                var session = Recorder.CurrentSession;
+                try
+                {
+                    await dataservice.InsertAsync(session);
+                }
+                catch (Exception e)
+                {
+                    DoOnException(e);
+                    return;
+                }
+                Sessions.Add(session);
             }
         }
         private async void ExecuteLoadCommand()
