@@ -191,6 +191,10 @@ namespace TelroZa.Core.ViewModels.TyreTest
             foreach (var tyreData in data)
             {
                 var model = TireTreadModels.SingleOrDefault(n => n.AxleNumber == tyreData.AxleNumber);
+                if (model == null)
+                {
+                    continue;
+                }
                 // Each axle in the list is first blanked on all four positions, so a tyre missing
                 // from the automatic result does not keep an older value.
                 model.LeftOuterTireColor = model.LeftInnerTireColor = model.RightOuterTireColor = model.RightInnerTireColor = 0;
