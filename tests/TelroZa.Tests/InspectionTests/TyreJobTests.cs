@@ -133,6 +133,33 @@ namespace TelroZa.Tests.InspectionTests
         }
 
         [Fact]
+        public void AnInGroundScanOfTheTwinTyresOfOneSideKeepsTheOuterAndTheInnerTyreApart()
+        {
+            using (var station = new StationHarness(@"{ ""scanner"": ""inground"", " + Class1Limits + @",
+                ""masks"": [{ ""axle"": 1, ""mask"": 192 }],
+                ""scans"": [
+                    { ""axle"": 1, ""side"": 0, ""position"": 1, ""depths"": [8.2, 7.9, 8.0], ""sideSlip"": 1 },
+                    { ""axle"": 1, ""side"": 0, ""position"": 2, ""depths"": [2.2, 1.4], ""sideSlip"": 1 } ] }"))
+            {
+                SelectVehicleWithOneAxle(station);
+                Assert.True(station.RunUntil(() => station.AppControl.Settings.ScannerType == TyreScannerType.InGround));
+
+                var main = station.Resolve<TyreInGroundMainViewModel>();
+                main.OnAppearing();
+                TyreTreadEvent.TyreScanRequestInGround(1);
+                var scan = station.Resolve<TyreInGroundScanViewModel>();
+                scan.OnAppearing();
+                Assert.True(station.RunUntil(() => scan.OkButtonEnabled));
+                Assert.Equal(new[] { (TyreIndex.LeftOuter, "7.9"), (TyreIndex.LeftInner, "1.4") },
+                    scan.TireTreadAxelInGroundModels.Select(t => (t.Index, t.MinScanValueText)));
+                scan.OkCommand.Execute(null);
+
+                var axle = main.TireTreadInGroundModels.Single();
+                Assert.Equal(("7.9", "1.4"), (axle.LeftOuterTireText, axle.LeftInnerTireText));
+            }
+        }
+
+        [Fact]
         public void EachManualEntryListsOneRowAnAxle_NoneUntilTheVehicleHasAnAxleCount_AndOkGoesBack()
         {
             using (var station = new StationHarness())

@@ -266,7 +266,7 @@ namespace TelroZa.Core.ViewModels.TyreTest
                         if ((tyreMask & RightOuterTyreMask) > 0)
                             tyreMaskResolved.Add(RightOuterTyreMask);
                         ///Sets visiblity accordingly.
-                        DoubleTyresVisible = tyreMaskResolved.Count > 2;
+                        DoubleTyresVisible = tyreMaskResolved.Count > 2 || tyreMaskResolved.Contains(LeftInnerTyreMask) || tyreMaskResolved.Contains(RightInnerTyreMask);
                         CollectTyreMaskResolved(); /// Start collecting separat tyres
                     }
                     else
