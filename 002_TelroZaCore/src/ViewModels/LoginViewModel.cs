@@ -101,7 +101,7 @@ namespace TelroZa.Core.ViewModels
                 }
                 else
                 {
-                    if (Settings.Zone > 0 && AppControl.ZoneList.Any() == true && AppControl.LaneList.Any())
+                    if (Settings.Zone > 0 && AppControl.ZoneList?.Any() == true && AppControl.LaneList != null)
                     {
                         return AppControl.LaneList.Count() + Settings.Zone - 1;
                     }

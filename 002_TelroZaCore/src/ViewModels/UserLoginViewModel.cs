@@ -128,7 +128,7 @@ namespace TelroZa.Core.ViewModels
                     // to index 2. With 4 lanes, zone 2 maps to index 4 + 2 - 1 = 5.
                     return Settings.Lane - 1;
                 }
-                else if (Settings.Zone > 0 && AppControl.ZoneList.Any() && AppControl.LaneList.Any())
+                else if (Settings.Zone > 0 && AppControl.ZoneList?.Any() == true && AppControl.LaneList != null)
                 {
                     return AppControl.LaneList.Count() + Settings.Zone - 1;
                 }
@@ -230,7 +230,7 @@ namespace TelroZa.Core.ViewModels
         
         private void ExecuteLoginCommand()
         {
-            if (UserIndex < 0) return;
+            if (UserIndex < 0 || SelectedUser == null) return;
 
             // Login needs an exact match with the stored password; an empty password matches a
             // user whose stored password is empty.
