@@ -594,8 +594,7 @@ namespace TelroZa.Core.ViewModels
             if (useCamera)
             {
                 // A cancelled capture returns null, and LoadPhotoAsync ignores it.
-                FileResult photo = await MediaPicker.CapturePhotoAsync();
-                await LoadPhotoAsync(photo);
+                await TakePhotoAsync();
             }
             else
             {
