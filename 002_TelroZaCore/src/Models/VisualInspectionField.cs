@@ -308,7 +308,8 @@ namespace TelroZa.Core.Models
                 Items = Items,
                 DropDownItems = DropDownItems,
                 SelectedDropDownItemIndex = SelectedDropDownItemIndex,
-                Data = Data
+                Data = Data,
+                Comments = Comments
             };
             return retval;
         }

@@ -493,7 +493,7 @@ namespace TelroZa.Core.ViewModels
 
         private void ExecuteCancelCommand()
         {
-            // The clone's index and data are written back. Comments are not restored.
+            // The clone's index, data and comments are written back.
             restoreField();
             CloseAction();
         }
@@ -549,6 +549,7 @@ namespace TelroZa.Core.ViewModels
             {
                 SelectedDropDownIndex = orgField.SelectedDropDownItemIndex;
                 Data = orgField.Data;
+                Comments = orgField.Comments;
             }            
         }
     }
