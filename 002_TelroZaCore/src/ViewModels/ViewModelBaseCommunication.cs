@@ -79,11 +79,10 @@ namespace TelroZa.Core.ViewModels
 
         public virtual string BluetoothIcon
         {
-            // MoxaTCP shows the icon even when AppStatus is null, in which case reading
-            // AppStatus.BluetoothIcon throws.
+            // Bluetooth and MoxaTCP show the icon when AppStatus is available.
             get =>
-                ((AppStatus != null && (this.Communication?.Connection?.Protocol == ConnectionProtocol.Bluetooth))
-                || (this.Communication?.Connection?.Protocol == ConnectionProtocol.MoxaTCP))
+                (AppStatus != null && ((this.Communication?.Connection?.Protocol == ConnectionProtocol.Bluetooth)
+                || (this.Communication?.Connection?.Protocol == ConnectionProtocol.MoxaTCP)))
                 ? AppStatus.BluetoothIcon
                 : string.Empty;
             // The stored field is never read by the getter; setting only raises the change
@@ -207,16 +206,15 @@ namespace TelroZa.Core.ViewModels
                     connectionLevel = ConnectionStatusLevel.failed;
                 }
 
-                // Assumes the current connection implements IBluetooth; an inactive adapter forces
+                // When the current connection implements IBluetooth, an inactive adapter forces
                 // failed whatever the sender reported.
-                if (!(this.Communication.Connection as IBluetooth).Active)
+                if (this.Communication?.Connection is IBluetooth bluetooth && !bluetooth.Active)
                 {
                     connectionLevel = ConnectionStatusLevel.failed;
                 }
 
-                // Throws if sender or its connection is null, even though the level was set to
-                // failed above.
-                AppStatus.SetBluetoothConnectionLevel(sender.Connection.Protocol, connectionLevel);
+                // If sender or its connection is null, the failed level is reported for Bluetooth.
+                AppStatus.SetBluetoothConnectionLevel(sender?.Connection?.Protocol ?? ConnectionProtocol.Bluetooth, connectionLevel);
             }
             ConnectionEvent.ConnectionStatusChanged?.Invoke();
         }
