@@ -428,9 +428,9 @@ namespace TelroZa.Core.ViewModels
 
                 if (HasChanges)
                 {
-                    // This is an async void call, so the saves can still be running while the
+                    // The saves are started without waiting, so they can still be running while the
                     // status updates below are sent.
-                    ExecuteSaveAndExitCommand();
+                    _ = SaveAll();
                 }
 
 
@@ -541,8 +541,8 @@ namespace TelroZa.Core.ViewModels
             SwitchView();
         }
         /// <summary>
-        /// Saves every changed field, then pops back to the root and points the list at the root's
-        /// items. The collection itself is replaced and no property change is raised.
+        /// Saves every changed field, then pops back to the root and fills the list with the root's
+        /// items.
         /// </summary>
         private async void ExecuteSaveAndExitCommand()
         {
@@ -550,7 +550,11 @@ namespace TelroZa.Core.ViewModels
             {
                 await SaveAll();
                 visualInspection.viStack.PopToLevel(visualInspection.rootElement);
-                VisualInspectionMList = visualInspection.CurrentElement.Items;
+                VisualInspectionMList.Clear();
+                foreach (VisualInspectionElement item in visualInspection.CurrentElement.Items)
+                {
+                    VisualInspectionMList.Add(item);
+                }
             }
         }
 
