@@ -118,6 +118,7 @@ namespace TelroZa.Core.ViewModels
             {
                 addressList[i].Value = data[i];
             }
+            _Value = CurrentAddress.Value.ToString();
             OnPropertyChanged(nameof(Value));
         }
 

@@ -22,7 +22,7 @@ namespace TelroZa.Tests.Settings
         {
             private readonly List<byte> written = new List<byte>();
 
-            public X010Link() : base(new[] { "--bf-left", "250", "--bf-right", "230", "--config", "70=3,130=200" })
+            public X010Link() : base(new[] { "--bf-left", "250", "--bf-right", "230", "--config", "0=1,70=3,130=200" })
             {
             }
 
@@ -75,6 +75,8 @@ namespace TelroZa.Tests.Settings
                 Assert.True(session.Until(() => x010.TesterConfig.GetValueAtAdr(130) == 200));
                 var addresses = (X010AddressViewModel)session.App.Resolve<IX010AddressViewModel>();
                 Assert.Equal(193, addresses.AddressList.Count);
+                // Address 0 is selected on opening and shows the value the tester holds for it.
+                Assert.Equal("1", addresses.Value);
 
                 addresses.HardwareAddressHigh = 7;
                 addresses.HardwareAddressLow = 0;
