@@ -25,7 +25,7 @@ namespace TelroZa.Core.ViewModels
 
         protected override void SaveQuickButtons()
         {
-            settings.X010QuickButtons = ButtonsInGuide.Select(button => button.Command).ToList();
+            settings.X010QuickButtons = ButtonsInGuide.Where(button => button != null).Select(button => button.Command).ToList();
             settings.Save();
         }
         /// <summary>
