@@ -22,9 +22,9 @@ namespace TelroZa.Core.ViewModels
 
         private void InitQuickButtons()
         {
-            // Saved commands with no matching button become null entries; duplicate button
+            // Saved commands with no matching button are skipped; duplicate button
             // commands make SingleOrDefault throw.
-            ButtonsInGuide = settings?.X200QuickButtons?.Select(b => Buttons.SingleOrDefault(n => n.Command == b)).ToList();
+            ButtonsInGuide = settings?.X200QuickButtons?.Select(b => Buttons.SingleOrDefault(n => n.Command == b)).Where(n => n != null).ToList();
         }
 
         protected override void SaveQuickButtons()
