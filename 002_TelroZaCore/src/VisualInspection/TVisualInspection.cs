@@ -332,7 +332,7 @@ namespace TelroZa.Core.VisualInspection
         {
             var dataservice = CommonServiceLocator.ServiceLocator.Current.GetInstance<IDataService>();
             var deletelist = new List<TelroZa.Core.Models.Photo>();
-            foreach (var photo in photoDictionary.Values)
+            foreach (var photo in photoDictionary.Values.ToList())
             {
                 // A photo is kept only while its TestGuid matches a queue object's GUID.
                 if (faultsToBeSavedToDB.FirstOrDefault(f => f.GUID == photo.TestGuid) == null)
@@ -583,7 +583,7 @@ namespace TelroZa.Core.VisualInspection
                         OutData[tot - 1] = StringLib.ReturnTwoByte(6 + visualField.CommentsLength + 8); // calc length
                         break;
                     case Core.FieldType.DecimalText:
-                        tmpArr = BitConverter.GetBytes(Convert.ToDouble(visualField.Data));
+                        tmpArr = BitConverter.GetBytes(string.IsNullOrEmpty(visualField.Data) ? 0.0 : Convert.ToDouble(visualField.Data));
                         OutData.Add(StringLib.ByteArrayToString(tmpArr, 0, tmpArr.Length));
                         OutData[tot - 1] = StringLib.ReturnTwoByte(6 + visualField.CommentsLength + 8); // calc length
                         break;
@@ -1146,8 +1146,8 @@ namespace TelroZa.Core.VisualInspection
             var item = GetVisualInspectionItem(rootElement, ItemID);
             if (item != null)
             {
-                // A stored field whose Item is null throws here.
-                var field = Fields.FirstOrDefault(f => f.Item.ID == item.ID);
+                // A stored field whose Item is null is skipped here.
+                var field = Fields.FirstOrDefault(f => f.Item != null && f.Item.ID == item.ID);
                 if (field == null)
                 {
                     field = new VisualInspectionField(item);
