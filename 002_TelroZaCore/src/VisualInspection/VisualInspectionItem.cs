@@ -86,6 +86,7 @@ namespace TelroZa.Core.VisualInspection
                 else {
                     // Falls back to DataField so a write after a test switch goes to the correct
                     // field, creating it if needed.
+                    viField = null;
                     DataField.IsVerified = value;
                 }
 
