@@ -202,9 +202,9 @@ namespace TelroZa.AppControl
 
         public bool VehicleSelected
         {
-            // A missing current test gives null, which differs from the empty GUID, so this reads
-            // true when no test is set.
-            get => CoreControl.appControl.CurrentTest?.GUID != MyVar.EmptyGuid;
+            // A missing current test is treated as the empty GUID, so this reads false when no
+            // test is set.
+            get => (CoreControl.appControl.CurrentTest?.GUID ?? MyVar.EmptyGuid) != MyVar.EmptyGuid;
         }
     }
 }
