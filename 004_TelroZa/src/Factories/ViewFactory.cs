@@ -64,12 +64,12 @@ namespace TelroZa.Factories
 
                 return view;
             }
-            catch (Exception e)
+            catch (Exception)
             {
+                // Any failure, including an unregistered view model, is passed on to the caller
+                // as an exception.
+                throw;
             }
-            // Any failure, including an unregistered view model, yields null rather than an
-            // exception.
-            return null;
         }
 
         /// <summary>

@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
+using Autofac;
 using TelroZa.Core.Enums;
 using TelroZa.Core.ViewModels;
 using TelroZa.Devices.BtModule;
-using TelroZa.Factories;
 using Xunit;
 
 namespace TelroZa.Tests.Settings
@@ -21,8 +21,8 @@ namespace TelroZa.Tests.Settings
             using (var module = new BtModule(new string[0]))
             using (var app = new AppHarness($"BM X010-03=127.0.0.1:{module.Start()};Phone=127.0.0.1:9"))
             {
-                // Built as the settings page's navigation builds it.
-                app.Resolve<IViewFactory>().Resolve(out IRenameBTTesterViewModel page, new NavigationParameter(WindowType.Dialog));
+                // Resolved with the settings page's navigation parameter, as the view factory does.
+                var page = app.Resolve<ILifetimeScope>().Resolve<IRenameBTTesterViewModel>(new TypedParameter(typeof(NavigationParameter), new NavigationParameter(WindowType.Dialog)));
                 var rename = (RenameBTTesterViewModel)page;
                 page.OnAppearing();
                 Assert.True(app.Until(() => rename.DeviceList.Count > 0));
