@@ -96,8 +96,8 @@ namespace TelroZa.Services
         }
 
         /// <summary>
-        /// The data parameter is reassigned locally, so the caller's array never receives the file
-        /// contents; only the bool result reaches the caller.
+        /// Fills the caller's array in place with the file contents, copying at most data.Length
+        /// bytes.
         /// </summary>
         public async Task<bool> LoadByteArrayAsync(string fileName, byte[] data)
         {
@@ -105,12 +105,13 @@ namespace TelroZa.Services
             {
                 if (await FileExists(fileName))
                 {
-                    data = await Task.Run(() =>
+                    var fileData = await Task.Run(() =>
                     {
                         return System.IO.File.ReadAllBytes(Path.Combine(localFolder, fileName));
                     });
+                    Array.Copy(fileData, data, Math.Min(fileData.Length, data.Length));
                     // True only when the file holds at least one byte.
-                    return data.Length > 0;
+                    return fileData.Length > 0;
                 }
                 else
                     return false;
