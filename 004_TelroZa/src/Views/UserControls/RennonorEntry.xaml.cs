@@ -45,10 +45,9 @@ namespace TelroZa.Views.UserControls
 
         private static void OnTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            // The callback runs on the new value, so a null Text throws here rather than clearing
-            // the title.
+            // The callback runs on the new value, so a null Text clears the title.
             var ctl = (RennonorEntry)bindable;
-            ShowText(ctl, newValue.ToString());
+            ShowText(ctl, newValue?.ToString());
         }
 
         private static void ShowText(RennonorEntry ae, string value)
@@ -69,8 +68,8 @@ namespace TelroZa.Views.UserControls
         private static void OnFrontTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var ctl = (RennonorEntry)bindable;
-            // A null FrontText throws here; bind an empty string to clear the label.
-            ShowFrontText(ctl, newValue.ToString());
+            // A null FrontText clears the label.
+            ShowFrontText(ctl, newValue?.ToString());
         }
         private static void ShowFrontText(RennonorEntry ae, string value)
         {
@@ -150,7 +149,7 @@ namespace TelroZa.Views.UserControls
         private static void Onrv01BtnTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var ctl = (RennonorEntry)bindable;
-            Showrv01BtnText(ctl, newValue.ToString());
+            Showrv01BtnText(ctl, newValue?.ToString());
         }
         private static void Showrv01BtnText(RennonorEntry ae, string value)
         {
