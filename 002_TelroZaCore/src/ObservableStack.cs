@@ -56,10 +56,11 @@ namespace TelroZa.Core
             InsertItem(0, item);
         }
 
-        // Pop items until item is removed, or undefined state
+        // Pop items until item is on top, or the stack is empty
         public void PopToLevel(T item)
         {
-            // Pops down to and including item; if item is absent the stack is emptied.
+            // Pops until item is on top; an item already on top is popped itself, and if item is
+            // absent the stack is emptied.
             T currentItem = null;
 
             do

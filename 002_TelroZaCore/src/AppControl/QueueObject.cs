@@ -213,8 +213,8 @@ namespace TelroZa.Core.AppControl
 
         public void ResetLines()
         {
-            // A missing key 1065 gives an empty value. Only Lines[0] is reset here.
-            Lines[0] = GetPredefinedValue(1065);
+            // A missing registration number gives an empty value. Only Lines[0] is reset here.
+            Lines[0] = GetPredefinedValue(PreID.RegNo);
             if (Lines[0]==string.Empty)
                 Lines[0] = GetPredefinedValue(PreID.VIN);
 

@@ -11,7 +11,7 @@ namespace TelroZa.Tests.Emission
 {
     /// <summary>
     /// GasTestHelper and SmokeTestHelper pick the analyser class by the selected tester's code;
-    /// each class reads a reply made for it (the framings of gaps/jobs.md 2.4 and the classes),
+    /// each class reads a reply made for it in the framing that its parser reads,
     /// sent over the app's Bluetooth link, into the gas or smoke page. Gas readings: HC 120 ppm,
     /// CO 0.45 %, CO2 14.2 %, 820 rpm, lambda 1.012; smoke: K 1.23.
     /// </summary>
