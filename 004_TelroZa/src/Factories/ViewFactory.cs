@@ -42,34 +42,27 @@ namespace TelroZa.Factories
             where TViewModel : class, IViewModel
         {
             viewModel = default(TViewModel);
-            try
-            {
-                // The navigation parameter is passed as a typed constructor argument, even when it
-                // is null.
-                viewModel = _componentContext.Resolve<TViewModel>(new TypedParameter(typeof(NavigationParameter), param));
+            // Any failure, including an unregistered view model, is passed on to the caller as an
+            // exception.
+            // The navigation parameter is passed as a typed constructor argument, even when it
+            // is null.
+            viewModel = _componentContext.Resolve<TViewModel>(new TypedParameter(typeof(NavigationParameter), param));
 
-                var viewType = _map[typeof(TViewModel)];
-                var view = _componentContext.Resolve(viewType) as VisualElement;
-                
-                //before any properties are set, intialize any State based data
+            var viewType = _map[typeof(TViewModel)];
+            var view = _componentContext.Resolve(viewType) as VisualElement;
+            
+            //before any properties are set, intialize any State based data
 
-                if (setStateAction != null)
-                    viewModel.SetState<TViewModel>(setStateAction);
+            if (setStateAction != null)
+                viewModel.SetState<TViewModel>(setStateAction);
 
-                // The binding context is set after any state action, so bindings see the
-                // initialised state.
-                view.BindingContext = viewModel;
+            // The binding context is set after any state action, so bindings see the
+            // initialised state.
+            view.BindingContext = viewModel;
 
-                (viewModel as IViewModelBase)?.PageLoaded();
+            (viewModel as IViewModelBase)?.PageLoaded();
 
-                return view;
-            }
-            catch (Exception)
-            {
-                // Any failure, including an unregistered view model, is passed on to the caller
-                // as an exception.
-                throw;
-            }
+            return view;
         }
 
         /// <summary>
