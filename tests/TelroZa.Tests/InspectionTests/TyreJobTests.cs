@@ -32,6 +32,24 @@ namespace TelroZa.Tests.InspectionTests
 
         private static int Command(byte[] request) => BitConverter.ToInt32(request, 0);
 
+        /// <summary>
+        /// Selects the one-axle vehicle, requests the in-ground scan of axle 1 and runs until the
+        /// scan page can be accepted.
+        /// </summary>
+        private static TyreInGroundScanViewModel ScanTheAxleInGround(StationHarness station, out TyreInGroundMainViewModel main)
+        {
+            SelectVehicleWithOneAxle(station);
+            Assert.True(station.RunUntil(() => station.AppControl.Settings.ScannerType == TyreScannerType.InGround));
+
+            main = station.Resolve<TyreInGroundMainViewModel>();
+            main.OnAppearing();
+            TyreTreadEvent.TyreScanRequestInGround(1);
+            var scan = station.Resolve<TyreInGroundScanViewModel>();
+            scan.OnAppearing();
+            Assert.True(station.RunUntil(() => scan.OkButtonEnabled));
+            return scan;
+        }
+
         [Fact]
         public void AHandheldScannerIsConnected_EachTyreScannedAndJudged_AMisreadGrooveLeftOut_AndTheTestAccepted()
         {
@@ -106,15 +124,7 @@ namespace TelroZa.Tests.InspectionTests
                     { ""axle"": 1, ""side"": 1, ""position"": 1, ""depths"": [2.2, 1.4], ""sideSlip"": 1 } ] }"))
             {
                 var scanners = station.Station.Tyres;
-                SelectVehicleWithOneAxle(station);
-                Assert.True(station.RunUntil(() => station.AppControl.Settings.ScannerType == TyreScannerType.InGround));
-
-                var main = station.Resolve<TyreInGroundMainViewModel>();
-                main.OnAppearing();
-                TyreTreadEvent.TyreScanRequestInGround(1);
-                var scan = station.Resolve<TyreInGroundScanViewModel>();
-                scan.OnAppearing();
-                Assert.True(station.RunUntil(() => scan.OkButtonEnabled));
+                var scan = ScanTheAxleInGround(station, out TyreInGroundMainViewModel main);
                 Assert.Equal(new[] { (TyreIndex.LeftOuter, "7.9", ColorId.Green), (TyreIndex.RightOuter, "1.4", ColorId.Red) },
                     scan.TireTreadAxelInGroundModels.Select(t => (t.Index, t.MinScanValueText, t.ColorIdentifier)));
                 scan.OkCommand.Execute(null);
@@ -141,15 +151,7 @@ namespace TelroZa.Tests.InspectionTests
                     { ""axle"": 1, ""side"": 0, ""position"": 1, ""depths"": [8.2, 7.9, 8.0], ""sideSlip"": 1 },
                     { ""axle"": 1, ""side"": 0, ""position"": 2, ""depths"": [2.2, 1.4], ""sideSlip"": 1 } ] }"))
             {
-                SelectVehicleWithOneAxle(station);
-                Assert.True(station.RunUntil(() => station.AppControl.Settings.ScannerType == TyreScannerType.InGround));
-
-                var main = station.Resolve<TyreInGroundMainViewModel>();
-                main.OnAppearing();
-                TyreTreadEvent.TyreScanRequestInGround(1);
-                var scan = station.Resolve<TyreInGroundScanViewModel>();
-                scan.OnAppearing();
-                Assert.True(station.RunUntil(() => scan.OkButtonEnabled));
+                var scan = ScanTheAxleInGround(station, out TyreInGroundMainViewModel main);
                 Assert.Equal(new[] { (TyreIndex.LeftOuter, "7.9"), (TyreIndex.LeftInner, "1.4") },
                     scan.TireTreadAxelInGroundModels.Select(t => (t.Index, t.MinScanValueText)));
                 scan.OkCommand.Execute(null);
