@@ -555,7 +555,7 @@ namespace TelroZa.Core.InspectionTest
 
             // Type-10 frame: bytes 12 to 17 are reversed and read only when the leading field is
             // 0.
-            if (data[1] == 10)
+            if (data[2] == 10)
             {
                 Array.Reverse(data, 12, 6);
                 if (BitConverter.ToUInt16(data, 12) == 0)

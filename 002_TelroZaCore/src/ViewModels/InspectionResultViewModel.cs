@@ -171,6 +171,22 @@ namespace TelroZa.Core.ViewModels
         }
 
         protected override string GetPageTitle() => "_InspectionResult";
+
+        /// <summary>
+        /// The warnings are taken while the page shows; a closed page no longer reacts to them.
+        /// </summary>
+        public override void OnAppearing()
+        {
+            base.OnAppearing();
+            CoreControl.appControl.CommHost.OnResultWarningReceived -= ReceiveResultWarning;
+            CoreControl.appControl.CommHost.OnResultWarningReceived += ReceiveResultWarning;
+        }
+
+        public override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CoreControl.appControl.CommHost.OnResultWarningReceived -= ReceiveResultWarning;
+        }
         public int ResultListIndex { get; set; }
         public ObservableCollection<FieldTypeItems> ResultsList { get; set; }
         public ICommand SaveAndExitCommand { get; internal set; }

@@ -302,7 +302,9 @@ namespace TelroZa.Core.ViewModels
 
         private async void Register0KDialog()
         {
-            RegisterZeroK = LocatorService.DialogMessage.Alert(Translate("_RepeatedZeroKAccelerations"), Translate("_RegZeroK"));
+            // The setter runs on the main thread, where the blocking Alert would wait for itself.
+            RegisterZeroK = await LocatorService.DialogMessage.ShowAlertAsync(Translate("_RepeatedZeroKAccelerations"),
+                Translate("_RegZeroK"), Translate("_OK"), Translate("_Cancel"));
         }
 
         public string RegZeroProgressText

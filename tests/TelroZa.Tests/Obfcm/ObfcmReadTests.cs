@@ -1,4 +1,8 @@
+using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using TelroZa.Core.ViewModels.OBD;
 using TelroZa.Devices.Synsdata;
 using Xunit;
@@ -34,6 +38,12 @@ namespace TelroZa.Tests.Obfcm
                 Assert.Contains("- 1 | P0133\n", screen);
                 Assert.Contains("- 2 | U0159\n", screen);
                 Assert.DoesNotContain(h.Adapter.Received, r => r.StartsWith("5A-09-17"));
+
+                // A second read shows each fault code once.
+                h.App.Execute("answer OK");
+                h.App.Execute("tap Læs");
+                Assert.True(h.RunUntilShown(20, "-- alert: OBD DATA --\nUdlæsningssekvens afsluttet"));
+                Assert.Single(Regex.Matches(h.App.Screen, "- \\d \\| P0133\n"));
 
                 h.App.Execute("answer OK");
                 h.App.Execute("tap Nyt køretøj");
@@ -73,6 +83,40 @@ namespace TelroZa.Tests.Obfcm
                 string body = server.Received.Single().Body;
                 Assert.Contains($"\"totalFuelConsumed\":824.95,\"totalDistanceTravelled\":12345.0,", body);
                 Assert.Contains($"\"deviceSerialNumber\":\"4350-00000\",\"VehicleIdentificationNumber\":\"{Vin}\"", body);
+
+                // Shared on a device set to Danish, whose decimal comma the totals are shown with,
+                // the file holds their whole parts.
+                h.App.Execute("answer OK");
+                h.App.AppControl.Settings.StationVAT = "DK12345678";
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("da-DK");
+                try
+                {
+                    h.App.Execute("tap Del");
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+                string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), $"DK12345678-{Vin}.JSON");
+                Assert.Contains("\"FuelToDate\": 824,\n", File.ReadAllText(file).Replace("\r", ""));
+            }
+        }
+
+        /// <summary>
+        /// A vehicle that does not speak CAN is found by the protocol scan, whose status bit 3
+        /// gives protocol 3, and is read on it.
+        /// </summary>
+        [Fact]
+        public void ReadOfAVehicleOnAnotherProtocolScansForItAndReadsOnIt()
+        {
+            using (var h = new ObfcmHarness("--serial", "4350-00000", "--protocols", "ISO9141", "--vin", Vin, "--mil", "off"))
+            {
+                h.App.Execute("tap Læs");
+
+                Assert.True(h.RunUntilShown(40, "-- alert: OBD DATA --\nUdlæsningssekvens afsluttet"));
+                Assert.Contains(h.Adapter.Received, r => r.StartsWith("46-49-03"));
+                Assert.Contains("- Stelnummer (VIN) | " + Vin + "\n", h.App.Screen);
             }
         }
 

@@ -178,6 +178,13 @@ namespace TelroZa.Tests.Station
                 string test = StationHarness.FirstVehicle + "{0A000000-0000-0000-0000-000000000001}";
                 Assert.Equal(test, Text(station.Sent((byte)CommRequest.RequestPrintSelectedReport).Data, 0, 76));
                 Assert.Equal(test, Text(station.Sent((byte)CommSend.VehicleLogOnTime).Data, 0, 76));
+
+                // The closed page no longer takes the warnings that a page opened after it asks for.
+                result.OnDisappearing();
+                result.InspectionWarning = "";
+                var next = (InspectionResultViewModel)station.Resolve<IInspectionResultViewModel>();
+                Assert.True(station.RunUntil(() => next.InspectionWarning == "Brake hose worn"));
+                Assert.Equal("", result.InspectionWarning);
             }
         }
 

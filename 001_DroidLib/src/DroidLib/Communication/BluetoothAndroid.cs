@@ -66,6 +66,10 @@ namespace DroidLib.Communication
                     }
                     else
                     {
+                        // The socket whose connect did not finish in time is closed, which also
+                        // ends that connect.
+                        socket.Close();
+                        socket.Dispose();
                         socket = null;
                         return null;
                     }
@@ -81,6 +85,8 @@ namespace DroidLib.Communication
                     {
                         return true;
                     });
+                    socket.Close();
+                    socket.Dispose();
                     socket = null;
                     // Toggles the adapter off and on, with a 500 ms gap, to recover the stack
                     // after a failed connect.
@@ -254,17 +260,26 @@ namespace DroidLib.Communication
             {
                 return;
             }
-            using (await CriticalLock.LockAsync())
+            try
             {
-                if (sendlength)
+                using (await CriticalLock.LockAsync())
                 {
-                    // The length goes first as a 4-byte int (BitConverter byte order), then the
-                    // ASCII text.
-                    await Writer.WriteAndFlushAsync(message.Length);
+                    if (sendlength)
+                    {
+                        // The length goes first as a 4-byte int (BitConverter byte order), then the
+                        // ASCII text.
+                        await Writer.WriteAndFlushAsync(message.Length);
+                    }
+                    await Writer.WriteAndFlushAsync(message);
                 }
-                await Writer.WriteAndFlushAsync(message);
+                await Log(CommunicationDirection.Out, message);
             }
-            await Log(CommunicationDirection.Out, message);
+            catch (System.Exception ex)
+            {
+                // As in SendDescrite, a write error drops the socket, so the next send has to
+                // connect again.
+                CloseConnection();
+            }
         }
         public override async void Send(int message)
         {
@@ -272,11 +287,18 @@ namespace DroidLib.Communication
             {
                 return;
             }
-            using (await CriticalLock.LockAsync())
+            try
             {
-                await Writer.WriteAndFlushAsync(message);
+                using (await CriticalLock.LockAsync())
+                {
+                    await Writer.WriteAndFlushAsync(message);
+                }
+                await Log(CommunicationDirection.Out, message);
             }
-            await Log(CommunicationDirection.Out, message);
+            catch (System.Exception ex)
+            {
+                CloseConnection();
+            }
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace TelroZa.Core.InspectionTest.Braketest
                 CreateButton(16, 17, "B7.png"),
                 CreateButton(17, 18, "B8.png"),
                 CreateButton(18, 19, "B9.png"),
-                CreateButton(7, 38, "BG.png"),
+                CreateButton(7, 0, "BG.png"),
                 CreateButton(20, 37, "BS2.png"),
                 CreateButton(21, 20, "B4.png"),
                 CreateButton(22, 21, "B5.png"),

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Input;
 using TelroZa.Core.Helpers;
 using TelroZa.Core.Interfaces;
@@ -578,6 +579,8 @@ public string RestFullRequest { get; set; } = "nothing yet";
                     }
                     break;
                 case 3: // Diagnostic Trouble Codes
+                    // Each reply holds the whole list, so the rows of an earlier read go first.
+                    DTCValues.Clear();
                     string dtcValues = "";
                     int counter = 0;
                     foreach (var item in LatestResponse.Items)
@@ -1045,6 +1048,8 @@ public string RestFullRequest { get; set; } = "nothing yet";
                     // scan can pick a different protocol.
                     ProtocolIdentifierRequest = 5;                  // Force to CAN
                     cmdInit.Arguments[0] = (byte)ProtocolIdentifierRequest; // send init command with CAN
+                    // The packet carries the selected entry of the protocol list, not Arguments[0].
+                    cmdInit.SelectedArgument = cmdInit.ArgumentDisplay.First(e => e.Val == ProtocolIdentifierRequest);
                     GetOBDValue(OBDValueEnum.Protocol).SetValue("CAN ISO 15765");
                     PendingCommandID = StartCommandID;
                     break;
@@ -1129,9 +1134,8 @@ public string RestFullRequest { get; set; } = "nothing yet";
                             int bits= LatestResponse.RawData[2];
                             ProtocolIdentifierRequest = 0;
                             // Bit 5 of the status byte takes priority and selects protocol 5.
-                            // Otherwise the byte is shifted right once, and the loop assigns an
-                            // identifier only when exactly the next bit alone remains, so a value
-                            // with several bits set gives no protocol and the sequence goes idle.
+                            // Otherwise the loop shifts the byte right once per pass, so bit i
+                            // gives protocol i; with several bits set the highest one is taken.
                             if ((bits & 0b0010_0000) > 0) // bit 5= CAN = 5
                             {
                                 ProtocolIdentifierRequest = 5;
@@ -1147,12 +1151,14 @@ public string RestFullRequest { get; set; } = "nothing yet";
                                         {
                                             ProtocolIdentifierRequest = i;
                                         }
+                                        bits >>= 1;
                                     }
                                 }
                             }
                             if (ProtocolIdentifierRequest > 0)
                             {
-                                cmdInit.Arguments[0] = (byte)ProtocolIdentifierRequest; // send init command with CAN
+                                cmdInit.Arguments[0] = (byte)ProtocolIdentifierRequest; // send init command with the scanned protocol
+                                cmdInit.SelectedArgument = cmdInit.ArgumentDisplay.First(e => e.Val == ProtocolIdentifierRequest);
                                 // With PerformInitialisation the adapter is stopped and
                                 // re-initialised with the scanned protocol; without it the data
                                 // commands start at once on the current link.
@@ -1380,7 +1386,7 @@ public string RestFullRequest { get; set; } = "nothing yet";
             value = value.Replace(',', '.');
             if (value.Contains('.'))
             {
-                if (double.TryParse(value, out double dvalue))
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double dvalue))
                 {
                     return (int)dvalue;
                 }

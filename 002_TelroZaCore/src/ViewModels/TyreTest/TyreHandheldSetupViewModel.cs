@@ -202,7 +202,8 @@ namespace TelroZa.Core.ViewModels.TyreTest
         public TyreHandheldSetupViewModel(ISettingsMenuHandler settingsMenuHandler, IDataService dataService) : base(settingsMenuHandler, dataService)
         {
             // The setup runs on a background task so the constructor can await the equipment
-            // lookup, which means the commands stay null until that task reaches them.
+            // lookup, which means the commands stay null until that task reaches them; their
+            // change is raised then, so a view bound before that reads them again.
             Task.Factory.StartNew(async () => {
                 this.dataService = dataService;
                 ClockWiseScanDirection = true;
@@ -210,6 +211,10 @@ namespace TelroZa.Core.ViewModels.TyreTest
                 DisconnectHandheldCommand = new RelayCommand(ExecuteDisconnectHandheldCommand);
                 RefreshHandheldScannerCommand = new RelayCommand(RefreshHandheldScanner);
                 ResetScanServerCommand = new RelayCommand(ExecuteResetScanServerCommand);
+                OnPropertyChanged("ConnectHandheldCommand");
+                OnPropertyChanged("DisconnectHandheldCommand");
+                OnPropertyChanged("RefreshHandheldScannerCommand");
+                OnPropertyChanged("ResetScanServerCommand");
                 ResetScanServerTimer = new ThreadPoolTimerWrapper(DoOnScanTimerTick, new TimeSpan(0, 0, 0, 2, 0));
                 TyreTreadEvent.DataFromHandheldSigmaVision += DataFromHandheldSigmaVision;
 
